@@ -51,7 +51,7 @@ namespace Welnerix
         public GameObject MenuForFight;
         public GameObject ActionForObject;
         public bool wasclick;
-        public WelnerixObjectsContainer ObjectsForLua;
+        public WelnerixObjectsContainer ObjectsForLua = new WelnerixObjectsContainer();
         public bool ismobile;
         public Guid LastGuid;
 

@@ -118,7 +118,7 @@ namespace Welnerix
             }
             else if (type == 2)//type == 2
             {
-                WelnerixEvent.Use u = Owner.GetUseItem("weapon");
+                WelnerixEvent u = Owner.GetUseItem("weapon");
                 float[] cw = Owner.GetCurrentAmmo(u);
                 // GetCurrentAmmo returns -1 in both the first and second slot when there is
                 // nothing to show; in that case every child is hidden and the other slots are not

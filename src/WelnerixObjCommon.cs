@@ -1654,7 +1654,7 @@ public class WelnerixObjCommon : MonoBehaviour {
     /// </summary>
     public void ShowMenu()
     {
-        pv.AddClicked(gameObject);
+        pv.AddClicked(gameObject, 0);
         pv.wasclick = false;
         CheckActions();
     }
@@ -1770,7 +1770,7 @@ public class WelnerixObjCommon : MonoBehaviour {
     /// </summary>
     private void OnClick(Transform t)
     {
-        pv.AddClicked( gameObject);
+        pv.AddClicked( gameObject, 0);
         if (pv.clicktype == 1)
         {
             CallEvent("OnClick");

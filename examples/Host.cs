@@ -1,0 +1,142 @@
+// The engine's part of running the Welnerix scripts: the frame loop, the player's devices, and what
+// the player sees change on screen (log lines, texts, windows).
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace WelnerixHost
+{
+    public class Host : IDisposable
+    {
+        public const float FrameTime = 1f / 30f;
+        readonly List<string> log = new List<string>();
+        readonly Dictionary<Text, string> shownTexts = new Dictionary<Text, string>();
+        readonly Dictionary<GameObject, bool> shownWindows = new Dictionary<GameObject, bool>();
+        readonly List<GameObject> roots;
+
+        public Host(string scene)
+        {
+            Engine.Reset();
+            Debug.Logged += log.Add;
+            roots = SceneLoader.Load(scene);
+            Frame();
+        }
+
+        public void Dispose() { Debug.Logged -= log.Add; }
+
+        /// <summary>Runs one device action, then returns what the player saw change.</summary>
+        public List<string> Do(string line)
+        {
+            string[] w = line.Trim().Split(new[] { ' ' }, 2);
+            string arg = w.Length > 1 ? w[1].Trim() : string.Empty;
+            switch (w[0])
+            {
+                case "wait": for (float t = 0; t < Num(arg); t += FrameTime) Frame(); break;
+                case "click": Click(arg); break;
+                case "press": Handlers<IPointerClickHandler>(Gui(arg), h => h.OnPointerClick(new PointerEventData(EventSystem.current))); Frame(); break;
+                case "enter": Handlers<IPointerEnterHandler>(Gui(arg), h => h.OnPointerEnter(new PointerEventData(EventSystem.current))); Frame(); break;
+                case "drag": Drag(arg); break;
+                case "choose": Gui(Before(arg)).GetComponent<Dropdown>().value = (int)Num(After(arg)); Frame(); break;
+                case "slide": Gui(Before(arg)).GetComponent<Slider>().value = Num(After(arg)); Frame(); break;
+                case "key": Key(arg, true); Frame(); Key(arg, false); Frame(); break;
+                case "hold": Key(arg, true); Frame(); break;
+                case "release": Key(arg, false); Frame(); break;
+                case "axis": Input.SetAxis(Before(arg), Num(After(arg))); Frame(); break;
+                case "aim": Input.SetMouseButton(1, arg == "on"); Frame(); break;
+                default: log.Add("unknown action: " + w[0]); break;
+            }
+            return Output();
+        }
+
+        /// <summary>Log lines since the last call, each visible text that changed, each window shown or hidden.</summary>
+        public List<string> Output()
+        {
+            List<string> o = new List<string>(log);
+            log.Clear();
+            foreach (GameObject r in roots.Where(r => r != null))
+            {
+                foreach (Text t in r.GetComponentsInChildren<Text>(true))
+                {
+                    string was;
+                    if (!t.isActiveAndEnabled || (shownTexts.TryGetValue(t, out was) && was == t.text)) continue;
+                    if (was != null || !string.IsNullOrEmpty(t.text)) o.Add(SceneLoader.Path(t.gameObject) + ": " + t.text);
+                    shownTexts[t] = t.text;
+                }
+                Transform gui = r.transform.Find("WelnerixGUI");
+                if (gui == null) continue;
+                foreach (Transform window in gui.Cast<Transform>().SelectMany(c => new[] { c }.Concat(c.Cast<Transform>())))
+                {
+                    bool was, now = window.gameObject.activeInHierarchy;
+                    if (shownWindows.TryGetValue(window.gameObject, out was) && was != now)
+                        o.Add((now ? "shown: " : "hidden: ") + SceneLoader.Path(window.gameObject));
+                    shownWindows[window.gameObject] = now;
+                }
+            }
+            return o;
+        }
+
+        public void Frame() { Engine.Frame(FrameTime); }
+
+        void Click(string target)
+        {
+            string[] n = target.Split(' ');
+            float x;
+            Vector3 world;
+            if (n.Length == 3 && float.TryParse(n[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x))
+                world = new Vector3(x, Num(n[1]), Num(n[2]));
+            else
+            {
+                GameObject go = GameObject.Find(target);
+                if (go == null) { log.Add("nothing named " + target + " is shown"); return; }
+                Collider c = go.GetComponent<Collider>();
+                world = c != null ? c.bounds.center : go.transform.position;
+            }
+            Input.SetMousePosition(Camera.main.WorldToScreenPoint(world));
+            Input.SetMouseButton(0, true); Frame();
+            Input.SetMouseButton(0, false); Frame();
+        }
+
+        void Drag(string arg)
+        {
+            string[] p = arg.Split(new[] { " -> " }, StringSplitOptions.None);
+            GameObject from = Gui(p[0]), to = Gui(p[1]);
+            PointerEventData e = new PointerEventData(EventSystem.current) { pointerDrag = from };
+            Handlers<IBeginDragHandler>(from, h => h.OnBeginDrag(e));
+            Handlers<IDragHandler>(from, h => h.OnDrag(e));
+            Handlers<IDropHandler>(to, h => h.OnDrop(e));
+            Handlers<IEndDragHandler>(from, h => h.OnEndDrag(e));
+            Frame();
+        }
+
+        static void Handlers<T>(GameObject go, Action<T> call)
+        {
+            if (go == null) return;
+            foreach (T h in go.GetComponents<T>()) call(h);
+        }
+
+        /// <summary>A GUI object by its path: absolute, or below /Welnerix/WelnerixGUI.</summary>
+        GameObject Gui(string path)
+        {
+            if (!path.StartsWith("/")) path = "/Welnerix/WelnerixGUI/" + path;
+            string[] parts = path.Trim('/').Split(new[] { '/' }, 2);
+            GameObject root = roots.FirstOrDefault(r => r != null && r.name == parts[0]);
+            Transform t = root == null ? null : parts.Length == 1 ? root.transform : root.transform.Find(parts[1]);
+            if (t == null) log.Add("no " + path);
+            return t == null ? null : t.gameObject;
+        }
+
+        static void Key(string name, bool down)
+        {
+            if (name == "Fire1" || name == "Mouse0") Input.SetMouseButton(0, down);
+            else Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), name), down);
+        }
+
+        static string Before(string s) { return s.Substring(0, s.LastIndexOf(' ')); }
+        static string After(string s) { return s.Substring(s.LastIndexOf(' ') + 1); }
+        static float Num(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
+    }
+}
