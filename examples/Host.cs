@@ -16,6 +16,7 @@ namespace WelnerixHost
         readonly List<string> log = new List<string>();
         readonly Dictionary<Text, string> shownTexts = new Dictionary<Text, string>();
         readonly Dictionary<GameObject, bool> shownWindows = new Dictionary<GameObject, bool>();
+        readonly Dictionary<Welnerix.WelnerixEvent, Vector3> shownPlaces = new Dictionary<Welnerix.WelnerixEvent, Vector3>();
         readonly List<GameObject> roots;
 
         public Host(string scene)
@@ -24,7 +25,11 @@ namespace WelnerixHost
             Debug.Logged += log.Add;
             roots = SceneLoader.Load(scene);
             Frame();
+            Boot = Output();
         }
+
+        /// <summary>What the first frame showed.</summary>
+        public readonly List<string> Boot;
 
         public void Dispose() { Debug.Logged -= log.Add; }
 
@@ -67,13 +72,22 @@ namespace WelnerixHost
                     shownTexts[t] = t.text;
                 }
                 Transform gui = r.transform.Find("WelnerixGUI");
-                if (gui == null) continue;
-                foreach (Transform window in gui.Cast<Transform>().SelectMany(c => new[] { c }.Concat(c.Cast<Transform>())))
+                IEnumerable<Transform> windows = gui == null ? new[] { r.transform } : gui.Cast<Transform>().SelectMany(c => new[] { c }.Concat(c.Cast<Transform>()));
+                foreach (Transform window in windows)
                 {
                     bool was, now = window.gameObject.activeInHierarchy;
                     if (shownWindows.TryGetValue(window.gameObject, out was) && was != now)
                         o.Add((now ? "shown: " : "hidden: ") + SceneLoader.Path(window.gameObject));
                     shownWindows[window.gameObject] = now;
+                }
+            }
+            foreach (Welnerix.WelnerixEvent e in UnityEngine.Object.FindObjectsOfType<Welnerix.WelnerixEvent>())
+            {
+                Vector3 was, now = e.transform.position;
+                if (!shownPlaces.TryGetValue(e, out was) || (now - was).magnitude > 0.25f)
+                {
+                    if (shownPlaces.ContainsKey(e)) o.Add(e.name + " at " + now);
+                    shownPlaces[e] = now;
                 }
             }
             return o;

@@ -11,7 +11,7 @@ namespace WelnerixHost
             string scene = args.Length > 0 ? args[0] : Path.Combine(AppContext.BaseDirectory, "scene.txt");
             using (Host host = new Host(File.ReadAllText(scene)))
             {
-                foreach (string s in host.Output()) Console.WriteLine(s);
+                foreach (string s in host.Boot) Console.WriteLine(s);
                 string line;
                 while ((line = Console.ReadLine()) != null)
                 {

@@ -81,6 +81,8 @@ namespace WelnerixHost
                 }
                 catch (Exception e) { throw new FormatException("scene line " + n + ": " + body + ": " + e.Message, e); }
             }
+            foreach (UnityEngine.Object a in Assets.Values) Engine.Deserialized(a);
+            foreach (GameObject r in roots) foreach (Component c in r.GetComponentsInChildren<Component>(true)) Engine.Deserialized(c);
             foreach (Action a in deferred) a();
             foreach (GameObject r in roots) if (!inactiveRoots.Contains(r)) r.SetActive(true);
             return roots;

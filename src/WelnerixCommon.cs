@@ -682,7 +682,7 @@ end
         /// Sorts left clicks into clicktype values. -1 is set on the press frame. 100 means
         /// released after more than 1 s. 2 means released within 0.2 s of the previous release. 1
         /// is set once 0.2 s pass after a release with no second one. World clicks are handled only
-        /// on the press frame, so objects receiving OnClick from the 3D ray see clicktype -1.
+        /// on the press frame, where -1 is turned into a single click before OnClick is sent.
         /// </summary>
         void Update()
         {
@@ -781,6 +781,10 @@ end
                     }
                     else
                     {
+                        if (clicktype == -1)
+                        {
+                            clicktype = 1;
+                        }
                         if (hit.collider.gameObject != null)
                         {
                             if (hit.collider.gameObject.GetComponent<WelnerixEvent>())

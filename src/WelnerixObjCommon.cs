@@ -1699,6 +1699,7 @@ public class WelnerixObjCommon : MonoBehaviour {
                             // step2but maps the button index back to the Menu index for ButtonNr.
                             step2but [AllPos] = a;
                             child.GetComponent<Image>().sprite = Menu[a].Picture;
+                            child.GetComponent<Button>().onClick.RemoveAllListeners();
                             if (AllPos == 0)
                             {
                                 // Click handlers exist only for buttons 0 to 9.

@@ -475,6 +475,9 @@ namespace UnityEngine
             Input.EndFrame();
         }
 
+        /// <summary>What the engine's serializer does to an object it reads from a scene or asset file: no serialized list, array or plain object is left null.</summary>
+        public static void Deserialized(Object o) { Cloner.Fill(o, 0); }
+
         /// <summary>Drops every object of the scene, as loading an empty scene would.</summary>
         public static void Reset()
         {
@@ -597,9 +600,29 @@ namespace UnityEngine
                     if (f.IsNotSerialized || f.IsInitOnly) continue;
                     if (!EngineType(t) && !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
                     if (!EngineType(t) && !Serializable(f.FieldType)) continue;
-                    f.SetValue(to, Copy(f.GetValue(from), map, depth + 1));
+                    object v = Copy(f.GetValue(from), map, depth + 1);
+                    f.SetValue(to, v ?? (EngineType(t) ? null : Empty(f.FieldType, depth + 1)));
                 }
             }
+        }
+
+        /// <summary>The serializer keeps no null list, array or plain serializable object: it reads each back empty.</summary>
+        internal static object Empty(Type t, int depth)
+        {
+            if (depth > 7 || typeof(Object).IsAssignableFrom(t) || t == typeof(string) || t.IsValueType || typeof(Delegate).IsAssignableFrom(t)) return null;
+            if (t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
+            if (t.IsAbstract || t.IsInterface || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) return null;
+            object o = Activator.CreateInstance(t, true);
+            if (!(o is IList)) Fill(o, depth);
+            return o;
+        }
+
+        internal static void Fill(object o, int depth)
+        {
+            for (Type t = o.GetType(); t != null && !EngineType(t) && t != typeof(object); t = t.BaseType)
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (!f.IsNotSerialized && !f.IsInitOnly && (f.IsPublic || f.GetCustomAttribute<SerializeField>() != null) && Serializable(f.FieldType) && f.GetValue(o) == null)
+                        f.SetValue(o, Empty(f.FieldType, depth + 1));
         }
 
         static bool Serializable(Type t)

@@ -11,7 +11,7 @@ namespace Welnerix.Tests
         {
             using (var host = Play.Start())
             {
-                List<string> seen = host.Output();
+                List<string> seen = host.Boot;
                 Assert.Contains("Log string:hero ready", seen);
                 Assert.NotNull(WelnerixCommon.Instance.welnerixDB);
                 Assert.NotSame(Resources.Load("WelnerixDB"), WelnerixCommon.Instance.welnerixDB);

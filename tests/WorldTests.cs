@@ -1,0 +1,60 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+namespace Welnerix.Tests
+{
+    public class WorldTests
+    {
+        [Fact]
+        public void ClickOnPersonRunsOnClickAndShowsItsMenu()
+        {
+            using (var host = Play.Start())
+            {
+                List<string> seen = host.Do("click Anna");
+                Assert.Contains("Log string:hello from Anna", seen);
+                Assert.Contains("shown: /Welnerix/WelnerixGUI/Canvas Object Action/MenuForObject", seen);
+                WelnerixCommon pv = WelnerixCommon.Instance;
+                Assert.Equal("Anna", pv.Clicked[0].name);
+                Assert.Equal("Anna", pv.Selected[0].GetComponent<WelnerixEvent>().GetWelnerixInternalValues("LastClickedObject").name);
+            }
+        }
+
+        [Fact]
+        public void MenuButtonRunsItsEntryOnceHoweverOftenTheMenuWasFilled()
+        {
+            using (var host = Play.Start())
+            {
+                host.Do("click Anna");
+                host.Do("click Anna");
+                List<string> seen = host.Do("press Canvas Object Action/MenuForObject/Button0");
+                Assert.Single(seen, "Log string:Anna waves");
+            }
+        }
+
+        [Fact]
+        public void ClickOnGroundWalksThePlayerThere()
+        {
+            using (var host = Play.Start())
+            {
+                host.Do("click 0 0 6");
+                Assert.True((WelnerixCommon.Instance.transform.position - new Vector3(0, 0, 6)).magnitude < 0.01f);
+                host.Do("wait 4");
+                Vector3 at = GameObject.Find("Player").transform.position;
+                Assert.True((at - new Vector3(0, 0, 6)).magnitude <= 1.5f, "player at " + at);
+            }
+        }
+
+        [Fact]
+        public void AxesMoveThePlayerRelativeToTheCamera()
+        {
+            using (var host = Play.Start())
+            {
+                host.Do("axis Horizontal 1");
+                host.Do("wait 1");
+                Vector3 at = GameObject.Find("Player").transform.position;
+                Assert.True(at.x > 2f && Mathf.Abs(at.z) < 0.1f, "player at " + at);
+            }
+        }
+    }
+}
