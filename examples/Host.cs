@@ -38,7 +38,14 @@ namespace WelnerixHost
         {
             string[] w = line.Trim().Split(new[] { ' ' }, 2);
             string arg = w.Length > 1 ? w[1].Trim() : string.Empty;
-            switch (w[0])
+            try { Act(w[0], arg); }
+            catch (Exception e) { Debug.LogException(e is System.Reflection.TargetInvocationException ? e.InnerException : e); }
+            return Output();
+        }
+
+        void Act(string action, string arg)
+        {
+            switch (action)
             {
                 case "wait": for (float t = 0; t < Num(arg); t += FrameTime) Frame(); break;
                 case "click": Click(arg); break;
@@ -52,9 +59,8 @@ namespace WelnerixHost
                 case "release": Key(arg, false); Frame(); break;
                 case "axis": Input.SetAxis(Before(arg), Num(After(arg))); Frame(); break;
                 case "aim": Input.SetMouseButton(1, arg == "on"); Frame(); break;
-                default: log.Add("unknown action: " + w[0]); break;
+                default: log.Add("unknown action: " + action); break;
             }
-            return Output();
         }
 
         /// <summary>Log lines since the last call, each visible text that changed, each window shown or hidden.</summary>

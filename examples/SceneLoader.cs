@@ -84,7 +84,7 @@ namespace WelnerixHost
             foreach (UnityEngine.Object a in Assets.Values) Engine.Deserialized(a);
             foreach (GameObject r in roots) foreach (Component c in r.GetComponentsInChildren<Component>(true)) Engine.Deserialized(c);
             foreach (Action a in deferred) a();
-            foreach (GameObject r in roots) if (!inactiveRoots.Contains(r)) r.SetActive(true);
+            Engine.Activate(roots.Where(r => !inactiveRoots.Contains(r)));
             return roots;
         }
 
@@ -138,6 +138,11 @@ namespace WelnerixHost
             Type type = f != null ? f.FieldType : pr.PropertyType;
             Func<object> get = () => f != null ? f.GetValue(owner) : pr.GetValue(owner);
             Action<object> set = v => { if (f != null) f.SetValue(owner, v); else pr.SetValue(owner, v); };
+            if (append && typeof(UnityEngine.Events.UnityEventBase).IsAssignableFrom(type))
+            {
+                deferred.Add(() => Listen((UnityEngine.Events.UnityEventBase)get(), value));
+                return;
+            }
             if (append)
             {
                 Type item = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
@@ -148,6 +153,17 @@ namespace WelnerixHost
                 });
             }
             else Later(value, type, set);
+        }
+
+        /// <summary>A listener set up in the editor: "@/Path Type.Method(argument)" calls that component's method.</summary>
+        static void Listen(UnityEngine.Events.UnityEventBase e, string value)
+        {
+            int sp = value.IndexOf(' '), dot = value.IndexOf('.', sp), par = value.IndexOf('(', dot);
+            Component target = (Component)Reference(value.Substring(1, sp - 1), FindType(value.Substring(sp + 1, dot - sp - 1)));
+            string arg = value.Substring(par + 1, value.LastIndexOf(')') - par - 1).Trim();
+            MethodInfo m = target.GetType().GetMethods().First(x => x.Name == value.Substring(dot + 1, par - dot - 1) && x.GetParameters().Length == (arg.Length > 0 ? 1 : 0));
+            object[] args = arg.Length > 0 ? new[] { Parse(arg, m.GetParameters()[0].ParameterType) } : null;
+            e.AddPersistentListener(() => m.Invoke(target, args));
         }
 
         /// <summary>References wait until every object exists; other values are set at once.</summary>

@@ -475,6 +475,14 @@ namespace UnityEngine
             Input.EndFrame();
         }
 
+        /// <summary>Switches on the roots of a loaded scene: every object is active before the first Awake runs.</summary>
+        public static void Activate(IEnumerable<GameObject> roots)
+        {
+            List<GameObject> list = roots.ToList();
+            foreach (GameObject r in list) r.SetActiveQuiet(true);
+            foreach (GameObject r in list) foreach (Behaviour b in Lifecycle.ActiveBehaviours(r)) Lifecycle.Enable(b);
+        }
+
         /// <summary>What the engine's serializer does to an object it reads from a scene or asset file: no serialized list, array or plain object is left null.</summary>
         public static void Deserialized(Object o) { Cloner.Fill(o, 0); }
 
