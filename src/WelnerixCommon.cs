@@ -396,7 +396,7 @@ end
                 string[] big = LanguageFile[ChoiceLanguage].textfile.text.Split(new[] { "\"" + co + "\";\"" }, 2, System.StringSplitOptions.None);
                 if (big.Length > 1)
                 {
-                    string[] small = big[1].Split(new[] { "\"\n", "\"\r", "\";" }, 2, System.StringSplitOptions.None);
+                    string[] small = (big[1] + "\n").Split(new[] { "\"\n", "\"\r", "\";" }, 2, System.StringSplitOptions.None);
                     if (small != null && small[0] != null)
                     {
                         wynik = small[0];
@@ -1072,6 +1072,8 @@ end
                 // whatever time is left, so the waits add up to the clip length.
                 if (funcs == "[audio")
                 {
+                    // [audio with no argument ends the running clip, as [audio:end] does.
+                    if (kwiersza[1].Length == 0) kwiersza[1] = "end";
                     if (kwiersza[1].Trim(new char[] { ' ', ']' }) == "end" || lastplay != string.Empty)
                     {
                         LineParameters wwa = new LineParameters();
@@ -1093,13 +1095,13 @@ end
                                 commands2 = lineParam[k].Commands.Split(new[] { ":", ";" }, StringSplitOptions.RemoveEmptyEntries);
                                 if (commands2.Length > 0 && commands2[0] == "wait")
                                 {
-                                    cwait2 = (float)System.Convert.ToDouble(commands2[1]);
+                                    cwait2 = (float)System.Convert.ToDouble(commands2[1], System.Globalization.CultureInfo.InvariantCulture);
                                     cwait2 = cwait2 - procent * cwait2;
-                                    lineParam[k].Commands = "wait:" + cwait2 + ";";
+                                    lineParam[k].Commands = "wait:" + cwait2.ToString(System.Globalization.CultureInfo.InvariantCulture) + ";";
                                 }
                             }
                         }
-                        lineParam[biezacyclip].Commands = "wait:" + lastplaytime + ";";
+                        lineParam[biezacyclip].Commands = "wait:" + lastplaytime.ToString(System.Globalization.CultureInfo.InvariantCulture) + ";";
                         lineParam[biezacyclip].Textlist = string.Empty;
                         lastplay = string.Empty;
                         // For "end" the closing wait takes this slot. Otherwise the new audio
@@ -1142,7 +1144,7 @@ end
 
                     lineParam[biezacyclip].speaklist = speakobj;
                     lineParam[biezacyclip].Textlist = string.Empty;
-                    if (kwiersza.Length > 1)
+                    if (kwiersza[1].Length > 0)
                     {
                         lineParam[biezacyclip].Commands = "autocamera:" + kwiersza[1].Substring(0, kwiersza[1].Length - 1) + ";";
                     }
@@ -1158,7 +1160,7 @@ end
 
                     lineParam[biezacyclip].speaklist = speakobj;
                     lineParam[biezacyclip].Textlist = string.Empty;
-                    if (kwiersza.Length > 1)
+                    if (kwiersza[1].Length > 0)
                     {
                         lineParam[biezacyclip].Commands = "mute:" + kwiersza[1].Substring(0, kwiersza[1].Length - 1) + ";";
                     }
@@ -1174,7 +1176,7 @@ end
 
                     lineParam[biezacyclip].speaklist = speakobj;
                     lineParam[biezacyclip].Textlist = string.Empty;
-                    if (kwiersza.Length > 1)
+                    if (kwiersza[1].Length > 0)
                     {
                         lineParam[biezacyclip].Commands = "showtext:" + kwiersza[1].Substring(0, kwiersza[1].Length - 1) + ";";
                     }
@@ -1211,13 +1213,13 @@ end
                                 commands2 = lineParam[k].Commands.Split(new[] { ":", ";" }, StringSplitOptions.RemoveEmptyEntries);
                                 if (commands2.Length > 0 && commands2[0] == "wait")
                                 {
-                                    cwait2 = (float)System.Convert.ToDouble(commands2[1]);
+                                    cwait2 = (float)System.Convert.ToDouble(commands2[1], System.Globalization.CultureInfo.InvariantCulture);
                                     cwait2 = cwait2 - procent * cwait2;
-                                    lineParam[k].Commands = "wait:" + cwait2 + ";";
+                                    lineParam[k].Commands = "wait:" + cwait2.ToString(System.Globalization.CultureInfo.InvariantCulture) + ";";
                                 }
                             }
                         }
-                        lineParam[biezacyclip].Commands = "wait:" + lastplaytime + ";";
+                        lineParam[biezacyclip].Commands = "wait:" + lastplaytime.ToString(System.Globalization.CultureInfo.InvariantCulture) + ";";
                         lineParam[biezacyclip].Textlist = string.Empty;
                         lastplay = string.Empty;
                         biezacyclip++;
@@ -1253,9 +1255,9 @@ end
                         ShortcutsInDialogs.Add(node);
                     }
                     // The first entry that matches funcs, or has an empty name, decides. A blank
-                    // entry earlier in the list ends the search before a named one. Built-in voice
-                    // names and an empty head keep lastshortcut's voice with no speaker object, so
-                    // the shared TextObject shows the line.
+                    // entry earlier in the list ends the search before a named one. A built-in voice
+                    // name becomes lastshortcut, and an empty head keeps lastshortcut's voice, both
+                    // with no speaker object, so the shared TextObject shows the line.
                     for (int ip = 0; ip < ShortcutsInDialogs.Count; ip++)
                     {
                         if (funcs != "vman" && funcs != "vwoman" && funcs != "vwomanrobot" && funcs != "vman2" && funcs != "vmanrobot" && ShortcutsInDialogs[ip].varname != funcs && funcs != string.Empty && ShortcutsInDialogs[ip].varname != string.Empty)
@@ -1264,7 +1266,10 @@ end
                         }
                         if (funcs == "vman" || funcs == "vwoman" || funcs == "vwomanrobot" || funcs == "vman2" || funcs == "vmanrobot" || funcs == string.Empty || ShortcutsInDialogs[ip].varname == string.Empty)
                         {
-                            funcs = lastshortcut;
+                            if (funcs != "vman" && funcs != "vwoman" && funcs != "vwomanrobot" && funcs != "vman2" && funcs != "vmanrobot")
+                            {
+                                funcs = lastshortcut;
+                            }
                             lastshortcut = funcs;
                             speakobj = null;
                         }
@@ -1331,7 +1336,7 @@ end
                             {
                                 dlwiersza = dlwiersza / 10;
                                 lastplaytime -= dlwiersza;
-                                lineParam[biezacyclip].Commands = "wait:" + dlwiersza + ";";
+                                lineParam[biezacyclip].Commands = "wait:" + dlwiersza.ToString(System.Globalization.CultureInfo.InvariantCulture) + ";";
                             }
                         }
                         break;
@@ -1455,7 +1460,7 @@ end
                     // under audio.
                     DoCamera();
                     string[] tmpstr = commands[0].Split(new[] { ":", "," }, StringSplitOptions.RemoveEmptyEntries);
-                    czastrwania = (float)System.Convert.ToDouble(tmpstr[1]);
+                    czastrwania = (float)System.Convert.ToDouble(tmpstr[1], System.Globalization.CultureInfo.InvariantCulture);
                     if (ShowTextOnScreen)
                     {
                         // On a speaker change, the previous speaker's own text object is emptied
@@ -1469,9 +1474,9 @@ end
                             }
                             if (lineParam[biezacyclip].speaklist == null && ShowTextOnScreen)
                             {
-                                // Textlist is "shortcut;text", and the subtitle is the part after
-                                // the first ';'. A ';' inside the text ends the subtitle there.
-                                string[] texty = lineParam[biezacyclip].Textlist.Split(new char[] { ';' });
+                                // Textlist is "shortcut;text", and the subtitle is all after the
+                                // first ';'.
+                                string[] texty = lineParam[biezacyclip].Textlist.Split(new char[] { ';' }, 2);
                                 TextObject.GetComponent<Text>().color = FirstPersonTextColor;
                                 if (texty.Length > 1)
                                 {
@@ -1494,7 +1499,7 @@ end
                         // one and uses its TextColorInDialogs.
                         if (lineParam[biezacyclip].speaklist == null && ShowTextOnScreen)
                         {
-                            string[] texty = lineParam[biezacyclip].Textlist.Split(new char[] { ';' });
+                            string[] texty = lineParam[biezacyclip].Textlist.Split(new char[] { ';' }, 2);
                             TextObject.GetComponent<Text>().color = FirstPersonTextColor;
                             if (texty.Length > 1)
                             {
@@ -1508,14 +1513,14 @@ end
                         }
                         else if (ShowTextOnScreen && lineParam[biezacyclip].speaklist.ShowTextOnScreen)
                         {
-                            string[] texty = lineParam[biezacyclip].Textlist.Split(new char[] { ';' });
+                            string[] texty = lineParam[biezacyclip].Textlist.Split(new char[] { ';' }, 2);
                             Text texton;
                             if (lineParam[biezacyclip].speaklist.TextObject != null)
                             {
                                 //zerujemy bo moze cos innego gadaja
                                 TextObject.GetComponent<Text>().text = string.Empty;
                                 TextObject.SetActive(false);
-                                if (biezacyclip > 0 && lineParam[biezacyclip - 1].speaklist.TextObject != null)
+                                if (biezacyclip > 0 && lineParam[biezacyclip - 1].speaklist != null && lineParam[biezacyclip - 1].speaklist.TextObject != null)
                                 {
                                     lineParam[biezacyclip - 1].speaklist.TextObject.GetComponent<Text>().text = string.Empty;
                                     lineParam[biezacyclip - 1].speaklist.TextObject.SetActive(false);
@@ -1687,7 +1692,7 @@ end
                 else if (lineParam[biezacyclip].Playlist == "[exit")
                 {
                     // Restores the settings snapshotted in playvoicetxt, then hands control back
-                    // to the dialogue graph.
+                    // to the dialogue graph, if a dialogue was started (PlayText needs none).
                     ShowTextOnScreen = StartShowTextOnScreen;
                     mute = startmute;
                     if (ShowTextOnScreen)
@@ -1697,7 +1702,7 @@ end
                     }
 
                     Instance.talking = 0;
-                    Instance.Curr_Dialog.Analyse();
+                    if (Instance.Curr_Dialog != null) Instance.Curr_Dialog.Analyse();
                 }
                 else
                 {
@@ -1713,7 +1718,7 @@ end
                             }
                             if (lineParam[biezacyclip].speaklist == null && ShowTextOnScreen)
                             {
-                                string[] texty = lineParam[biezacyclip].Textlist.Split(new char[] { ';' });
+                                string[] texty = lineParam[biezacyclip].Textlist.Split(new char[] { ';' }, 2);
                                 TextObject.GetComponent<Text>().color = FirstPersonTextColor;
                                 if (texty.Length > 1)
                                 {
@@ -1733,7 +1738,7 @@ end
 
                         if (lineParam[biezacyclip].speaklist == null && ShowTextOnScreen)
                         {
-                            string[] texty = lineParam[biezacyclip].Textlist.Split(new char[] { ';' });
+                            string[] texty = lineParam[biezacyclip].Textlist.Split(new char[] { ';' }, 2);
                             TextObject.GetComponent<Text>().color = FirstPersonTextColor;
                             if (texty.Length > 1)
                             {
@@ -1747,14 +1752,14 @@ end
                         }
                         else if (ShowTextOnScreen && lineParam[biezacyclip].speaklist.ShowTextOnScreen)
                         {
-                            string[] texty = lineParam[biezacyclip].Textlist.Split(new char[] { ';' });
+                            string[] texty = lineParam[biezacyclip].Textlist.Split(new char[] { ';' }, 2);
                             Text texton;
                             if (lineParam[biezacyclip].speaklist.TextObject != null)
                             {
                                 //zerujemy bo moze cos innego gadaja
                                 TextObject.GetComponent<Text>().text = string.Empty;
                                 TextObject.SetActive(false);
-                                if (biezacyclip > 0 && lineParam[biezacyclip - 1].speaklist.TextObject != null)
+                                if (biezacyclip > 0 && lineParam[biezacyclip - 1].speaklist != null && lineParam[biezacyclip - 1].speaklist.TextObject != null)
                                 {
                                     lineParam[biezacyclip - 1].speaklist.TextObject.GetComponent<Text>().text = string.Empty;
                                     lineParam[biezacyclip - 1].speaklist.TextObject.SetActive(false);

@@ -438,8 +438,8 @@ namespace Welnerix
             {
                 WelnerixCommon.Instance.playvoicetxt(o_element.conversationtxt);
 
-                // Kinds 0 and 1 always follow exit 0. With no link on that exit the walk ends at
-                // the next step.
+                // Kinds 0 and 1 always follow exit 0. With no link on that exit the dialogue ends:
+                // after a script at once, after a line at its [exit.
                 o_element = GetNodeOut(o_element, 0);
                 }
             else if(o_element.podrodzaj == 1)
@@ -486,16 +486,19 @@ namespace Welnerix
                         }
                         else
                         {
-                            // An empty condition stops the search without making a choice, and the
-                            // conditions after it are not tested.
+                            // An empty condition is always true, as on choice nodes.
+                            WelnerixCommon.Instance.ChoiceAlternative(i);
                             return true;
                         }
 
                     }
+                    // No condition is true: the dialogue ends.
+                    o_element = null;
                 }
             }
 
-            if (o_element == null)
+            // A line still playing ends the dialogue at its [exit. Otherwise a null node ends it now.
+            if (o_element == null && WelnerixCommon.Instance.talking == 1)
             {
                 return true;
             }

@@ -1792,7 +1792,7 @@ public class WelnerixObjCommon : MonoBehaviour {
     /// </summary>
     public void Dialog(string d)
     {
-        pv.text = "[dialog;"+d+"]";
+        pv.text = "[dialog:"+d+"]";
         StartCoroutine(Dialog_C(pv));
     }
     public void PlayText(string d)
