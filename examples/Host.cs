@@ -25,11 +25,8 @@ namespace WelnerixHost
             Debug.Logged += log.Add;
             roots = SceneLoader.Load(scene);
             Frame();
-            Boot = Output();
+            log.AddRange(Output()); // what the first frame shows stays pending for the first read
         }
-
-        /// <summary>What the first frame showed.</summary>
-        public readonly List<string> Boot;
 
         public void Dispose() { Debug.Logged -= log.Add; }
 
@@ -115,7 +112,8 @@ namespace WelnerixHost
                 Collider c = go.GetComponent<Collider>();
                 world = c != null ? c.bounds.center : go.transform.position;
             }
-            Input.SetMousePosition(Camera.main.WorldToScreenPoint(world));
+            Camera shown = Camera.main ?? UnityEngine.Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.isActiveAndEnabled);
+            Input.SetMousePosition(shown.WorldToScreenPoint(world));
             Input.SetMouseButton(0, true); Frame();
             Input.SetMouseButton(0, false); Frame();
         }

@@ -12,7 +12,7 @@ namespace Welnerix.Tests
         {
             using (var host = Play.Start())
             {
-                List<string> seen = host.Boot;
+                List<string> seen = host.Output();
                 Assert.Contains("Log string:hero ready", seen);
                 Assert.NotNull(WelnerixCommon.Instance.welnerixDB);
                 Assert.NotSame(Resources.Load("WelnerixDB"), WelnerixCommon.Instance.welnerixDB);

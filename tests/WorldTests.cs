@@ -20,15 +20,22 @@ namespace Welnerix.Tests
             }
         }
 
+        const string Bob = @"
+Bob [WelnerixEvent, CapsuleCollider]
+  .tag = PersonWelnerix
+  .layer = 8
+  .position = (-3, 0, 3)
+  .WelnerixEvent.Menu += UINode{Name = ""Wave"", Instructions = ""this:Log('Bob waves')""}";
+
         [Fact]
         public void MenuButtonRunsItsEntryOnceHoweverOftenTheMenuWasFilled()
         {
-            using (var host = Play.Start())
+            using (var host = Play.Start(Bob))
             {
-                host.Do("click Anna");
-                host.Do("click Anna");
+                host.Do("click Bob");
+                host.Do("click Bob");
                 List<string> seen = host.Do("press Canvas Object Action/MenuForObject/Button0");
-                Assert.Single(seen, "Log string:Anna waves");
+                Assert.Single(seen, "Log string:Bob waves");
             }
         }
 
