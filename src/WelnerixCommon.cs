@@ -66,8 +66,8 @@ namespace Welnerix
         /// Resume script, run from LateUpdate while coroutineIle is above zero. It steps coDial, co
         /// and co0..co9 once each and recounts coroutineIle from zero, so once every coroutine is
         /// dead the count drops to 0 and LateUpdate stops running the script. coroutineLastFree
-        /// ends up as the highest-numbered dead slot among co0..co9 seen in this pass; nothing in
-        /// the script sets it back to -1.
+        /// ends up as the highest-numbered dead slot among co0..co9 seen in this pass;
+        /// GetNexCourFuncNr sets it back to -1 when it hands that slot out.
         /// </summary>
         private string coro =
         @"
@@ -478,19 +478,28 @@ end
             env["coroutineIle"] = env.GetNumber("coroutineIle") + 1;
             double a = env.GetNumber("coroutineLastFree");
             // -1 is the value StartLua stores. Any other value is a dead slot reported by the
-            // resume script and is reused here. The value is not cleared here, so calls made
-            // before the next resume pass get the same slot.
+            // resume script and is reused here. The value is cleared here, so calls made before
+            // the next resume pass do not get the same slot.
             if (a != -1)
             {
+                env["coroutineLastFree"] = -1;
                 lastfunc = (Int32)a;
                 return lastfunc;
             }
-            // Round robin when no free slot is known. lastfunc 9 wraps to 0, and with the default
-            // 0 the first call returns 1.
-            lastfunc++;
-            if (lastfunc > 9)
+            // Round robin when no free slot is known, passing over slots whose coroutine is still
+            // alive (when all ten are, the tenth one tried is taken). lastfunc 9 wraps to 0, and
+            // with the default 0 the first call returns 1.
+            for (int n = 0; n < 10; n++)
             {
-                lastfunc = 0;
+                lastfunc++;
+                if (lastfunc > 9)
+                {
+                    lastfunc = 0;
+                }
+                if (!(bool)env.DoString("return co" + lastfunc + " ~= nil and coroutine.status(co" + lastfunc + ") ~= 'dead'")[0])
+                {
+                    break;
+                }
             }
             return lastfunc;
         }

@@ -177,7 +177,7 @@ namespace Welnerix
         /// so the backslashes added for quotes and newlines are not doubled again. Null gives an
         /// empty string.
         /// </summary>
-        private static string LuaQuote(string value)
+        internal static string LuaQuote(string value)
         {
             if (value == null)
             {
@@ -217,10 +217,8 @@ namespace Welnerix
                     }
                     else if (LocalValues[i].type == 2)
                     {
-                        // The float is concatenated with the current culture's formatting. With a
-                        // comma decimal separator, 1.5 becomes "1,5", which Lua does not read as
-                        // the same number.
-                        source = "local " + LocalValues[i].varname + "=" + LocalValues[i].f_value + "\n" + source;
+                        // The float is written as Lua reads it, whatever the culture.
+                        source = "local " + LocalValues[i].varname + "=" + LocalValues[i].f_value.ToString("R", System.Globalization.CultureInfo.InvariantCulture) + "\n" + source;
                     }
                     else if (LocalValues[i].type == 3)
                     {
@@ -292,7 +290,7 @@ namespace Welnerix
                     }
                     else if (pv.GlobalValues[i].type == 2)
                     {
-                        source = string.Empty + pv.GlobalValues[i].varname + "=" + pv.GlobalValues[i].f_value + "\n" + source;
+                        source = string.Empty + pv.GlobalValues[i].varname + "=" + pv.GlobalValues[i].f_value.ToString("R", System.Globalization.CultureInfo.InvariantCulture) + "\n" + source;
                     }
                     else if (pv.GlobalValues[i].type == 3)
                     {

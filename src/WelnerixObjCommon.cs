@@ -134,6 +134,7 @@ public class WelnerixObjCommon : MonoBehaviour {
         // returns earlier decides the result itself.
         source = source + "\nreturn true;";
         object[] res = new object[0];
+        pv.env["this"] = this;
         res=  pv.env.DoString(source);
 
         bool retv = false;
@@ -985,10 +986,8 @@ public class WelnerixObjCommon : MonoBehaviour {
             {
                 if (LocalValues[a].type == 0)
                 {
-                    // String values are placed between single quotes exactly as stored. A value
-                    // containing a single quote or a line break changes the generated Lua, so such
-                    // values are outside what this handles.
-                    source = "local " + LocalValues[a].varname + "='" + LocalValues[a].s_value + "'\n" + source;
+                    // String values are placed between single quotes, escaped by LuaQuote.
+                    source = "local " + LocalValues[a].varname + "='" + WelnerixDialog.LuaQuote(LocalValues[a].s_value) + "'\n" + source;
                 }
                 else
                     if (LocalValues[a].type == 1)
@@ -1002,8 +1001,8 @@ public class WelnerixObjCommon : MonoBehaviour {
                     if (LocalValues[a].type == 2)
                 {
                     // Floats are written as literals, so the Lua local holds a copy taken when the
-                    // chunk is built.
-                    source = "local " + LocalValues[a].varname + "=" + LocalValues[a].f_value + "\n" + source;
+                    // chunk is built. They are written as Lua reads them, whatever the culture.
+                    source = "local " + LocalValues[a].varname + "=" + LocalValues[a].f_value.ToString("R", System.Globalization.CultureInfo.InvariantCulture) + "\n" + source;
                 }
                 else
                     if (LocalValues[a].type == 3)
@@ -1045,7 +1044,7 @@ public class WelnerixObjCommon : MonoBehaviour {
             {
                 if (InternalValues[a].type == 0)
                 {
-                    source = "local " + InternalValues[a].varname + "='" + InternalValues[a].s_value + "'\n" + source;
+                    source = "local " + InternalValues[a].varname + "='" + WelnerixDialog.LuaQuote(InternalValues[a].s_value) + "'\n" + source;
                 }
                 else
                     if (InternalValues[a].type == 1)
@@ -1055,7 +1054,7 @@ public class WelnerixObjCommon : MonoBehaviour {
                 else
                     if (InternalValues[a].type == 2)
                 {
-                    source = "local " + InternalValues[a].varname + "=" + InternalValues[a].f_value + "\n" + source;
+                    source = "local " + InternalValues[a].varname + "=" + InternalValues[a].f_value.ToString("R", System.Globalization.CultureInfo.InvariantCulture) + "\n" + source;
                 }
                 else
                     if (InternalValues[a].type == 3)
@@ -1101,7 +1100,7 @@ public class WelnerixObjCommon : MonoBehaviour {
             {
                 if (pv.ObjectsForLua.WelnerixForLua[a].type == 0)
                 {
-                    source = "local " + pv.ObjectsForLua.WelnerixForLua[a].varname + "='" + pv.ObjectsForLua.WelnerixForLua[a].s_value + "'\n" + source;
+                    source = "local " + pv.ObjectsForLua.WelnerixForLua[a].varname + "='" + WelnerixDialog.LuaQuote(pv.ObjectsForLua.WelnerixForLua[a].s_value) + "'\n" + source;
                 }
                 else
                     if (pv.ObjectsForLua.WelnerixForLua[a].type == 1)
@@ -1136,7 +1135,7 @@ public class WelnerixObjCommon : MonoBehaviour {
             {
                 if (pv.GlobalValues[a].type == 0)
                 {
-                    source = string.Empty + pv.GlobalValues[a].varname + "='" + pv.GlobalValues[a].s_value + "'\n" + source;
+                    source = string.Empty + pv.GlobalValues[a].varname + "='" + WelnerixDialog.LuaQuote(pv.GlobalValues[a].s_value) + "'\n" + source;
                 }
                 else
                     if (pv.GlobalValues[a].type == 1)
@@ -1146,7 +1145,7 @@ public class WelnerixObjCommon : MonoBehaviour {
                 else
                     if (pv.GlobalValues[a].type == 2)
                 {
-                    source = string.Empty + pv.GlobalValues[a].varname + "=" + pv.GlobalValues[a].f_value + "\n" + source;
+                    source = string.Empty + pv.GlobalValues[a].varname + "=" + pv.GlobalValues[a].f_value.ToString("R", System.Globalization.CultureInfo.InvariantCulture) + "\n" + source;
                 }
                 else
                     if (pv.GlobalValues[a].type == 3)
