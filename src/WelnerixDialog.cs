@@ -926,17 +926,25 @@ namespace Welnerix
             return false;
         }
         /// <summary>
-        /// Every slot with this name is updated, while the getter returns only the first match.
+        /// Every slot with this name is updated, while the getter returns only the first match. With
+        /// no slot of this name a new one is added.
         /// </summary>
         public void SetDoneQuestValue(string varname, bool v)
         {
-
+            bool found = false;
             for (int i = 0; i < LocalValues.Count; i++)
             {
                 if (LocalValues[i].varname == varname)
                 {
                     LocalValues[i].last_bool = v;
+                    found = true;
                 }
+            }
+            if (!found)
+            {
+                LocalValues.Add(new EvNode());
+                LocalValues[LocalValues.Count - 1].varname = varname;
+                LocalValues[LocalValues.Count - 1].last_bool = v;
             }
         }
     }

@@ -3360,8 +3360,8 @@ namespace Welnerix
 			foreach (WelnerixCraftingType sm in pv.welnerixDB.crafting_types)
 			{
 				// When the owner has a CraftingTypes list, only the types it has enabled are
-				// listed. With no list, all database types are shown.
-				if(Owner.CraftingTypes != null)
+				// listed. With an empty list, all database types are shown.
+				if(Owner.CraftingTypes != null && Owner.CraftingTypes.Count > 0)
 				{
 					bool found = false;
 					foreach (WelnerixElementNode n in Owner.CraftingTypes)
@@ -3668,10 +3668,10 @@ namespace Welnerix
 											}
 										}
 										// A component counts as present when the owner holds an
-										// item whose name is exactly the same, clones included.
+										// item of the same name, without "(Clone)".
 										foreach (EvNode owneing in Owner.Items)
 										{
-											if(owneing.o_value.name == ing.o_value.name)
+											if(owneing.o_value.name.Replace("(Clone)", string.Empty) == ing.o_value.name.Replace("(Clone)", string.Empty))
 											{
 												foreach (Transform child2  in slotChildBt) 
 												{
@@ -3713,15 +3713,15 @@ namespace Welnerix
 		}
 
 		/// <summary>
-		/// Takes each recipe supply from the first owner entry that holds enough of it. Every owner
-		/// item whose name, without "(Clone)", matches a component is removed. The result is then
-		/// added.
+		/// Takes each recipe supply from the first owner entry that holds enough of it. For each
+		/// component, the first owner item whose name, without "(Clone)", matches is removed. The
+		/// result is then added.
 		/// </summary>
 		public void CraftingItem()
 		{
-			for (int it = 0; it<Owner.Supplies.Count; it++) 
+			for (int b = 0; b < ItemForCrafting.Supplies.Count; b++)
 			{
-				for (int b = 0; b < ItemForCrafting.Supplies.Count; b++)
+				for (int it = 0; it<Owner.Supplies.Count; it++) 
 				{
 					if(ItemForCrafting.Supplies[b].symbol == Owner.Supplies[it].symbol && ItemForCrafting.Supplies[b].quantity <= Owner.Supplies[it].quantity)
 					{
@@ -3731,16 +3731,13 @@ namespace Welnerix
 				}
 			}
 
-			for (int it = 0; it<Owner.Items.Count; it++) 
+			for (int b = 0; b < ItemForCrafting.ItemComponents.Count; b++)
 			{
-				for (int b = 0; b < ItemForCrafting.ItemComponents.Count; b++)
+				for (int it = 0; it<Owner.Items.Count; it++) 
 				{
 					if(ItemForCrafting.ItemComponents[b].o_value != null && Owner.Items[it].o_value.name.Replace("(Clone)", string.Empty) == ItemForCrafting.ItemComponents[b].o_value.name.Replace("(Clone)", string.Empty))
 					{
 						Owner.Items.RemoveAt(it);
-						// Steps back after RemoveAt so the item moved into this index is checked
-						// too.
-						it--;
 						break;
 					}
 				}

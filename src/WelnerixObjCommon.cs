@@ -4091,7 +4091,7 @@ public class WelnerixObjCommon : MonoBehaviour {
         }
         for(int a = 0; a < qMarkers.Count; a++)
         {
-            if ((qMarkers[a] != null) && (qMarkers[a].GetComponent<PointOfInterestMarker>().quest.active == 0))
+            if ((qMarkers[a] != null) && (!Quests.Contains(qMarkers[a].GetComponent<PointOfInterestMarker>().quest) || (qMarkers[a].GetComponent<PointOfInterestMarker>().quest.active == 0)))
             {
                 Object.Destroy(qMarkers[a]);
                 qMarkers.RemoveAt(a);
@@ -4398,9 +4398,9 @@ public class WelnerixObjCommon : MonoBehaviour {
         QuestMarkerGO(qname, mobj.gameObject,false);
     }
     /// <summary>
-    /// Creates, moves or removes the HUD marker of a quest. add -1 removes the first marker with
-    /// idname, add 1 adds another marker even when the quest has one, and 0 reuses the existing
-    /// one. onlyShow leaves the quest's stored TargetMarker unchanged.
+    /// Creates, moves or removes the HUD marker of a quest. add -1 removes the quest's first marker
+    /// with idname and nothing else, add 1 adds another marker even when the quest has one, and 0
+    /// reuses the existing one. onlyShow leaves the quest's stored TargetMarker unchanged.
     /// </summary>
     public void QuestMarkerGO(string qname, GameObject mobj,bool onlyShow,int add=0, string idname = "")
     {
@@ -4415,7 +4415,7 @@ public class WelnerixObjCommon : MonoBehaviour {
         {
             for (int a = 0; a < qMarkers.Count; a++)
             {
-                if (qMarkers[a].GetComponent<PointOfInterestMarker>().idname == idname)
+                if ((qMarkers[a].GetComponent<PointOfInterestMarker>().idname == idname) && (qMarkers[a].GetComponent<PointOfInterestMarker>().quest == q))
                 {
                     Object.Destroy(qMarkers[a]);
                     qMarkers.RemoveAt(a);
@@ -4425,6 +4425,7 @@ public class WelnerixObjCommon : MonoBehaviour {
                     return;
                 }
             }
+            return;
         }
         GameObject chek = null;
         for (int a = 0; a < qMarkers.Count; a++)
@@ -4498,10 +4499,11 @@ public class WelnerixObjCommon : MonoBehaviour {
                 chek.GetComponent<PointOfInterestMarker>().idname = idname;
             }
         }
-        // Markers whose quest has become inactive are destroyed on every call.
+        // Markers with no listed quest, or whose quest has become inactive, are destroyed on every
+        // call.
         for (int a = 0; a < qMarkers.Count; a++)
         {
-            if ((qMarkers[a] != null) && (qMarkers[a].GetComponent<PointOfInterestMarker>().quest.active == 0))
+            if ((qMarkers[a] != null) && (!Quests.Contains(qMarkers[a].GetComponent<PointOfInterestMarker>().quest) || (qMarkers[a].GetComponent<PointOfInterestMarker>().quest.active == 0)))
             {
                 Object.Destroy(qMarkers[a]);
                 qMarkers.RemoveAt(a);
