@@ -504,9 +504,9 @@ end
                 int aim_x = Screen.width / 2;
                 int aim_y = Screen.height / 2;
                 bool aim_found = false;
-                // Probes rings of growing radius around the screen centre, sized from 0.01 to 0.05
-                // of the screen.
-                for (int ntry = 1; ntry < 6; ntry++)
+                // Probes the screen centre, then rings of growing radius around it, sized from 0.01
+                // to 0.05 of the screen.
+                for (int ntry = 0; ntry < 6; ntry++)
                 {
                     shootTargetSize = 0.01f * ntry;
                     float docelowy_x = (float)Screen.width;
@@ -656,7 +656,7 @@ end
                     WelnerixEvent ev = go1.GetComponent<WelnerixEvent>();
                     if (ev && ev.GetWelnerixInternalValues("Owner") == null)
                     {
-                        formoment = GameObject.Instantiate(ImHere, go1.transform.position, go1.transform.rotation);
+                        formoment = GameObject.Instantiate(ImHere.gameObject, go1.transform.position, go1.transform.rotation);
                         GameObject.DestroyObject(formoment, timeShowImhere);
                     }
                 }
@@ -666,7 +666,7 @@ end
                     WelnerixEvent ev = go1.GetComponent<WelnerixEvent>();
                     if (ev && ev.GetWelnerixInternalValues("Owner") == null)
                     {
-                        formoment = GameObject.Instantiate(ImHere, go1.transform.position, go1.transform.rotation);
+                        formoment = GameObject.Instantiate(ImHere.gameObject, go1.transform.position, go1.transform.rotation);
                         GameObject.DestroyObject(formoment, timeShowImhere);
                     }
                 }
@@ -1654,13 +1654,11 @@ end
                                     }
                                     else if (ShortcutsInDialogs[i].o_value.gameObject.GetComponent<BoxCollider>() != null)
                                     {
-                                        // A box collider gives a negative height here, unlike the
-                                        // capsule.
-                                        height = -ShortcutsInDialogs[i].o_value.gameObject.GetComponent<BoxCollider>().bounds.size.y * 0.7f;
+                                        height = ShortcutsInDialogs[i].o_value.gameObject.GetComponent<BoxCollider>().bounds.size.y * 0.7f;
                                     }
-                                    // The Y term adds the camera's current height again. A target
-                                    // at y = 2 with a 2 m capsule ends up at 2 + 2 + 1.4 = 5.4.
-                                    CameraObject.transform.position += new Vector3(Mathf.Sin(dy * Mathf.Deg2Rad) * 1, CameraObject.transform.position.y + height, Mathf.Sin((dy - 90) * Mathf.Deg2Rad) * 1);
+                                    // A target at y = 2 with a 2 m capsule puts the camera at
+                                    // 2 + 1.4 = 3.4.
+                                    CameraObject.transform.position += new Vector3(Mathf.Sin(dy * Mathf.Deg2Rad) * 1, height, Mathf.Sin((dy - 90) * Mathf.Deg2Rad) * 1);
                                     if (parametry.Length >= 2 && parametry[1] != null)
                                     {
                                         CameraObject.GetComponent<Animation>().enabled = true;
@@ -2077,9 +2075,9 @@ end
         }
 
         /// <summary>
-        /// Always instantiates, then offsets from pos by one unit sideways: position -= (sin dy,
-        /// -(y + height), sin(dy-90)). Y becomes 2·y + height, so pos at y = 0 with a 2 m capsule
-        /// gives 1.4. A box collider makes the height negative.
+        /// Always instantiates, then places it one unit in front of pos, raised by height, and moved
+        /// by offset: position -= (sin dy, -height, sin(dy-90)) - offset. pos at y = 0 with a 2 m
+        /// capsule gives y = 1.4.
         /// </summary>
         public GameObject SpawnForLaunch(GameObject what0, GameObject pos, Vector3 offset)
         {
@@ -2100,9 +2098,9 @@ end
             }
             else if (((BoxCollider)pos.gameObject.GetComponent<BoxCollider>()) != null)
             {
-                height = -((BoxCollider)pos.gameObject.GetComponent<BoxCollider>()).bounds.size.y * 0.7f;
+                height = ((BoxCollider)pos.gameObject.GetComponent<BoxCollider>()).bounds.size.y * 0.7f;
             }
-            what.transform.position -= new Vector3(Mathf.Sin(dy * Mathf.Deg2Rad) * 1, -(what.transform.position.y + height), Mathf.Sin((dy - 90) * Mathf.Deg2Rad) * 1);
+            what.transform.position -= new Vector3(Mathf.Sin(dy * Mathf.Deg2Rad) * 1, -height, Mathf.Sin((dy - 90) * Mathf.Deg2Rad) * 1) - offset;
 
             return what;
         }
@@ -2510,14 +2508,13 @@ end
 
 
         /// <summary>
-        /// Which lookup comes first depends on text, not go. Text starting with '/' uses go as a
-        /// full path; otherwise the HUD root is tried first. Either way Find(go) is the fallback.
-        /// text must hold at least one character.
+        /// A go starting with '/' is a full path; otherwise the HUD root is tried first. Either way
+        /// Find(go) is the fallback.
         /// </summary>
         public void TextHUD(string go, string text)
         {
             GameObject pom = null;
-            if (text.Substring(0, 1) == "/")
+            if (go.Substring(0, 1) == "/")
             {
                 pom = GameObject.Find(go);
             }
@@ -2543,7 +2540,7 @@ end
         public void TextHUDFadeOut(string go, string text, float fadetime)
         {
             GameObject pom = null;
-            if (text.Substring(0, 1) == "/")
+            if (go.Substring(0, 1) == "/")
             {
                 pom = GameObject.Find(go);
             }
@@ -2571,9 +2568,9 @@ end
         }
 
         /// <summary>
-        /// Holds full alpha for startfade seconds, then fades. Alpha is computed over the whole
-        /// duration+startfade, so the fade starts at startfade/(2+startfade). With startfade 2,
-        /// alpha is 0.5 at 2 s and 0 at 4 s. The text is then cleared and alpha set back to 1.
+        /// Holds full alpha for startfade seconds, then fades over duration. With startfade 2,
+        /// alpha is 1 at 2 s, 0.5 at 3 s and 0 at 4 s. The text is then cleared and alpha set back
+        /// to 1.
         /// </summary>
         IEnumerator FadeOutCR(Text FadeOutText, float startfade)
         {
@@ -2587,7 +2584,7 @@ end
                 if (currentTime > startfade)
                 {
                     //Calculate the color interpolation here
-                    float alpha = Mathf.Lerp(1f, 0f, currentTime / (duration + startfade));
+                    float alpha = Mathf.Lerp(1f, 0f, (currentTime - startfade) / duration);
                     FadeOutText.color = new Color(FadeOutText.color.r, FadeOutText.color.g, FadeOutText.color.b, alpha);
                 }
                 //Incremenet the loop

@@ -292,7 +292,7 @@ public class WelnerixEvent : WelnerixObjCommon
 				}
 					
 			}
-			else
+			else if(gameObject.tag == "Player")
 			{
 				bool crouch = false;
 				if(CrossPlatformInput.CrossPlatformInputManager.GetAxis ("Vertical") > 0)
@@ -424,7 +424,7 @@ public class WelnerixEvent : WelnerixObjCommon
 					if(temptarget == null)
 					{
 						temptarget = new GameObject("temptarget"); 
-						temptarget.transform.parent = this.transform;
+						temptarget.transform.parent = path.transform;
 					}
 					temptarget.transform.position = path.GetPathElementPos(pathElement);
 					SetTarget(temptarget.transform);
@@ -500,7 +500,7 @@ public class WelnerixEvent : WelnerixObjCommon
 			if(temptarget == null)
 			{
 				temptarget = new GameObject("temptarget"); 
-				temptarget.transform.parent = this.transform;
+				temptarget.transform.parent = path.transform;
 			}
 			temptarget.transform.position = path.GetPathElementPos(pathElement);
 			SetTarget(temptarget.transform);
@@ -697,7 +697,7 @@ public class WelnerixEvent : WelnerixObjCommon
 					}
 					else
 					{
-						animator.SetInteger("StandUp", 1);					
+						animator.SetInteger("StandUp", 2);					
 					}
 						
 				}
@@ -710,7 +710,7 @@ public class WelnerixEvent : WelnerixObjCommon
 	{
 		if(v)
 		{
-			if(GetComponent<NavMeshAgent>()) GetComponent<NavMeshAgent>().enabled = true;
+			if(agent) agent.enabled = true;
 			if(GetComponent<Animator>()) GetComponent<Animator>().enabled = true;
 			if(GetComponent<CapsuleCollider>()) GetComponent<CapsuleCollider>().enabled = true;
 			if(GetComponent<BoxCollider>()) GetComponent<BoxCollider>().enabled = true;
@@ -719,7 +719,7 @@ public class WelnerixEvent : WelnerixObjCommon
 		}
 		else
 		{
-			if(GetComponent<NavMeshAgent>()) GetComponent<NavMeshAgent>().enabled = false;
+			if(agent) agent.enabled = false;
 			if(GetComponent<Animator>()) GetComponent<Animator>().enabled = false;
 			if(GetComponent<CapsuleCollider>()) GetComponent<CapsuleCollider>().enabled = false;
 			if(GetComponent<BoxCollider>()) GetComponent<BoxCollider>().enabled = false;
@@ -763,7 +763,7 @@ public class WelnerixEvent : WelnerixObjCommon
 			float ysize = 0;
 			if(box != null)
 			{
-				Vector3 point1 = pv.GameCamera.WorldToScreenPoint(box.bounds.size);
+				Vector3 point1 = pv.GameCamera.WorldToScreenPoint(transform.position + box.bounds.size) - point;
 				ysize = point1.y/2;
 			}
 			point.y += ysize;
@@ -777,7 +777,6 @@ public class WelnerixEvent : WelnerixObjCommon
 		// there.
 		if(GetComponent<Rigidbody>() != null) return;
 		if(GetComponent<CapsuleCollider>() == null) return;
-		if(transform.parent == null) return;
 		// ragdolltype works as a state: 0 is standing and animated, 1 is ragdoll, and 2 is
 		// blending back from the ragdoll pose to the animation.
 		if(ragdolltype == 2)
@@ -802,10 +801,10 @@ public class WelnerixEvent : WelnerixObjCommon
 			// where the animated hips are now, so the body does not jump when control returns to
 			// the animator.
 			Vector3 p1 = transform.position + telem[0].ragElementsP[1] - animator.GetBoneTransform (HumanBodyBones.Hips).position;
-			// Takes the highest hit below that point that is not part of this character as the
-			// ground height. p1.y starts at 0, so the result is never below 0.
-			RaycastHit[] rcast = Physics.RaycastAll(new Ray(p1, Vector3.down));
-			p1.y = 0;
+			// Takes the highest hit below the hips, where the ragdoll ended, that is not part of this
+			// character as the ground height.
+			RaycastHit[] rcast = Physics.RaycastAll(new Ray(telem[0].ragElementsP[1], Vector3.down));
+			p1.y = float.MinValue;
 			foreach(RaycastHit hit in rcast)
 			{
 				if(!hit.transform.IsChildOf (transform))

@@ -139,7 +139,7 @@ namespace Welnerix
                     {
                         if (cw_name || cw_picture)
                         {
-                            if (m_TextTitle != null)
+                            if (m_TextTitle != null && m_TextTitle.gameObject == t.gameObject)
                             {
                                 // The raw AmmoSymbol is written first as a fallback; when cw_name
                                 // is set and a matching supply exists, it is replaced with that
