@@ -117,7 +117,7 @@ namespace Welnerix
                 dd.value = -1;
             }
             // The current choice is captured before the lists are cleared, so it survives the
-            // rebuild.
+            // rebuild; dd.value then follows it to its new index, or to the blank when it is gone.
             if (ddlist.Count == dd.value)
             {
                 selectItem = null;
@@ -195,10 +195,8 @@ namespace Welnerix
             // The blank entry is added last so its index equals ddlist.Count.
             Dropdown.OptionData select = new Dropdown.OptionData("");
             dd.options.Add(select);
-            if (selectItem == null)
-            {
-                dd.value = dd.options.Count - 1;
-            }
+            int keep = (selectItem == null) ? -1 : ddlist.FindIndex(n => n.o_value == selectItem.o_value && n.a_int[2] == selectItem.a_int[2]);
+            dd.value = (keep < 0) ? dd.options.Count - 1 : keep;
         }
     }
 }

@@ -137,8 +137,9 @@ public class WelnerixEvent : WelnerixObjCommon
 		{
 			if(EquipmentSlots[i].o_value != null)
 			{
-				// Items that are already in equipment slots are applied at start.
-				UseItem(EquipmentSlots[i].o_value, "", 0);
+				// Items that are already in equipment slots are applied at start, each with its own
+				// Keywords so it releases none of the others.
+				UseItem(EquipmentSlots[i].o_value, EquipmentSlots[i].o_value.Keywords, 0);
 			}
 		}
 			

@@ -742,6 +742,7 @@ namespace Welnerix
 											if (child3.gameObject.name=="CurrValue")
 											{
 												int defaultcount = 1;
+												child2.gameObject.GetComponent<Slider>().value = defaultcount;
 												child3.gameObject.GetComponent<Text>().text = defaultcount.ToString();
 											}
 										}
@@ -827,6 +828,7 @@ namespace Welnerix
 											if (child3.gameObject.name=="CurrValue")
 											{
 												int defaultcount = 1;
+												child2.gameObject.GetComponent<Slider>().value = defaultcount;
 												child3.gameObject.GetComponent<Text>().text = defaultcount.ToString();
 											}
 										}
@@ -1182,8 +1184,9 @@ namespace Welnerix
 
 
 
-			// Removal is by name, after the scene copy has been placed.
-			pv.Selected[0].GetComponent<WelnerixEvent>().RemoveItem(pv.Selected[0].GetComponent<WelnerixEvent>().Items[ActiveItem].o_value.name);	
+			// The dropped entry itself is removed, after the scene copy has been placed.
+			pv.Selected[0].GetComponent<WelnerixEvent>().Items[ActiveItem].o_value.RemoveInternalValues("Owner");
+			pv.Selected[0].GetComponent<WelnerixEvent>().Items.RemoveAt(ActiveItem);
 
 			MenuInventory.gameObject.SetActive(false);
 			UiInventory.gameObject.SetActive(false);
@@ -1734,7 +1737,9 @@ namespace Welnerix
 			{
 				int slotPos = slot;
 				WelnerixObjCommon owner = objSlot.GetWelnerixInternalValues("Owner") as WelnerixObjCommon;
-				if(owner)
+				// When SetItemInSlot has already put objSlot's own entry in this slot, no other
+				// entry of the same name is moved.
+				if(owner && !owner.Items.Exists(e => e.o_value == objSlot && e.last_int == slotPos))
 				{
 					foreach (EvNode item in owner.Items) 
 					{
@@ -2137,7 +2142,7 @@ namespace Welnerix
 					{
 						child.gameObject.AddComponent(typeof(DropInventory));
 					}
-					ClearSlot(child.gameObject, k);
+					ClearSlot(child.gameObject, Convert.ToInt32(child.gameObject.name.Substring(4)));
 					k++;
 				}
 			}

@@ -1623,7 +1623,7 @@ public class WelnerixObjCommon : MonoBehaviour {
                                 t1.localRotation = Quaternion.identity;
                                 if (EquipmentSlots[s].o_value.ItemComponents[b].o_value.showOnModel)
                                 {
-                                    prefab.gameObject.SetActive(!EquipmentSlots[s].o_value.ItemComponents[b].last_bool);
+                                    prefab.gameObject.SetActive(!EquipmentSlots[s].last_bool);
                                 }
                                 else
                                 {
@@ -1895,9 +1895,11 @@ public class WelnerixObjCommon : MonoBehaviour {
 					}
 					if (done == false)
 					{
-						// An entry without a match is added by reference, so this object and obj
-						// then share that WelnerixIngredient.
+						// An entry without a match moves over from obj, so the two never share
+						// that WelnerixIngredient.
 						Supplies.Add(obj.Supplies[b]);
+						obj.Supplies.RemoveAt(b);
+						b--;
 					}
 				}
 			}
@@ -2126,7 +2128,7 @@ public class WelnerixObjCommon : MonoBehaviour {
         {
             if ((Items[a].o_value.name == item_name.name))
             {
-                Object.Destroy(Items[a].o_value, 0);
+                Object.Destroy(Items[a].o_value.gameObject, 0);
                 Items.RemoveAt(a);
                 return true;
             }
@@ -2140,7 +2142,7 @@ public class WelnerixObjCommon : MonoBehaviour {
             if ((Items[a].o_value.name == item_name)|| (Items[a].o_value.name == item_name + "(Clone)"))
             {
                 Items[a].o_value.RemoveInternalValues("Owner");
-                Object.Destroy(Items[a].o_value, 0);
+                Object.Destroy(Items[a].o_value.gameObject, 0);
                 Items.RemoveAt(a);
                 return true;
             }

@@ -225,14 +225,24 @@ namespace UnityEngine
         public int childCount { get { return children.Count; } }
         public Transform GetChild(int i) { return children[i]; }
         public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
-        public int GetSiblingIndex() { return m_parent == null ? 0 : m_parent.children.IndexOf(this); }
+        public int GetSiblingIndex() { return (m_parent == null ? SceneRoots() : m_parent.children).IndexOf(this); }
         public void SetSiblingIndex(int i)
         {
-            if (m_parent == null) return;
+            if (m_parent == null)
+            {
+                // The scene's roots keep their order in GameObject.all.
+                List<Transform> roots = SceneRoots();
+                roots.Remove(this);
+                GameObject.all.Remove(gameObject);
+                i = Mathf.Clamp(i, 0, roots.Count);
+                GameObject.all.Insert(i == roots.Count ? GameObject.all.Count : GameObject.all.IndexOf(roots[i].gameObject), gameObject);
+                return;
+            }
             m_parent.children.Remove(this);
             m_parent.children.Insert(Mathf.Clamp(i, 0, m_parent.children.Count), this);
         }
         public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
+        static List<Transform> SceneRoots() { return GameObject.all.Where(g => !g.destroyed && g.transform != null && g.transform.m_parent == null).Select(g => g.transform).ToList(); }
         public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.m_parent) if (t == p) return true; return false; }
 
         public void SetParent(Transform p) { SetParent(p, true); }
