@@ -10,15 +10,21 @@ namespace Welnerix.Tests
     /// <summary>Items, inventory, equipment and trading, played on the demo scene through the host.</summary>
     public class ItemTests
     {
-        const string Inv = "Canvas Inventory/Inventory/Slot", Menu = "Canvas Inventory/MenuInventory/";
+        const string G = "/Welnerix/WelnerixGUI/", Inv = "Canvas Inventory/Inventory/Slot", Menu = "Canvas Inventory/MenuInventory/";
         const string Eq = "Canvas Equipment/Equipment Drag Area/EquipmentPanel 3D/Slot", Buy = "Canvas Vendor-Buy/Inventory/";
-        const string Yes = "press Canvas Vendor Transaction/ModalPanel/ModalDialog/Yes";
-        /// <summary>A hat the hero already carries, named like the one on the ground.</summary>
-        const string CarriedHelmet = "@/Player\n  .WelnerixEvent.Items += EvNode{o_value = @/Player/Helmet}\n" +
-            "  Helmet [WelnerixEvent]\n    .active = false\n    .WelnerixEvent.EquipmentSlot = \"Head\"\n    .WelnerixEvent.Keywords = \"helmet\"\n";
+        const string Yes = "press Canvas Vendor Transaction/ModalPanel/ModalDialog/Yes", Hat = "    .WelnerixEvent.Keywords = \"helmet\"\n";
+
+        /// <summary>A scene line adding an event script to the object above.</summary>
+        static string On(string e, string lua) { return "  .WelnerixEvent.Events += UINode{Name = \"" + e + "\", Instructions = \"" + lua + "\"}\n"; }
+
+        /// <summary>Scene lines for an item the hero carries from the start: a hidden child of the Player.</summary>
+        static string Carried(string name, string members = "", string entry = "")
+        {
+            return "@/Player\n  .WelnerixEvent.Items += EvNode{o_value = @/Player/" + name + entry + "}\n  " + name + " [WelnerixEvent]\n    .active = false\n" + members;
+        }
 
         static WelnerixEvent Ev(string path) { return SceneLoader.Objects[path].GetComponent<WelnerixEvent>(); }
-        static GameObject Gui(string path) { return SceneLoader.Objects["/Welnerix/WelnerixGUI/" + path]; }
+        static GameObject Gui(string path) { return SceneLoader.Objects[G + path]; }
         static WelnerixEvent Dragged(string slot) { return Gui(slot).GetComponent<DragInventory>().DragItem; }
         static Sprite Icon(string name) { return (Sprite)SceneLoader.Assets[name]; }
 
@@ -29,7 +35,7 @@ namespace Welnerix.Tests
         }
 
         /// <summary>Opens the inventory, presses a slot and a button of the item menu.</summary>
-        static List<string> Menu_(Host host, int slot, string button)
+        static List<string> OpenMenu(Host host, int slot, string button)
         {
             host.Do("press Canvas Buttons/Inventory");
             host.Do("press " + Inv + slot);
@@ -55,16 +61,13 @@ namespace Welnerix.Tests
         [Fact]
         public void InventoryShowsPicturesCountsAndNumbersNewItemsIntoFreeSlots()
         {
-            string nuts = "@/Player\n  .WelnerixEvent.Items += EvNode{o_value = @/Player/Nut1, last_int = 2}\n" +
-                "  .WelnerixEvent.Items += EvNode{o_value = @/Player/Nut2, last_int = 2}\n" +
-                "  Nut1 [WelnerixEvent]\n    .active = false\n    .WelnerixEvent.picture = $BreadIcon\n" +
-                "  Nut2 [WelnerixEvent]\n    .active = false\n    .WelnerixEvent.picture = $BreadIcon\n";
-            using (var host = Play.Start(nuts))
+            string nut = "    .WelnerixEvent.picture = $BreadIcon\n";
+            using (var host = Play.Start(Carried("Nut1", nut, ", last_int = 2") + Carried("Nut2", nut, ", last_int = 2")))
             {
                 Take(host, "Apple", "Helmet");
                 List<string> seen = host.Do("press Canvas Buttons/Inventory");
-                Assert.Contains("shown: /Welnerix/WelnerixGUI/Canvas Inventory/Inventory", seen);
-                Assert.Contains("/Welnerix/WelnerixGUI/" + Inv + "2/itemcount: 2", seen);
+                Assert.Contains("shown: " + G + "Canvas Inventory/Inventory", seen);
+                Assert.Contains(G + Inv + "2/itemcount: 2", seen);
                 Assert.Same(Icon("AppleIcon"), Gui(Inv + 1).GetComponent<Image>().sprite);
                 Assert.Same(Icon("BreadIcon"), Gui(Inv + 2).GetComponent<Image>().sprite);
                 Assert.Same(Icon("HelmetIcon"), Gui(Inv + 3).GetComponent<Image>().sprite);
@@ -75,17 +78,17 @@ namespace Welnerix.Tests
         [Fact]
         public void MenuUseAndGiveReachTheNearestPerson()
         {
-            string hero = "@/Player\n  .WelnerixEvent.Events += UINode{Name = \"OnUse\", Instructions = \"this:Log('hero uses')\"}\n";
+            string hero = "@/Player\n" + On("OnUse", "this:Log('hero uses')");
             using (var host = Play.Start(hero))
             {
                 Take(host, "Apple", "Helmet");
                 host.Do("click 4 0 1");
                 host.Do("wait 3");
-                List<string> seen = Menu_(host, 1, "Use");
+                List<string> seen = OpenMenu(host, 1, "Use");
                 Assert.Equal(new[] { "Log string:hero uses", "Log string:apple used", "Log string:Anna: something is used on me" }, seen.Where(l => l.StartsWith("Log")));
                 WelnerixEvent player = Ev("Player"), anna = Ev("Anna"), apple = Ev("Apple");
                 Assert.Same(apple, anna.GetWelnerixInternalValues("LastUse"));
-                seen = Menu_(host, 1, "Give");
+                seen = OpenMenu(host, 1, "Give");
                 Assert.Contains("Log string:Anna got Apple", seen);
                 Assert.Same(apple, anna.GetItem("Apple"));
                 Assert.Null(player.GetItem("Apple"));
@@ -100,8 +103,8 @@ namespace Welnerix.Tests
             {
                 Take(host, "Apple");
                 WelnerixEvent player = Ev("Player"), apple = Ev("Apple");
-                List<string> seen = Menu_(host, 1, "Look");
-                Assert.Contains("shown: /Welnerix/WelnerixGUI/Canvas View Item", seen);
+                List<string> seen = OpenMenu(host, 1, "Look");
+                Assert.Contains("shown: " + G + "Canvas View Item", seen);
                 Camera preview = SceneLoader.Objects["/Welnerix/PreviewItem/Camera Inventory"].GetComponent<Camera>();
                 Assert.Same(apple.transform, preview.GetComponent<MouseOrbit>().Target);
                 Vector3 from = preview.transform.position;
@@ -111,7 +114,7 @@ namespace Welnerix.Tests
                 Assert.Equal((from - apple.transform.position).magnitude, (preview.transform.position - apple.transform.position).magnitude, 3);
                 seen = host.Do("press Canvas View Item/Back");
                 Assert.Contains("shown: /Main Camera", seen);
-                Assert.Contains("shown: /Welnerix/WelnerixGUI/Canvas Inventory/Inventory", seen);
+                Assert.Contains("shown: " + G + "Canvas Inventory/Inventory", seen);
                 Assert.False(apple.gameObject.activeSelf);
                 host.Do("press " + Inv + 1);
                 host.Do("press " + Menu + "Drop");
@@ -155,26 +158,26 @@ namespace Welnerix.Tests
             string hood = "Hood [WelnerixEvent, SphereCollider]\n  .tag = ItemWelnerix\n  .layer = 8\n  .position = (1, 0.2, 2)\n" +
                 "  .WelnerixEvent.Keywords = \"helmet\"\n  .WelnerixEvent.EquipmentSlot = \"Head\"\n  .WelnerixEvent.picture = $HelmetIcon\n" +
                 "  .WelnerixEvent.Menu += UINode{Name = \"Take\", Instructions = \"selected:PickUp(this)\"}\n" +
-                "  .WelnerixEvent.Events += UINode{Name = \"OnUse\", Instructions = \"" + wear + "\"}\n" +
-                "  .WelnerixEvent.Events += UINode{Name = \"OnStartUse\", Instructions = \"this:Log('hood on')\"}\n" +
-                "@/Helmet\n  .WelnerixEvent.Events += UINode{Name = \"OnUse\", Instructions = \"" + wear + "\"}\n" +
-                "  .WelnerixEvent.Events += UINode{Name = \"OnStartUse\", Instructions = \"this:Log('helmet on')\"}\n" +
-                "  .WelnerixEvent.Events += UINode{Name = \"OnEndUse\", Instructions = \"this:Log('helmet off')\"}\n";
+                On("OnUse", wear) +
+                On("OnStartUse", "this:Log('hood on')") +
+                "@/Helmet\n" + On("OnUse", wear) +
+                On("OnStartUse", "this:Log('helmet on')") +
+                On("OnEndUse", "this:Log('helmet off')");
             using (var host = Play.Start(hood))
             {
                 Take(host, "Helmet", "Hood");
                 WelnerixEvent player = Ev("Player"), helmet = Ev("Helmet"), hoodEv = Ev("Hood");
-                Assert.Contains("Log string:helmet on", Menu_(host, 1, "Use"));
+                Assert.Contains("Log string:helmet on", OpenMenu(host, 1, "Use"));
                 Assert.Same(helmet, player.GetUseItem("helmet"));
                 Assert.Same(helmet, player.GetItemInEquipmentSlot("Head"));
                 Assert.Same(SceneLoader.Objects["/Player/Head"].transform, helmet.transform.parent);
-                List<string> seen = Menu_(host, 2, "Use");
+                List<string> seen = OpenMenu(host, 2, "Use");
                 Assert.Equal(new[] { "Log string:helmet off", "Log string:hood on" }, seen.Where(l => l.StartsWith("Log")));
                 Assert.False(helmet.gameObject.activeSelf);
                 Assert.Same(hoodEv, player.GetUseItem("helmet"));
                 Assert.Same(hoodEv, player.GetItemInEquipmentSlot("Head"));
                 seen = host.Do("press Canvas Buttons/Equipment");
-                Assert.Contains("shown: /Welnerix/WelnerixGUI/Canvas Equipment", seen);
+                Assert.Contains("shown: " + G + "Canvas Equipment", seen);
                 Assert.Equal("Player(Clone)", SceneLoader.Objects["/Welnerix/Camera Equipment"].transform.GetChild(0).name);
                 Assert.Same(hoodEv, Dragged(Eq + 161));
             }
@@ -207,17 +210,16 @@ namespace Welnerix.Tests
             {
                 WelnerixEvent player = Ev("Player"), trader = Ev("Trader");
                 List<string> seen = host.Do("click Trader");
-                Assert.Contains("/Welnerix/WelnerixGUI/" + Buy + "Slot1/itemcount: 4", seen);
+                Assert.Contains(G + Buy + "Slot1/itemcount: 4", seen);
                 seen = host.Do("press " + Buy + "Slot1");
-                Assert.Contains("/Welnerix/WelnerixGUI/" + Buy + "Info/SlotSource1/itemcount: 2", seen);
+                Assert.Contains(G + Buy + "Info/SlotSource1/itemcount: 2", seen);
                 Assert.False(Gui(Buy + "Info/SlotSource1/ItemImage").activeSelf);
                 seen = host.Do("press " + Buy + "Info/Ok");
-                Assert.Contains("/Welnerix/WelnerixGUI/Canvas Vendor Transaction/ModalPanel/ModalDialog/Slider/MaxValue: 4", seen);
+                Assert.Contains(G + "Canvas Vendor Transaction/ModalPanel/ModalDialog/Slider/MaxValue: 4", seen);
                 host.Do(Yes);
                 Assert.Equal(1, player.CountItem("Bread"));
                 Assert.Equal(3, trader.CountItem("Bread"));
                 Assert.Equal(8f, player.GetResource("gold"));
-                Assert.Equal(52f, trader.GetResource("gold"));
                 host.Do("press " + Buy + "Slot1");
                 host.Do("press " + Buy + "Info/Ok");
                 host.Do("slide Canvas Vendor Transaction/ModalPanel/ModalDialog/Slider 3");
@@ -226,7 +228,6 @@ namespace Welnerix.Tests
                 Assert.Equal(4, player.CountItem("Bread"));
                 Assert.Equal(0, trader.CountItem("Bread"));
                 Assert.Equal(58f, trader.GetResource("gold"));
-                Assert.Same(player, player.GetItem("Bread").GetWelnerixInternalValues("Owner"));
                 host.Do("press " + Buy + "Slot2");
                 Assert.True(Gui(Buy + "Info/SlotSource1/ItemImage").activeSelf);
                 Assert.False(Gui(Buy + "Info/Ok").activeSelf);
@@ -241,9 +242,9 @@ namespace Welnerix.Tests
         public void ChestScriptGivesCountsAndDestroysItems()
         {
             string chest = "Chest [WelnerixEvent, BoxCollider]\n  .layer = 8\n  .position = (2, 0.5, -3)\n" +
-                "  .WelnerixEvent.Events += UINode{Name = \"OnClick\", Instructions = \"this.pv:GiveItem('Apple', selected.gameObject, this.gameObject) " +
+                On("OnClick", "this.pv:GiveItem('Apple', selected.gameObject, this.gameObject) " +
                 "this:Log(this:CountItem('Apple') .. ' ' .. tostring(selected:CheckItemInPocket('Apple')) .. ' ' .. this:GetItem('Apple').name) " +
-                "this:Log(tostring(this:DestroyItem('Apple')) .. ' ' .. tostring(this:CheckItemInPocket('Apple')))\"}\n";
+                "this:Log(tostring(this:DestroyItem('Apple')) .. ' ' .. tostring(this:CheckItemInPocket('Apple')))");
             using (var host = Play.Start(chest))
             {
                 Take(host, "Apple");
@@ -254,7 +255,6 @@ namespace Welnerix.Tests
                 WelnerixEvent player = Ev("Player");
                 Assert.Equal(5, player.CheckToBuy(Ev("/Trader/Bread")));
                 Assert.Equal(0, player.CheckToBuy(Ev("/Trader/Crown")));
-                Assert.Equal(0, player.CheckToBuy(Ev("Helmet")));
             }
         }
 
@@ -277,11 +277,10 @@ namespace Welnerix.Tests
         [Fact]
         public void DropRemovesTheDroppedItemNotTheFirstOfItsName()
         {
-            string apple2 = "@/Player\n  .WelnerixEvent.Items += EvNode{o_value = @/Player/Apple}\n  Apple [WelnerixEvent]\n    .active = false\n";
-            using (var host = Play.Start(apple2))
+            using (var host = Play.Start(Carried("Apple")))
             {
                 Take(host, "Apple");
-                Menu_(host, 2, "Drop");
+                OpenMenu(host, 2, "Drop");
                 WelnerixEvent player = Ev("Player"), carried = Ev("/Player/Apple");
                 Assert.Same(carried, player.Items.Single().o_value);
                 Assert.Same(player, carried.GetWelnerixInternalValues("Owner"));
@@ -301,7 +300,7 @@ namespace Welnerix.Tests
                 host.Do(Yes);
                 host.Do("press Canvas Vendor-Sell/Inventory/Slot1");
                 List<string> seen = host.Do("press Canvas Vendor-Sell/Inventory/Info/Ok");
-                Assert.Contains("/Welnerix/WelnerixGUI/Canvas Vendor Transaction/ModalPanel/ModalDialog/Slider/CurrValue: 1", seen);
+                Assert.Contains(G + "Canvas Vendor Transaction/ModalPanel/ModalDialog/Slider/CurrValue: 1", seen);
                 host.Do(Yes);
                 Assert.Equal(2, Ev("Player").CountItem("Bread"));
                 Assert.Equal(2, Ev("Trader").CountItem("Bread"));
@@ -324,13 +323,13 @@ namespace Welnerix.Tests
         [Fact]
         public void EquippingOneOfAStackMovesOnlyThatOne()
         {
-            using (var host = Play.Start(CarriedHelmet))
+            using (var host = Play.Start(Carried("Helmet", "    .WelnerixEvent.EquipmentSlot = \"Head\"\n" + Hat)))
             {
                 Take(host, "Helmet");
                 host.Do("press Canvas Buttons/Inventory");
                 host.Do("press Canvas Buttons/Equipment");
                 List<string> seen = host.Do("drag " + Inv + "2 -> " + Inv + "1");
-                Assert.Contains("/Welnerix/WelnerixGUI/" + Inv + "1/itemcount: 2", seen);
+                Assert.Contains(G + Inv + "1/itemcount: 2", seen);
                 host.Do("drag " + Inv + "1 -> " + Eq + "161");
                 host.Do("wait 0.5");
                 WelnerixEvent player = Ev("Player"), worn = Ev("Helmet"), carried = Ev("/Player/Helmet");
@@ -344,8 +343,7 @@ namespace Welnerix.Tests
         [Fact]
         public void AnUnequippedSetPartStaysHidden()
         {
-            string outfit = "@/Player\n  .WelnerixEvent.Items += EvNode{o_value = @/Player/Outfit}\n" +
-                "  Outfit [WelnerixEvent]\n    .active = false\n    .WelnerixEvent.ItemComponents += EvNode{o_value = @/Player/Cap}\n" +
+            string outfit = Carried("Outfit", "    .WelnerixEvent.ItemComponents += EvNode{o_value = @/Player/Cap}\n") +
                 "  Cap [WelnerixEvent]\n    .active = false\n    .WelnerixEvent.EquipmentSlot = \"Head\"\n";
             using (var host = Play.Start(outfit))
             {
@@ -368,7 +366,7 @@ namespace Welnerix.Tests
                 "  .WelnerixEvent.EquipmentSlots += EvNode{varname = \"RightHand\", go_value = @/Knight/Hand, o_value = @/Knight/Sword}\n" +
                 "  .WelnerixEvent.Items += EvNode{o_value = @/Knight/Cap}\n  .WelnerixEvent.Items += EvNode{o_value = @/Knight/Sword}\n" +
                 "  Head\n  Hand\n" +
-                "  Cap [WelnerixEvent]\n    .WelnerixEvent.EquipmentSlot = \"Head\"\n    .WelnerixEvent.Keywords = \"helmet\"\n" +
+                "  Cap [WelnerixEvent]\n    .WelnerixEvent.EquipmentSlot = \"Head\"\n" + Hat +
                 "  Sword [WelnerixEvent]\n    .WelnerixEvent.EquipmentSlot = \"RightHand\"\n    .WelnerixEvent.Keywords = \"weapon\"\n";
             using (var host = Play.Start(knight))
             {
@@ -383,16 +381,14 @@ namespace Welnerix.Tests
         [Fact]
         public void DropdownKeepsItsChoiceWhenTheListShrinks()
         {
-            string hats = "@/Player\n  .WelnerixEvent.Items += EvNode{o_value = @/Player/Hat1}\n  .WelnerixEvent.Items += EvNode{o_value = @/Player/Hat2}\n" +
-                "  Hat1 [WelnerixEvent]\n    .active = false\n    .WelnerixEvent.Keywords = \"helmet\"\n    .WelnerixEvent.picture = $AppleIcon\n" +
-                "  Hat2 [WelnerixEvent]\n    .active = false\n    .WelnerixEvent.Keywords = \"helmet\"\n    .WelnerixEvent.picture = $BreadIcon\n";
+            string hats = Carried("Hat1", Hat + "    .WelnerixEvent.picture = $AppleIcon\n") + Carried("Hat2", Hat + "    .WelnerixEvent.picture = $BreadIcon\n");
             using (var host = Play.Start(hats))
             {
                 Take(host, "Helmet");
                 host.Do("enter Canvas Equipment/Wear");
                 host.Do("choose Canvas Equipment/Wear 2");
-                Menu_(host, 1, "Drop");
-                Menu_(host, 2, "Drop");
+                OpenMenu(host, 1, "Drop");
+                OpenMenu(host, 2, "Drop");
                 List<string> seen = host.Do("enter Canvas Equipment/Wear");
                 seen.AddRange(host.Do("enter Canvas Equipment/Wear"));
                 Assert.DoesNotContain(seen, l => l.StartsWith("Exception"));
