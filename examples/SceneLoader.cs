@@ -4,6 +4,7 @@
 //     .tag = Player            a GameObject property: tag, layer, active, position, rotation, scale
 //     .Type.member = value     a component's field or property
 //     .Type.member += value    appends to a list
+//   prefab Name [Type, Type]   a prefab: an object kept outside the scene, for the scripts to copy
 //   asset Name Type            an asset (ScriptableObject, Sprite, AudioClip, TextAsset), put under
 //     .member = value          Resources path Name; naming an asset again goes on with it
 //   @/Path                     goes on with an object made above: its members, and more children
@@ -33,7 +34,7 @@ namespace WelnerixHost
         public static List<GameObject> Load(string text)
         {
             Assets.Clear(); Objects.Clear(); deferred.Clear(); inactiveRoots.Clear();
-            List<GameObject> roots = new List<GameObject>();
+            List<GameObject> roots = new List<GameObject>(), prefabs = new List<GameObject>();
             Stack<KeyValuePair<int, GameObject>> parents = new Stack<KeyValuePair<int, GameObject>>();
             object current = null;
             int n = 0;
@@ -65,10 +66,12 @@ namespace WelnerixHost
                         parents.Push(new KeyValuePair<int, GameObject>(indent, (GameObject)current));
                         continue;
                     }
+                    bool prefab = body.StartsWith("prefab ");
+                    if (prefab) body = body.Substring(7);
                     int br = body.IndexOf('[');
                     string name = (br < 0 ? body : body.Substring(0, br)).Trim();
                     GameObject go = new GameObject(name, typeof(RectTransform));
-                    if (parents.Count == 0) { go.SetActive(false); roots.Add(go); }
+                    if (parents.Count == 0) { go.SetActive(false); (prefab ? prefabs : roots).Add(go); }
                     else go.transform.SetParent(parents.Peek().Value.transform, false);
                     string path = (parents.Count == 0 ? "" : Path(parents.Peek().Value)) + "/" + name;
                     Objects[path] = go;
@@ -82,8 +85,9 @@ namespace WelnerixHost
                 catch (Exception e) { throw new FormatException("scene line " + n + ": " + body + ": " + e.Message, e); }
             }
             foreach (UnityEngine.Object a in Assets.Values) Engine.Deserialized(a);
-            foreach (GameObject r in roots) foreach (Component c in r.GetComponentsInChildren<Component>(true)) Engine.Deserialized(c);
+            foreach (GameObject r in roots.Concat(prefabs)) foreach (Component c in r.GetComponentsInChildren<Component>(true)) Engine.Deserialized(c);
             foreach (Action a in deferred) a();
+            foreach (GameObject p in prefabs) { Engine.MakePrefab(p); p.SetActive(!inactiveRoots.Contains(p)); }
             Engine.Activate(roots.Where(r => !inactiveRoots.Contains(r)));
             return roots;
         }

@@ -65,6 +65,7 @@ namespace UnityEngine
         [NonSerialized] internal readonly List<Component> components = new List<Component>();
         [NonSerialized] Transform m_transform;
         [NonSerialized] bool m_active = true;
+        [NonSerialized] internal bool isAsset;
         public string tag = "Untagged";
         public int layer;
 
@@ -83,7 +84,7 @@ namespace UnityEngine
         public Transform transform { get { return m_transform; } }
         public GameObject gameObject { get { return this; } }
         public bool activeSelf { get { return m_active; } }
-        public bool activeInHierarchy { get { return !destroyed && m_active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
+        public bool activeInHierarchy { get { return !destroyed && !isAsset && m_active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
         public bool CompareTag(string t) { return tag == t; }
 
         public void SetActive(bool value)
@@ -225,14 +226,25 @@ namespace UnityEngine
         public int childCount { get { return children.Count; } }
         public Transform GetChild(int i) { return children[i]; }
         public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
-        public int GetSiblingIndex() { return m_parent == null ? 0 : m_parent.children.IndexOf(this); }
+        public int GetSiblingIndex() { return m_parent == null && gameObject.isAsset ? 0 : (m_parent == null ? SceneRoots() : m_parent.children).IndexOf(this); }
         public void SetSiblingIndex(int i)
         {
-            if (m_parent == null) return;
+            if (m_parent == null && gameObject.isAsset) return;
+            if (m_parent == null)
+            {
+                // The scene's roots keep their order in GameObject.all.
+                List<Transform> roots = SceneRoots();
+                roots.Remove(this);
+                GameObject.all.Remove(gameObject);
+                i = Mathf.Clamp(i, 0, roots.Count);
+                GameObject.all.Insert(i == roots.Count ? GameObject.all.Count : GameObject.all.IndexOf(roots[i].gameObject), gameObject);
+                return;
+            }
             m_parent.children.Remove(this);
             m_parent.children.Insert(Mathf.Clamp(i, 0, m_parent.children.Count), this);
         }
         public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
+        static List<Transform> SceneRoots() { return GameObject.all.Where(g => !g.destroyed && g.transform != null && g.transform.m_parent == null).Select(g => g.transform).ToList(); }
         public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.m_parent) if (t == p) return true; return false; }
 
         public void SetParent(Transform p) { SetParent(p, true); }
@@ -473,6 +485,12 @@ namespace UnityEngine
             foreach (MonoBehaviour b in Live()) if (b.started && b.isActiveAndEnabled) Lifecycle.Call(b, "LateUpdate");
             Object.RunPendingDestroys();
             Input.EndFrame();
+        }
+
+        /// <summary>Makes an object and its children a prefab: an asset outside the scene, which Instantiate copies into it.</summary>
+        public static void MakePrefab(GameObject root)
+        {
+            foreach (Transform t in root.GetComponentsInChildren<Transform>(true)) { t.gameObject.isAsset = true; GameObject.all.Remove(t.gameObject); }
         }
 
         /// <summary>Switches on the roots of a loaded scene: every object is active before the first Awake runs.</summary>

@@ -64,8 +64,7 @@ namespace Welnerix.Tests
             """;
 
         const string Trinket = """
-            Trinket [WelnerixEvent]
-              .active = false
+            prefab Trinket [WelnerixEvent]
 
             """;
 
