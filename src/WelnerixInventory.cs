@@ -972,15 +972,12 @@ namespace Welnerix
 				if (Owner.Skills[i].skill.skill_symbol == skill_symbol)
 				{
 					Owner.Skills[i].enable = true;
-					// The break sits only in the type-4 branch, so a match of another type keeps
-					// scanning and then falls through to AddSkill below.
 					if (Owner.Skills[i].skill.skill_type == 4)
 					{
 						Owner.RunSkill(skill_symbol);
-						foundTo = true;
-
-						break;
 					}
+					foundTo = true;
+					break;
 				}
 			}
 
@@ -1069,7 +1066,10 @@ namespace Welnerix
 			if(item)
 			{
 				owner.CallEvent("OnSkill", string.Empty);
-				item.CallEvent("OnSkill", string.Empty);
+				if(item != owner)
+				{
+					item.CallEvent("OnSkill", string.Empty);
+				}
 				if(item.Skills != null && item.Skills.Count>0)	
 				{
 					bool startDestroyAgain = false;
@@ -1108,7 +1108,7 @@ namespace Welnerix
 					}
 
 					// se deplaseaza time next  in momentul apasarii butonului
-					item.CountSkill(item.Skills[count].skill.time_nextcountdown);
+					item.CountSkill(item.Skills[count].skill.time_nextcountdown, nr);
 
 					// se lanseaza toate Events
 					for(int e = 0; e< item.Skills[count].skill.Events.Count; e++)
@@ -1135,6 +1135,20 @@ namespace Welnerix
 					{
 						StartCoroutine(owner.DestroySkillAfter("HitObject", item.Skills[count].skill, string.Empty, null, -1f));
 					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// The hotkeys: a key of the database's input table (Button1 or Button2) presses slot val.
+		/// </summary>
+		void Update()
+		{
+			foreach (WelnerixInput input in WelnerixCommon.Instance.welnerixDB.inputs)
+			{
+				if (Input.GetKeyDown(input.Button1) || Input.GetKeyDown(input.Button2))
+				{
+					PressSkill(input.val);
 				}
 			}
 		}
@@ -1371,8 +1385,7 @@ namespace Welnerix
 		}
 
 		/// <summary>
-		/// Binds a skill node to the tagged slot named "Slot"+slotnr and raises that slot's stack
-		/// count.
+		/// Binds a skill node to the tagged slot named "Slot"+slotnr; the slot holds that one skill.
 		/// </summary>
 		public void SetSkillInSlot(int slotnr, WelnerixElementNode obj)
 		{
@@ -1403,7 +1416,7 @@ namespace Welnerix
 						{
 							if(child1.gameObject.name == "itemcount")
 							{
-								countitem[count]++;
+								countitem[count] = 1;
 								if(countitem[count] > 1)
 								{
 									child1.GetComponent<Text>().text = countitem[count].ToString();
@@ -1882,7 +1895,7 @@ namespace Welnerix
 					{
 						owner.Skills[c].skill = sk;
 					}
-					if (owner.Skills[c].slot >= 0)
+					if (owner.Skills[c].skill == sk && owner.Skills[c].slot >= 0)
 					{
 						SetSkillInSlot(owner.Skills[c].slot, owner.Skills[c]);
 					}
@@ -1984,7 +1997,7 @@ namespace Welnerix
 					{
 						owner.Skills[c].skill = sk;
 					}
-					if (owner.Skills[c].slot >= 0)
+					if (owner.Skills[c].skill == sk && owner.Skills[c].slot >= 0)
 					{
 						SetSkillInSlot(owner.Skills[c].slot, owner.Skills[c]);
 					}
@@ -2810,7 +2823,7 @@ namespace Welnerix
 								continue;
 							}
 							bool ok = false;
-							ok = EnableSkill(child.gameObject.GetComponent<WelnerixSetSkill>().Skill.skill_symbol);
+							ok = child.gameObject.GetComponent<Image>().color != Color.white && EnableSkill(child.gameObject.GetComponent<WelnerixSetSkill>().Skill.skill_symbol);
 							foreach (Transform child2  in child.transform) 
 							{
 								if(child2.gameObject.name == "ItemImage")

@@ -12,7 +12,7 @@ namespace Welnerix {
             owner = who;
             Rigidbody rb = GetComponent<Rigidbody>();
             WelnerixEvent detectedObject = null;
-            Vector3 target = Vector3.zero;
+            Vector3 target = owner.transform.position + transform.forward;
 
             // Detector spheres are built once and then reused; each one is tied to the most
             // recently added skill.
@@ -78,7 +78,7 @@ namespace Welnerix {
             if (owner.setting_TargetAtTheFront) {
                 direction = transform.forward;
             }
-            // When no mode sets a target, the direction points back toward the world origin.
+            // When no mode sets a target, the projectile flies straight ahead along its forward.
             rb.AddForce(direction.normalized * speed);
         }
 

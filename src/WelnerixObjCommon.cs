@@ -932,6 +932,7 @@ public class WelnerixObjCommon : MonoBehaviour {
         {
             StartCoroutine(DoStringC(instAfter));
         }
+        runskills.Remove(skill);
         skill.skill_active = false;
     }
     /// <summary>
@@ -1301,16 +1302,22 @@ public class WelnerixObjCommon : MonoBehaviour {
     }
     public void OnTriggerExit(Collider other)
     {
-        TriggerObjects.Remove(other.gameObject);
+        // As on enter, a contact with an owned object counts as a contact with its owner.
+        GameObject otherobj = other.gameObject;
+        if (other.gameObject.GetComponent<WelnerixEvent>() && other.gameObject.GetComponent<WelnerixEvent>().GetWelnerixInternalValues("Owner"))
+        {
+            otherobj = other.gameObject.GetComponent<WelnerixEvent>().GetWelnerixInternalValues("Owner").gameObject;
+        }
+        TriggerObjects.Remove(otherobj);
         CallEvent("OnTriggerExit");
-        if (other.gameObject.GetComponent<WelnerixEvent>() != null)
+        if (otherobj.GetComponent<WelnerixEvent>() != null)
         {
             // LastDetectInteract is cleared only while it still points at the leaving object.
-            if (GetWelnerixInternalValues("LastDetectInteract") == other.gameObject.GetComponent<WelnerixEvent>())
+            if (GetWelnerixInternalValues("LastDetectInteract") == otherobj.GetComponent<WelnerixEvent>())
             {
                 SetWelnerixInternalValues("LastDetectInteract", null); 
             }   
-            InteractObjects.Remove(other.gameObject.GetComponent<WelnerixEvent>());
+            InteractObjects.Remove(otherobj.GetComponent<WelnerixEvent>());
             CallEvent("OnInteractExit");
            
         }
@@ -3439,12 +3446,11 @@ public class WelnerixObjCommon : MonoBehaviour {
     /// Count down methods
     /// </summary>
     ///
-    public void CountSkill(float time)
+    public void CountSkill(float time, int slotnr = -1)
     {
         // Plays the cool-down animation on the inventory UI slot holding this item. The slot
-        // number is the last_int of this item's entry in the Owner's Items. With no entry, the
-        // name searched is Slot-1.
-        int slotnr = -1;
+        // number is the last_int of this item's entry in the Owner's Items. With no entry, it is
+        // slotnr, the slot of the character's own skill.
         WelnerixObjCommon pers = GetWelnerixInternalValues("Owner");
         if (pers)
         {
@@ -3524,7 +3530,7 @@ public class WelnerixObjCommon : MonoBehaviour {
                 if (gameObject.tag == "Player")
                 {
                     // Player only: starts the cool-down display for time_nextcountdown seconds.
-                    CountSkill(Skills[ni].skill.time_nextcountdown);
+                    CountSkill(Skills[ni].skill.time_nextcountdown, Skills[ni].slot);
                 }
                 for (int ze = 0; ze < Skills[ni].skill.Events.Count; ze++)
                 {
@@ -4846,11 +4852,11 @@ public class WelnerixObjCommon : MonoBehaviour {
         // the camera's forward when nothing is hit.
         if (Physics.Raycast(ray.origin, ray.direction, out hit, currWeapon.fireRange, currWeapon.hitLayer))
         {
-            rb.velocity = (hit.point - currWeapon.weaponTransformReference.position).normalized * currWeapon.projectileSpeed;
+            rb.velocity = (hit.point - origin).normalized * currWeapon.projectileSpeed;
         }
         else
         {
-            rb.velocity = ((pv.GameCamera.transform.position + (fwd * 40f)) - currWeapon.weaponTransformReference.position).normalized * currWeapon.projectileSpeed;
+            rb.velocity = ((pv.GameCamera.transform.position + (fwd * 40f)) - origin).normalized * currWeapon.projectileSpeed;
         }
     }
 
@@ -5149,20 +5155,21 @@ public class WelnerixObjCommon : MonoBehaviour {
         }
     }
     /// <summary>
-    /// Per-frame weapon logic for an item in use; objInUse is set by OnStartUse. The Owner found on
-    /// the first call is kept in soldierController.
+    /// Per-frame weapon logic for an item in use; objInUse is set by OnStartUse. soldierController
+    /// follows the item's current Owner.
     /// </summary>
     protected void UpdateGun()
     {
         
         if (objInUse == false) return;
-        if (soldierController == null)
+        if (soldierController != GetWelnerixInternalValues("Owner"))
         {
             soldierController = (WelnerixEvent)GetWelnerixInternalValues("Owner");
             if (soldierController == null) return;
         }
         // Nothing happens until OnEnableGun has run once.
         if (enablegunstart == false) return;
+        GetUserInputs();
         currWeapon.timerToCreateDecal -= Time.deltaTime;
         // A fire request on an empty magazine is cancelled with the out-of-ammo sound instead of
         // starting a reload.
@@ -5204,8 +5211,9 @@ public class WelnerixObjCommon : MonoBehaviour {
             if (currWeapon.reloadTimer <= 0)
             {
                 // Without an AmmoSymbol the weapon uses abstract clips. One clip is used up unless
-                // unlimited is set, and the magazine is refilled to clipSize.
-                if (currWeapon.AmmoSymbol == string.Empty)
+                // unlimited is set, and the magazine is refilled to clipSize. With no clip left,
+                // reloading stays set, as below when nothing could be loaded.
+                if ((currWeapon.AmmoSymbol == string.Empty) && (currWeapon.unlimited || (currWeapon.totalClips > 0)))
                 {
                     reloading = false;
 

@@ -465,12 +465,12 @@ namespace UnityEngine
             Time.time += Time.deltaTime;
             Time.frameCount++;
             foreach (MonoBehaviour b in Live()) if (!b.started && b.isActiveAndEnabled) { b.started = true; Lifecycle.Call(b, "Start"); }
-            foreach (MonoBehaviour b in Live()) if (b.isActiveAndEnabled) Lifecycle.Call(b, "FixedUpdate");
+            foreach (MonoBehaviour b in Live()) if (b.started && b.isActiveAndEnabled) Lifecycle.Call(b, "FixedUpdate");
             Physics.Step(Time.deltaTime);
-            foreach (MonoBehaviour b in Live()) if (b.isActiveAndEnabled) Lifecycle.Call(b, "Update");
+            foreach (MonoBehaviour b in Live()) if (b.started && b.isActiveAndEnabled) Lifecycle.Call(b, "Update");
             foreach (MonoBehaviour b in Live()) if (b.isActiveAndEnabled) b.RunInvocations();
             foreach (MonoBehaviour b in Live()) if (b.gameObject.activeInHierarchy) b.RunCoroutines();
-            foreach (MonoBehaviour b in Live()) if (b.isActiveAndEnabled) Lifecycle.Call(b, "LateUpdate");
+            foreach (MonoBehaviour b in Live()) if (b.started && b.isActiveAndEnabled) Lifecycle.Call(b, "LateUpdate");
             Object.RunPendingDestroys();
             Input.EndFrame();
         }
