@@ -1895,7 +1895,7 @@ namespace Welnerix
 					{
 						owner.Skills[c].skill = sk;
 					}
-					if (owner.Skills[c].skill == sk && owner.Skills[c].slot >= 0)
+					if (owner.Skills[c].slot >= 0)
 					{
 						SetSkillInSlot(owner.Skills[c].slot, owner.Skills[c]);
 					}
@@ -1997,7 +1997,7 @@ namespace Welnerix
 					{
 						owner.Skills[c].skill = sk;
 					}
-					if (owner.Skills[c].skill == sk && owner.Skills[c].slot >= 0)
+					if (owner.Skills[c].slot >= 0)
 					{
 						SetSkillInSlot(owner.Skills[c].slot, owner.Skills[c]);
 					}

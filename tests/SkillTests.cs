@@ -64,26 +64,31 @@ namespace Welnerix.Tests
         [Fact]
         public void SkillTreeEnablesASkillForAPointAndNeverTwice()
         {
-            using (var host = Play.Start())
+            using (var host = Play.Start("asset WelnerixDB WelnerixDB\n" +
+                "  .skills += WelnerixSkill{id = \"aura\", skill_symbol = \"aura\", skill_type = 4, Events = [UINode{Name = \"OnSkillStart\", Instructions = \"this:Log('aura')\"}]}\n" +
+                "@/Welnerix/WelnerixGUI/Canvas Skills Tree/SkillsTree\n  Slot2 [Image, Button, WelnerixSetSkill]\n    .WelnerixSetSkill.Skill = WelnerixSkill{skill_symbol = \"aura\"}\n" +
+                "    .Button.onClick += @/Welnerix WelnerixInventory.SeparateSkillPoint(2)\n    ItemImage [Image]"))
             {
                 WelnerixEvent player = Ev("Player");
                 player.ChangeClassValueAsFloat("basic_adventure", "skill_points", 1);
                 const string tree = "/Welnerix/WelnerixGUI/Canvas Skills Tree/SkillsTree/";
                 Assert.Contains(tree + "SkillPoints: 2", Run(host, "press Canvas Skills/SkillsTreeButton"));
-                Image slot = SceneLoader.Objects[tree + "Slot1"].GetComponent<Image>();
+                Image slot = SceneLoader.Objects[tree + "Slot2"].GetComponent<Image>();
                 Assert.NotEqual(Color.white, slot.color);
-                Assert.Contains(tree + "SkillPoints: 1", Run(host, "press Canvas Skills Tree/SkillsTree/Slot1"));
+                List<string> seen = Run(host, "press Canvas Skills Tree/SkillsTree/Slot2", "wait 0.1");
+                Assert.Contains(tree + "SkillPoints: 1", seen);
+                Assert.Contains("Log string:aura", seen);
                 Assert.Equal(Color.white, slot.color);
-                Run(host, "press Canvas Skills Tree/SkillsTree/Slot1");
-                Assert.True(player.Skills.Single(s => s.skill.skill_symbol == "fireball").enable);
+                Assert.DoesNotContain("Log string:aura", Run(host, "press Canvas Skills Tree/SkillsTree/Slot2", "wait 0.1"));
+                Assert.True(player.Skills.Single(s => s.skill.skill_symbol == "aura").enable);
                 Assert.Equal(1, player.GetClassValueAsFloat("basic_adventure", "skill_points"));
 
                 WelnerixInventory inv = WelnerixCommon.Instance.GetComponent<WelnerixInventory>();
-                inv.DisableSkill("fireball");
+                inv.DisableSkill("aura");
                 inv.ShowSkillsTree(player.gameObject);
                 Assert.NotEqual(Color.white, slot.color);
-                Assert.Contains(tree + "SkillPoints: 0", Run(host, "press Canvas Skills Tree/SkillsTree/Slot1"));
-                Assert.True(player.Skills.Single(s => s.skill.skill_symbol == "fireball").enable);
+                Assert.Contains(tree + "SkillPoints: 0", Run(host, "press Canvas Skills Tree/SkillsTree/Slot2"));
+                Assert.True(player.Skills.Single(s => s.skill.skill_symbol == "aura").enable);
             }
         }
 
