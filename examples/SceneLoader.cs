@@ -170,11 +170,11 @@ namespace WelnerixHost
             e.AddPersistentListener(() => m.Invoke(target, args));
         }
 
-        /// <summary>References wait until every object exists; other values are set at once.</summary>
+        /// <summary>References wait until every object exists; other values are read at once and wait with them, so that lines apply in order.</summary>
         static void Later(string value, Type type, Action<object> set)
         {
             if (value.Contains("@")) deferred.Add(() => set(Parse(value, type)));
-            else set(Parse(value, type));
+            else { object v = Parse(value, type); deferred.Add(() => set(v)); }
         }
 
         static object Parse(string text, Type type)

@@ -974,15 +974,12 @@ namespace Welnerix
 				if (Owner.Skills[i].skill.skill_symbol == skill_symbol)
 				{
 					Owner.Skills[i].enable = true;
-					// The break sits only in the type-4 branch, so a match of another type keeps
-					// scanning and then falls through to AddSkill below.
 					if (Owner.Skills[i].skill.skill_type == 4)
 					{
 						Owner.RunSkill(skill_symbol);
-						foundTo = true;
-
-						break;
 					}
+					foundTo = true;
+					break;
 				}
 			}
 
@@ -1071,7 +1068,10 @@ namespace Welnerix
 			if(item)
 			{
 				owner.CallEvent("OnSkill", string.Empty);
-				item.CallEvent("OnSkill", string.Empty);
+				if(item != owner)
+				{
+					item.CallEvent("OnSkill", string.Empty);
+				}
 				if(item.Skills != null && item.Skills.Count>0)	
 				{
 					bool startDestroyAgain = false;
@@ -1110,7 +1110,7 @@ namespace Welnerix
 					}
 
 					// se deplaseaza time next  in momentul apasarii butonului
-					item.CountSkill(item.Skills[count].skill.time_nextcountdown);
+					item.CountSkill(item.Skills[count].skill.time_nextcountdown, nr);
 
 					// se lanseaza toate Events
 					for(int e = 0; e< item.Skills[count].skill.Events.Count; e++)
@@ -1137,6 +1137,20 @@ namespace Welnerix
 					{
 						StartCoroutine(owner.DestroySkillAfter("HitObject", item.Skills[count].skill, string.Empty, null, -1f));
 					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// The hotkeys: a key of the database's input table (Button1 or Button2) presses slot val.
+		/// </summary>
+		void Update()
+		{
+			foreach (WelnerixInput input in WelnerixCommon.Instance.welnerixDB.inputs)
+			{
+				if (Input.GetKeyDown(input.Button1) || Input.GetKeyDown(input.Button2))
+				{
+					PressSkill(input.val);
 				}
 			}
 		}
@@ -1374,8 +1388,7 @@ namespace Welnerix
 		}
 
 		/// <summary>
-		/// Binds a skill node to the tagged slot named "Slot"+slotnr and raises that slot's stack
-		/// count.
+		/// Binds a skill node to the tagged slot named "Slot"+slotnr; the slot holds that one skill.
 		/// </summary>
 		public void SetSkillInSlot(int slotnr, WelnerixElementNode obj)
 		{
@@ -1406,7 +1419,7 @@ namespace Welnerix
 						{
 							if(child1.gameObject.name == "itemcount")
 							{
-								countitem[count]++;
+								countitem[count] = 1;
 								if(countitem[count] > 1)
 								{
 									child1.GetComponent<Text>().text = countitem[count].ToString();
@@ -2815,7 +2828,7 @@ namespace Welnerix
 								continue;
 							}
 							bool ok = false;
-							ok = EnableSkill(child.gameObject.GetComponent<WelnerixSetSkill>().Skill.skill_symbol);
+							ok = child.gameObject.GetComponent<Image>().color != Color.white && EnableSkill(child.gameObject.GetComponent<WelnerixSetSkill>().Skill.skill_symbol);
 							foreach (Transform child2  in child.transform) 
 							{
 								if(child2.gameObject.name == "ItemImage")

@@ -248,7 +248,9 @@ namespace Welnerix.Tests
               .WelnerixWeapon.currentRounds = 12
             @/Player
               .WelnerixEvent.Supplies += WelnerixIngredient{symbol = "shells", quantity = 40}
-              .WelnerixEvent.Items += EvNode{o_value = @Blaster, select = true}
+              .WelnerixEvent.Items = [EvNode{o_value = @Blaster, select = true}]
+            @/Pistol
+              .active = false
             AmmoHud [WelnerixHud]
               .WelnerixHud.type = 2
               .WelnerixHud.cw_name = true

@@ -13,6 +13,8 @@ namespace Welnerix.Tests
         const string G = "/Welnerix/WelnerixGUI/", Inv = "Canvas Inventory/Inventory/Slot", Menu = "Canvas Inventory/MenuInventory/";
         const string Eq = "Canvas Equipment/Equipment Drag Area/EquipmentPanel 3D/Slot", Buy = "Canvas Vendor-Buy/Inventory/";
         const string Yes = "press Canvas Vendor Transaction/ModalPanel/ModalDialog/Yes", Hat = "    .WelnerixEvent.Keywords = \"helmet\"\n";
+        /// <summary>The hero without the demo's pistol, for tests that count or number all of its items.</summary>
+        const string Unarmed = "@/Player\n  .WelnerixEvent.Items = []\n@/Pistol\n  .active = false\n";
 
         /// <summary>A scene line adding an event script to the object above.</summary>
         static string On(string e, string lua) { return "  .WelnerixEvent.Events += UINode{Name = \"" + e + "\", Instructions = \"" + lua + "\"}\n"; }
@@ -99,7 +101,7 @@ namespace Welnerix.Tests
         [Fact]
         public void MenuLookAtOrbitsThePreviewAndDropPutsTheItemAtTheFeet()
         {
-            using (var host = Play.Start())
+            using (var host = Play.Start(Unarmed))
             {
                 Take(host, "Apple");
                 WelnerixEvent player = Ev("Player"), apple = Ev("Apple");
@@ -128,7 +130,7 @@ namespace Welnerix.Tests
         [Fact]
         public void DropOnASlotMovesOnAnEquipmentSlotEquipsAndOffItUnequips()
         {
-            using (var host = Play.Start())
+            using (var host = Play.Start(Unarmed))
             {
                 Take(host, "Apple", "Helmet");
                 host.Do("press Canvas Buttons/Inventory");
@@ -277,7 +279,7 @@ namespace Welnerix.Tests
         [Fact]
         public void DropRemovesTheDroppedItemNotTheFirstOfItsName()
         {
-            using (var host = Play.Start(Carried("Apple")))
+            using (var host = Play.Start(Unarmed + Carried("Apple")))
             {
                 Take(host, "Apple");
                 OpenMenu(host, 2, "Drop");
@@ -323,7 +325,7 @@ namespace Welnerix.Tests
         [Fact]
         public void EquippingOneOfAStackMovesOnlyThatOne()
         {
-            using (var host = Play.Start(Carried("Helmet", "    .WelnerixEvent.EquipmentSlot = \"Head\"\n" + Hat)))
+            using (var host = Play.Start(Unarmed + Carried("Helmet", "    .WelnerixEvent.EquipmentSlot = \"Head\"\n" + Hat)))
             {
                 Take(host, "Helmet");
                 host.Do("press Canvas Buttons/Inventory");

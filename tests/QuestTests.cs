@@ -10,6 +10,8 @@ namespace Welnerix.Tests
     public class QuestTests
     {
         const string Journal = "Canvas Journal/Journal/", Crafting = "Canvas Crafting/Crafting/";
+        /// <summary>The hero without the demo's pistol, for tests that list all of its items.</summary>
+        const string Unarmed = "@/Player\n  .WelnerixEvent.Items = []\n@/Pistol\n  .active = false\n";
         const string SpawnApple = "this:TakeItem(this.pv:SpawnForLaunch(this.pv:Find('Apple').gameObject, this.gameObject, this.transform.position))";
 
         static WelnerixEvent Hero { get { return GameObject.Find("Player").GetComponent<WelnerixEvent>(); } }
@@ -210,7 +212,7 @@ namespace Welnerix.Tests
         [Fact]
         public void PieIsCraftedFromGoldAndTheApple()
         {
-            using (Host host = Play.Start())
+            using (Host host = Play.Start(Unarmed))
             {
                 TakeApple(host);
                 host.Do("press Canvas Windows/Crafting");
@@ -230,7 +232,7 @@ namespace Welnerix.Tests
         [Fact]
         public void CraftingTakesOneSupplyEntryAndOneComponentACopyCounting()
         {
-            using (Host host = Play.Start("@/Player\n  .WelnerixEvent.Supplies += WelnerixIngredient{symbol = \"gold\", quantity = 5}"))
+            using (Host host = Play.Start(Unarmed + "@/Player\n  .WelnerixEvent.Supplies = [WelnerixIngredient{symbol = \"gold\", quantity = 10}, WelnerixIngredient{symbol = \"gold\", quantity = 5}]"))
             {
                 WelnerixInventory inv = WelnerixCommon.Instance.GetComponent<WelnerixInventory>();
                 Run(host, SpawnApple);

@@ -109,7 +109,8 @@ Scripter [WelnerixEvent]
         public void WaitingScriptsKeepTheirOwnSlotsAndAllFinish()
         {
             // OnStart has finished by the Caller's second resume, so its slot (just below the Caller's) is reported free.
-            using (Host host = Play.Start(Obj("Waiter", "",
+            // The demo's pistol is left out: its scripts at the start would take slots of the ten.
+            using (Host host = Play.Start("@/Pistol\n  .active = false\n" + Obj("Waiter", "",
                 "OnStart", "this:CallEvent('Caller', '')",
                 "Caller", "coroutine.yield() coroutine.yield() this:CallEvent('W1', '') this:CallEvent('W2', '') coroutine.yield() this:Log('caller done')",
                 "W1", "coroutine.yield() this:Log('w1 done')",
