@@ -16,7 +16,8 @@ namespace WelnerixHost
         readonly List<string> log = new List<string>();
         readonly Dictionary<Text, string> shownTexts = new Dictionary<Text, string>();
         readonly Dictionary<GameObject, bool> shownWindows = new Dictionary<GameObject, bool>();
-        readonly Dictionary<Welnerix.WelnerixEvent, Vector3> shownPlaces = new Dictionary<Welnerix.WelnerixEvent, Vector3>();
+        readonly Dictionary<Transform, Vector3> shownPlaces = new Dictionary<Transform, Vector3>();
+        bool booted;
         readonly List<GameObject> roots;
 
         public Host(string scene)
@@ -63,8 +64,29 @@ namespace WelnerixHost
         /// <summary>Log lines since the last call, each visible text that changed, each window shown or hidden.</summary>
         public List<string> Output()
         {
+            Look();
             List<string> o = new List<string>(log);
             log.Clear();
+            // Characters and things at the scene's root, and bodies that physics moves or has moved.
+            IEnumerable<Component> bodies = UnityEngine.Object.FindObjectsOfType<Welnerix.WelnerixEvent>().Where(e => e.transform.parent == null).Cast<Component>()
+                .Concat(UnityEngine.Object.FindObjectsOfType<Rigidbody>().Where(b => !b.isKinematic || shownPlaces.ContainsKey(b.transform)));
+            foreach (Component e in bodies)
+            {
+                Vector3 was, now = e.transform.position;
+                if (!shownPlaces.TryGetValue(e.transform, out was) || (now - was).magnitude > 0.25f)
+                {
+                    if (booted) o.Add(e.name + " at " + now);
+                    shownPlaces[e.transform] = now;
+                }
+            }
+            booted = true;
+            return o;
+        }
+
+        /// <summary>Notes each text and window that changed since the last look, as the player sees them frame by frame.</summary>
+        void Look()
+        {
+            List<string> o = log;
             foreach (GameObject r in roots.Where(r => r != null))
             {
                 foreach (Text t in r.GetComponentsInChildren<Text>(true))
@@ -84,19 +106,9 @@ namespace WelnerixHost
                     shownWindows[window.gameObject] = now;
                 }
             }
-            foreach (Welnerix.WelnerixEvent e in UnityEngine.Object.FindObjectsOfType<Welnerix.WelnerixEvent>())
-            {
-                Vector3 was, now = e.transform.position;
-                if (!shownPlaces.TryGetValue(e, out was) || (now - was).magnitude > 0.25f)
-                {
-                    if (shownPlaces.ContainsKey(e)) o.Add(e.name + " at " + now);
-                    shownPlaces[e] = now;
-                }
-            }
-            return o;
         }
 
-        public void Frame() { Engine.Frame(FrameTime); }
+        public void Frame() { Engine.Frame(FrameTime); Look(); }
 
         void Click(string target)
         {
