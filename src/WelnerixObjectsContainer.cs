@@ -37,44 +37,26 @@ namespace Welnerix
 
 		public WelnerixEvent GetWelnerixForLua(string varname)
 		{
-			for (int a = 0; a < WelnerixForLua.Count; a++)
-			{
-				if (WelnerixForLua[a].varname == varname && WelnerixForLua[a].type == 1)
-				{
-					return WelnerixForLua[a].o_value;
-				}
-			}
-			return null;
+			EvNode node = Find(WelnerixForLua, varname, 1);
+			return node != null ? node.o_value : null;
 		}
 
 		public GameObject GetGOForLua(string varname)
 		{
-			for (int a = 0; a < WelnerixForLua.Count; a++)
-			{
-				if (WelnerixForLua[a].varname == varname && WelnerixForLua[a].type == 3)
-				{
-					return WelnerixForLua[a].go_value;
-				}
-			}
-			return null;
+			EvNode node = Find(WelnerixForLua, varname, 3);
+			return node != null ? node.go_value : null;
 		}
 
 		public int SaveWelnerixForLuaAsString(int i, string varname, string value)
 		{
-			if (WelnerixForLua.Count > i)
-			{
-				WelnerixForLua[i].type = 0;
-				WelnerixForLua[i].s_value = value;
-			}
+			EvNode node = At(WelnerixForLua, i, 0);
+			if (node != null) node.s_value = value;
 			return 1;
 		}
 		public int SaveWelnerixForLuaAsWelnerixEvent(int i, string varname, WelnerixEvent value)
 		{
-			if (WelnerixForLua.Count > i)
-			{
-				WelnerixForLua[i].type = 1;
-				WelnerixForLua[i].o_value = value;
-			}
+			EvNode node = At(WelnerixForLua, i, 1);
+			if (node != null) node.o_value = value;
 			return 1;
 		}
 		/// <summary>
@@ -83,57 +65,42 @@ namespace Welnerix
 		/// </summary>
 		public int SaveWelnerixForLuaAsFloat(int i, string varname, float value)
 		{
-			if (WelnerixForLua.Count > i)
+			EvNode node = At(WelnerixForLua, i, 2);
+			if (node != null)
 			{
-				WelnerixForLua[i].type = 2;
-				WelnerixForLua[i].f_value = value;
-				WelnerixForLua[i].s_value = value.ToString("R", CultureInfo.InvariantCulture);
+				node.f_value = value;
+				node.s_value = value.ToString("R", CultureInfo.InvariantCulture);
 			}
 			return 1;
 		}
 		public int SaveWelnerixForLuaAsGameObject(int i, string varname, GameObject value)
 		{
-			if (WelnerixForLua.Count > i)
-			{
-				WelnerixForLua[i].type = 3;
-				WelnerixForLua[i].go_value = value;
-			}
+			EvNode node = At(WelnerixForLua, i, 3);
+			if (node != null) node.go_value = value;
 			return 1;
 		}
 		public int SaveWelnerixForLuaAsVector3(int i, string varname, Vector3 value)
 		{
-			if (WelnerixForLua.Count > i)
-			{
-				WelnerixForLua[i].type = 4;
-				WelnerixForLua[i].v3_value = value;
-			}
+			EvNode node = At(WelnerixForLua, i, 4);
+			if (node != null) node.v3_value = value;
 			return 1;
 		}
 		public int SaveWelnerixForLuaAsVector2(int i, string varname, Vector2 value)
 		{
-			if (WelnerixForLua.Count > i)
-			{
-				WelnerixForLua[i].type = 5;
-				WelnerixForLua[i].v2_value = value;
-			}
+			EvNode node = At(WelnerixForLua, i, 5);
+			if (node != null) node.v2_value = value;
 			return 1;
 		}
 		public int SaveWelnerixForLuaAsBool(int i, string varname, bool value)
 		{
-			if (WelnerixForLua.Count > i)
-			{
-				WelnerixForLua[i].type = 6;
-				WelnerixForLua[i].b_value = value;
-			}
+			EvNode node = At(WelnerixForLua, i, 6);
+			if (node != null) node.b_value = value;
 			return 1;
 		}
 		public int SaveWelnerixForLuaAsAudioClip(int i, string varname, AudioClip value)
 		{
-			if (WelnerixForLua.Count > i)
-			{
-				WelnerixForLua[i].type = 7;
-				WelnerixForLua[i].audio_value = value;
-			}
+			EvNode node = At(WelnerixForLua, i, 7);
+			if (node != null) node.audio_value = value;
 			return 1;
 		}
 
@@ -143,156 +110,110 @@ namespace Welnerix
 		/// </summary>
 		public WelnerixEvent GetWelnerixGlobalValues(string varname)
 		{
-			List<EvNode> gv = WelnerixCommon.Instance.GlobalValues;
-			for (int a = 0; a < gv.Count; a++)
-			{
-				if (gv[a].varname == varname && gv[a].type == 1)
-				{
-					return gv[a].o_value;
-				}
-			}
-			return null;
+			EvNode node = Find(WelnerixCommon.Instance.GlobalValues, varname, 1);
+			return node != null ? node.o_value : null;
 		}
 		public GameObject GetGOGlobalValues(string varname)
 		{
-			List<EvNode> gv = WelnerixCommon.Instance.GlobalValues;
-			for (int a = 0; a < gv.Count; a++)
-			{
-				if (gv[a].varname == varname && gv[a].type == 3)
-				{
-					return gv[a].go_value;
-				}
-			}
-			return null;
+			EvNode node = Find(WelnerixCommon.Instance.GlobalValues, varname, 3);
+			return node != null ? node.go_value : null;
 		}
 		public Vector3 GetVector3GlobalValues(string varname)
 		{
-			List<EvNode> gv = WelnerixCommon.Instance.GlobalValues;
-			for (int a = 0; a < gv.Count; a++)
-			{
-				if (gv[a].varname == varname && gv[a].type == 4)
-				{
-					return gv[a].v3_value;
-				}
-			}
-			return Vector3.zero;
+			EvNode node = Find(WelnerixCommon.Instance.GlobalValues, varname, 4);
+			return node != null ? node.v3_value : Vector3.zero;
 		}
 		public Vector2 GetVector2GlobalValues(string varname)
 		{
-			List<EvNode> gv = WelnerixCommon.Instance.GlobalValues;
-			for (int a = 0; a < gv.Count; a++)
-			{
-				if (gv[a].varname == varname && gv[a].type == 5)
-				{
-					return gv[a].v2_value;
-				}
-			}
-			return Vector2.zero;
+			EvNode node = Find(WelnerixCommon.Instance.GlobalValues, varname, 5);
+			return node != null ? node.v2_value : Vector2.zero;
 		}
 		public bool GetBoolGlobalValues(string varname)
 		{
-			List<EvNode> gv = WelnerixCommon.Instance.GlobalValues;
-			for (int a = 0; a < gv.Count; a++)
-			{
-				if (gv[a].varname == varname && gv[a].type == 6)
-				{
-					return gv[a].b_value;
-				}
-			}
-			return false;
+			EvNode node = Find(WelnerixCommon.Instance.GlobalValues, varname, 6);
+			return node != null ? node.b_value : false;
 		}
 		public AudioClip GetACGlobalValues(string varname)
 		{
-			List<EvNode> gv = WelnerixCommon.Instance.GlobalValues;
-			for (int a = 0; a < gv.Count; a++)
+			EvNode node = Find(WelnerixCommon.Instance.GlobalValues, varname, 7);
+			return node != null ? node.audio_value : null;
+		}
+
+		public int SaveGlobalValueAsString(int i, string varname, string value)
+		{
+			EvNode node = At(WelnerixCommon.Instance.GlobalValues, i, 0);
+			if (node != null) node.s_value = value;
+			return 1;
+		}
+		public int SaveGlobalValueAsWelnerixEvent(int i, string varname, WelnerixEvent value)
+		{
+			EvNode node = At(WelnerixCommon.Instance.GlobalValues, i, 1);
+			if (node != null) node.o_value = value;
+			return 1;
+		}
+		public int SaveGlobalValueAsFloat(int i, string varname, float value)
+		{
+			EvNode node = At(WelnerixCommon.Instance.GlobalValues, i, 2);
+			if (node != null) node.f_value = value;
+			return 1;
+		}
+		public int SaveGlobalValueAsGameObject(int i, string varname, GameObject value)
+		{
+			EvNode node = At(WelnerixCommon.Instance.GlobalValues, i, 3);
+			if (node != null) node.go_value = value;
+			return 1;
+		}
+		public int SaveGlobalValueAsVector3(int i, string varname, Vector3 value)
+		{
+			EvNode node = At(WelnerixCommon.Instance.GlobalValues, i, 4);
+			if (node != null) node.v3_value = value;
+			return 1;
+		}
+		public int SaveGlobalValueAsVector2(int i, string varname, Vector2 value)
+		{
+			EvNode node = At(WelnerixCommon.Instance.GlobalValues, i, 5);
+			if (node != null) node.v2_value = value;
+			return 1;
+		}
+		public int SaveGlobalValueAsBool(int i, string varname, bool value)
+		{
+			EvNode node = At(WelnerixCommon.Instance.GlobalValues, i, 6);
+			if (node != null) node.b_value = value;
+			return 1;
+		}
+		public int SaveGlobalValueAsAudioClip(int i, string varname, AudioClip value)
+		{
+			EvNode node = At(WelnerixCommon.Instance.GlobalValues, i, 7);
+			if (node != null) node.audio_value = value;
+			return 1;
+		}
+
+		/// <summary>
+		/// The first entry with this name and type, or null.
+		/// </summary>
+		static EvNode Find(List<EvNode> list, string varname, int type)
+		{
+			for (int a = 0; a < list.Count; a++)
 			{
-				if (gv[a].varname == varname && gv[a].type == 7)
+				if (list[a].varname == varname && list[a].type == type)
 				{
-					return gv[a].audio_value;
+					return list[a];
 				}
 			}
 			return null;
 		}
 
-		public int SaveGlobalValueAsString(int i, string varname, string value)
+		/// <summary>
+		/// Entry i, now of this type, or null when the list is shorter.
+		/// </summary>
+		static EvNode At(List<EvNode> list, int i, int type)
 		{
-			List<EvNode> gv = WelnerixCommon.Instance.GlobalValues;
-			if (gv.Count > i)
+			if (list.Count <= i)
 			{
-				gv[i].type = 0;
-				gv[i].s_value = value;
+				return null;
 			}
-			return 1;
-		}
-		public int SaveGlobalValueAsWelnerixEvent(int i, string varname, WelnerixEvent value)
-		{
-			List<EvNode> gv = WelnerixCommon.Instance.GlobalValues;
-			if (gv.Count > i)
-			{
-				gv[i].type = 1;
-				gv[i].o_value = value;
-			}
-			return 1;
-		}
-		public int SaveGlobalValueAsFloat(int i, string varname, float value)
-		{
-			List<EvNode> gv = WelnerixCommon.Instance.GlobalValues;
-			if (gv.Count > i)
-			{
-				gv[i].type = 2;
-				gv[i].f_value = value;
-			}
-			return 1;
-		}
-		public int SaveGlobalValueAsGameObject(int i, string varname, GameObject value)
-		{
-			List<EvNode> gv = WelnerixCommon.Instance.GlobalValues;
-			if (gv.Count > i)
-			{
-				gv[i].type = 3;
-				gv[i].go_value = value;
-			}
-			return 1;
-		}
-		public int SaveGlobalValueAsVector3(int i, string varname, Vector3 value)
-		{
-			List<EvNode> gv = WelnerixCommon.Instance.GlobalValues;
-			if (gv.Count > i)
-			{
-				gv[i].type = 4;
-				gv[i].v3_value = value;
-			}
-			return 1;
-		}
-		public int SaveGlobalValueAsVector2(int i, string varname, Vector2 value)
-		{
-			List<EvNode> gv = WelnerixCommon.Instance.GlobalValues;
-			if (gv.Count > i)
-			{
-				gv[i].type = 5;
-				gv[i].v2_value = value;
-			}
-			return 1;
-		}
-		public int SaveGlobalValueAsBool(int i, string varname, bool value)
-		{
-			List<EvNode> gv = WelnerixCommon.Instance.GlobalValues;
-			if (gv.Count > i)
-			{
-				gv[i].type = 6;
-				gv[i].b_value = value;
-			}
-			return 1;
-		}
-		public int SaveGlobalValueAsAudioClip(int i, string varname, AudioClip value)
-		{
-			List<EvNode> gv = WelnerixCommon.Instance.GlobalValues;
-			if (gv.Count > i)
-			{
-				gv[i].type = 7;
-				gv[i].audio_value = value;
-			}
-			return 1;
+			list[i].type = type;
+			return list[i];
 		}
 
 		/// <summary>
