@@ -180,8 +180,7 @@ namespace WelnerixHost
         static object Parse(string text, Type type)
         {
             int i = 0;
-            object v = Value(text, ref i, type);
-            return v;
+            return Value(text, ref i, type);
         }
 
         static void Skip(string s, ref int i) { while (i < s.Length && char.IsWhiteSpace(s[i])) i++; }

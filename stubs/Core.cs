@@ -90,11 +90,7 @@ namespace UnityEngine
         public void SetActive(bool value)
         {
             if (m_active == value) return;
-            List<Behaviour> before = Lifecycle.ActiveBehaviours(this);
-            m_active = value;
-            List<Behaviour> after = Lifecycle.ActiveBehaviours(this);
-            foreach (Behaviour b in before) if (!after.Contains(b)) Lifecycle.Disable(b);
-            foreach (Behaviour b in after) if (!before.Contains(b)) Lifecycle.Enable(b);
+            Lifecycle.Switch(this, () => m_active = value);
         }
         internal void SetActiveQuiet(bool value) { m_active = value; }
 
@@ -251,19 +247,18 @@ namespace UnityEngine
         public void SetParent(Transform p, bool worldPositionStays)
         {
             Vector3 pos = position; Quaternion rot = rotation; Vector3 scale = lossyScale;
-            List<Behaviour> before = Lifecycle.ActiveBehaviours(gameObject);
-            if (m_parent != null) m_parent.children.Remove(this);
-            m_parent = p;
-            if (p != null) p.children.Add(this);
-            if (worldPositionStays)
+            Lifecycle.Switch(gameObject, () =>
             {
-                position = pos; rotation = rot;
-                Vector3 ps = p == null ? new Vector3(1, 1, 1) : p.lossyScale;
-                localScale = new Vector3(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
-            }
-            List<Behaviour> after = Lifecycle.ActiveBehaviours(gameObject);
-            foreach (Behaviour b in before) if (!after.Contains(b)) Lifecycle.Disable(b);
-            foreach (Behaviour b in after) if (!before.Contains(b)) Lifecycle.Enable(b);
+                if (m_parent != null) m_parent.children.Remove(this);
+                m_parent = p;
+                if (p != null) p.children.Add(this);
+                if (worldPositionStays)
+                {
+                    position = pos; rotation = rot;
+                    Vector3 ps = p == null ? new Vector3(1, 1, 1) : p.lossyScale;
+                    localScale = new Vector3(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
+                }
+            });
         }
         static float Div(float a, float b) { return b == 0 ? a : a / b; }
 
@@ -551,6 +546,16 @@ namespace UnityEngine
         internal static List<Behaviour> ActiveBehaviours(GameObject g)
         {
             return g.GetComponentsInChildren<Behaviour>(true).Where(b => b.isActiveAndEnabled).ToList();
+        }
+
+        /// <summary>Makes a change to an object's place or state, then disables and enables the behaviours it switched off and on.</summary>
+        internal static void Switch(GameObject g, Action change)
+        {
+            List<Behaviour> before = ActiveBehaviours(g);
+            change();
+            List<Behaviour> after = ActiveBehaviours(g);
+            foreach (Behaviour b in before) if (!after.Contains(b)) Disable(b);
+            foreach (Behaviour b in after) if (!before.Contains(b)) Enable(b);
         }
 
         internal static void Enable(Behaviour b)
