@@ -17,6 +17,7 @@ namespace WelnerixHost
         readonly Dictionary<Text, string> shownTexts = new Dictionary<Text, string>();
         readonly Dictionary<GameObject, bool> shownWindows = new Dictionary<GameObject, bool>();
         readonly Dictionary<Transform, Vector3> shownPlaces = new Dictionary<Transform, Vector3>();
+        readonly Dictionary<Welnerix.PointOfInterestMarker, string> shownMarkers = new Dictionary<Welnerix.PointOfInterestMarker, string>();
         bool booted;
         readonly List<GameObject> roots;
 
@@ -55,7 +56,7 @@ namespace WelnerixHost
                 case "key": Key(arg, true); Frame(); Key(arg, false); Frame(); break;
                 case "hold": Key(arg, true); Frame(); break;
                 case "release": Key(arg, false); Frame(); break;
-                case "axis": Input.SetAxis(Before(arg), Num(After(arg))); Frame(); break;
+                case "axis": if (Num(After(arg)) == 0) Input.ClearAxis(Before(arg)); else Input.SetAxis(Before(arg), Num(After(arg))); Frame(); break;
                 case "aim": Input.SetMouseButton(1, arg == "on"); Frame(); break;
                 default: log.Add("unknown action: " + action); break;
             }
@@ -83,10 +84,17 @@ namespace WelnerixHost
             return o;
         }
 
-        /// <summary>Notes each text and window that changed since the last look, as the player sees them frame by frame.</summary>
+        /// <summary>Notes each text, window and quest marker that changed since the last look, as the player sees them frame by frame.</summary>
         void Look()
         {
             List<string> o = log;
+            foreach (Welnerix.PointOfInterestMarker m in UnityEngine.Object.FindObjectsOfType<Welnerix.PointOfInterestMarker>())
+            {
+                string was, now = m.GetComponent<Image>().enabled && m.TargetMarker != null ? m.TargetMarker.name : "nothing";
+                if (shownMarkers.TryGetValue(m, out was) && was == now) continue;
+                o.Add("marker of " + (m.quest == null ? "no quest" : m.quest.dialog_name) + " on " + now);
+                shownMarkers[m] = now;
+            }
             foreach (GameObject r in roots.Where(r => r != null))
             {
                 foreach (Text t in r.GetComponentsInChildren<Text>(true))
@@ -125,7 +133,9 @@ namespace WelnerixHost
                 world = c != null ? c.bounds.center : go.transform.position;
             }
             Camera shown = Camera.main ?? UnityEngine.Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.isActiveAndEnabled);
-            Input.SetMousePosition(shown.WorldToScreenPoint(world));
+            Vector3 screen = shown.WorldToScreenPoint(world);
+            if (screen.z <= 0) { log.Add(target + " is not in front of the camera"); return; }
+            Input.SetMousePosition(screen);
             Input.SetMouseButton(0, true); Frame();
             Input.SetMouseButton(0, false); Frame();
         }
@@ -148,13 +158,18 @@ namespace WelnerixHost
             foreach (T h in go.GetComponents<T>()) call(h);
         }
 
-        /// <summary>A GUI object by its path: absolute, or below /Welnerix/WelnerixGUI.</summary>
+        /// <summary>A GUI object by its path: absolute, or below /Welnerix/WelnerixGUI; a part "name#n" is the n-th child of that name.</summary>
         GameObject Gui(string path)
         {
             if (!path.StartsWith("/")) path = "/Welnerix/WelnerixGUI/" + path;
-            string[] parts = path.Trim('/').Split(new[] { '/' }, 2);
+            string[] parts = path.Trim('/').Split('/');
             GameObject root = roots.FirstOrDefault(r => r != null && r.name == parts[0]);
-            Transform t = root == null ? null : parts.Length == 1 ? root.transform : root.transform.Find(parts[1]);
+            Transform t = root == null ? null : root.transform;
+            foreach (string part in parts.Skip(1))
+            {
+                string[] nth = part.Split('#');
+                t = t == null ? null : t.Cast<Transform>().Where(c => c.name == nth[0]).ElementAtOrDefault(nth.Length > 1 ? int.Parse(nth[1]) - 1 : 0);
+            }
             if (t == null) log.Add("no " + path);
             return t == null ? null : t.gameObject;
         }

@@ -141,7 +141,9 @@ namespace UnityEngine
                 if (m == null) continue;
                 received = true;
                 ParameterInfo[] ps = m.GetParameters();
-                object r = m.Invoke(c, ps.Length == 0 ? null : new object[] { value });
+                object r;
+                try { r = m.Invoke(c, ps.Length == 0 ? null : new object[] { value }); }
+                catch (TargetInvocationException e) { Debug.LogException(e.InnerException); continue; }
                 if (r is IEnumerator) ((MonoBehaviour)c).StartCoroutine((IEnumerator)r);
             }
             if (!received && options == SendMessageOptions.RequireReceiver)

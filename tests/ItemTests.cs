@@ -64,7 +64,7 @@ namespace Welnerix.Tests
         public void InventoryShowsPicturesCountsAndNumbersNewItemsIntoFreeSlots()
         {
             string nut = "    .WelnerixEvent.picture = $BreadIcon\n";
-            using (var host = Play.Start(Carried("Nut1", nut, ", last_int = 2") + Carried("Nut2", nut, ", last_int = 2")))
+            using (var host = Play.Start(Unarmed + Carried("Nut1", nut, ", last_int = 2") + Carried("Nut2", nut, ", last_int = 2")))
             {
                 Take(host, "Apple", "Helmet");
                 List<string> seen = host.Do("press Canvas Buttons/Inventory");
@@ -80,7 +80,7 @@ namespace Welnerix.Tests
         [Fact]
         public void MenuUseAndGiveReachTheNearestPerson()
         {
-            string hero = "@/Player\n" + On("OnUse", "this:Log('hero uses')");
+            string hero = Unarmed + "@/Player\n" + On("OnUse", "this:Log('hero uses')");
             using (var host = Play.Start(hero))
             {
                 Take(host, "Apple", "Helmet");
@@ -165,7 +165,7 @@ namespace Welnerix.Tests
                 "@/Helmet\n" + On("OnUse", wear) +
                 On("OnStartUse", "this:Log('helmet on')") +
                 On("OnEndUse", "this:Log('helmet off')");
-            using (var host = Play.Start(hood))
+            using (var host = Play.Start(Unarmed + hood))
             {
                 Take(host, "Helmet", "Hood");
                 WelnerixEvent player = Ev("Player"), helmet = Ev("Helmet"), hoodEv = Ev("Hood");
@@ -347,7 +347,7 @@ namespace Welnerix.Tests
         {
             string outfit = Carried("Outfit", "    .WelnerixEvent.ItemComponents += EvNode{o_value = @/Player/Cap}\n") +
                 "  Cap [WelnerixEvent]\n    .active = false\n    .WelnerixEvent.EquipmentSlot = \"Head\"\n";
-            using (var host = Play.Start(outfit))
+            using (var host = Play.Start(Unarmed + outfit))
             {
                 host.Do("press Canvas Buttons/Inventory");
                 host.Do("press Canvas Buttons/Equipment");
@@ -384,7 +384,7 @@ namespace Welnerix.Tests
         public void DropdownKeepsItsChoiceWhenTheListShrinks()
         {
             string hats = Carried("Hat1", Hat + "    .WelnerixEvent.picture = $AppleIcon\n") + Carried("Hat2", Hat + "    .WelnerixEvent.picture = $BreadIcon\n");
-            using (var host = Play.Start(hats))
+            using (var host = Play.Start(Unarmed + hats))
             {
                 Take(host, "Helmet");
                 host.Do("enter Canvas Equipment/Wear");

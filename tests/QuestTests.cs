@@ -23,11 +23,12 @@ namespace Welnerix.Tests
             return host.Do("wait 0.05");
         }
 
-        /// <summary>Anna's menu entry Work gives the hero the quest "pie" and plays its dialogue.</summary>
+        /// <summary>"I will help." in Anna's talk gives the hero the quest "pie", and her talk goes on into its dialogue.</summary>
         static List<string> AcceptFromAnna(Host host)
         {
             host.Do("click Anna");
-            return host.Do("press Canvas Object Action/MenuForObject/Button1").Concat(host.Do("wait 1")).ToList();
+            host.Do("wait 8");
+            return host.Do("press Canvas Choice/Choice1").Concat(host.Do("wait 10")).ToList();
         }
 
         static List<string> TakeApple(Host host)
@@ -186,6 +187,17 @@ namespace Welnerix.Tests
         }
 
         [Fact]
+        public void EachJournalEntryShowsItsOwnQuest()
+        {
+            using (Host host = Play.Start())
+            {
+                Run(host, "this:AcceptQuest('pie') this:AcceptQuest('anna')");
+                host.Do("press Canvas Windows/Journal");
+                Assert.Contains("/Welnerix/WelnerixGUI/" + Journal + "Item Title: anna", host.Do("press " + Journal + "ScrollRectItem/Content/BItem(Clone)#2"));
+            }
+        }
+
+        [Fact]
         public void JournalListsTheQuestShowsItsTextAndSelectTracksIt()
         {
             using (Host host = Play.Start())
@@ -195,7 +207,6 @@ namespace Welnerix.Tests
                 List<string> seen = host.Do("press Canvas Windows/Journal");
                 Assert.Contains("/Welnerix/WelnerixGUI/" + Journal + "ScrollRectItem/Content/BItem(Clone)/Text: A pie for Anna", seen);
                 Assert.Contains("/Welnerix/WelnerixGUI/" + Journal + "ScrollRectItem/Content/BItem(Clone)/status: bake it", seen);
-                host.Do("press " + Journal + "ScrollRectItem/Content/BItem(Clone)/Show");
                 host.Do("press " + Journal + "ScrollRectItem/Content/BItem(Clone)/Show");
                 Assert.Equal(0, Hero.Quests[0].active);
                 Assert.Empty(Hero.qMarkers);

@@ -13,6 +13,8 @@ namespace Welnerix.Tests
         // flies parallel to the launcher's aim: from here a bolt meets Anna, and a short walk right brings
         // her into the camera's centre ray.
         const string LeftOfAnna = "@/Player\n  .position = (0, 0, 1)\n";
+        /// <summary>The pistol drawn from the start, by the scene's own event.</summary>
+        const string Drawn = "@/Pistol\n  .WelnerixEvent.Events += UINode{Name = \"OnStart\", Instructions = \"Owner:UseItem(this, 'shoot', 0)\"}\n";
         const string Slot101 = "/Welnerix/WelnerixGUI/Canvas Skills/Skills Drag Area/SkillsPanel/Slot101/";
 
         static WelnerixEvent Ev(string name) { return GameObject.Find(name).GetComponent<WelnerixEvent>(); }
@@ -142,7 +144,7 @@ namespace Welnerix.Tests
         [Fact]
         public void Fire1ShootsTheWeaponInUseUntilTheClipIsEmptyAndRReloadsFromTheSupply()
         {
-            using (var host = Play.Start("Crate [WelnerixEvent, BoxCollider, Renderer]\n  .tag = wood\n  .layer = 8\n  .position = (0, 0.5, 2)\n  .BoxCollider.size = (2, 1, 1)\n" +
+            using (var host = Play.Start(Drawn + "Crate [WelnerixEvent, BoxCollider, Renderer]\n  .tag = wood\n  .layer = 8\n  .position = (0, 0.5, 2)\n  .BoxCollider.size = (2, 1, 1)\n" +
                 "  .WelnerixEvent.Events += UINode{Name = \"OnHit\", Instructions = \"this:Log('crate OnHit')\"}\n" +
                 "  .WelnerixEvent.Events += UINode{Name = \"OnHitMessage\", Instructions = \"this:Log('crate Hit')\"}"))
             {
@@ -159,9 +161,21 @@ namespace Welnerix.Tests
         }
 
         [Fact]
-        public void AmmoHudShowsTheRoundsAndSupplyOfTheWeaponInUse()
+        public void ThePistolFiresOnlyOnceDrawnByItsUse()
         {
             using (var host = Play.Start())
+            {
+                Run(host, "click Anna", "hold Fire1", "wait 0.5", "release Fire1");
+                Assert.Null(Gun);
+                Run(host, "press Canvas Buttons/Inventory", "press Canvas Inventory/Inventory/Slot1", "press Canvas Inventory/MenuInventory/Use", "click Anna");
+                Assert.Equal(5, Gun.currentRounds);
+            }
+        }
+
+        [Fact]
+        public void AmmoHudShowsTheRoundsAndSupplyOfTheWeaponInUse()
+        {
+            using (var host = Play.Start(Drawn))
             {
                 List<string> boot = host.Output();
                 Assert.Contains("/Welnerix/WelnerixHUDPOIUI/AmmoHud/VCount_curr: 6", boot);
@@ -185,7 +199,7 @@ namespace Welnerix.Tests
                 List<string> seen = Run(host, "wait 0.1");
                 Assert.Contains("shown: /Welnerix/WelnerixGUI/Canvas Object HUD/Pulpit", seen);
                 Assert.Same(Ev("Anna"), WelnerixCommon.Instance.MenuForFight.GetComponent<WelnerixHud>().Owner);
-                seen = Run(host, "click Anna", "press Canvas Object Action/MenuForObject/Button2");
+                seen = Run(host, "click Anna", "press Canvas Object Action/MenuForObject/Button1");
                 Assert.Contains("Log string:enemy nil", seen);
                 Assert.Contains("Log string:-0.6 Anna seen true", seen);
                 Assert.Single(Ev("Player").Attitudes, a => a.type == 1);
@@ -195,7 +209,7 @@ namespace Welnerix.Tests
         [Fact]
         public void AnEndedSkillGivesNothingToLaterGunHits()
         {
-            using (var host = Play.Start(LeftOfAnna))
+            using (var host = Play.Start(Drawn + LeftOfAnna))
             {
                 Assert.Contains("Log string:Anna is hit by the bolt", Run(host, "key Alpha1", "wait 2.5"));
                 List<string> seen = Run(host, "axis Horizontal 1", "wait 0.6", "axis Horizontal 0", "aim on", "hold Fire1", "release Fire1");
@@ -222,7 +236,7 @@ namespace Welnerix.Tests
         [Fact]
         public void NextWeaponTypeThrowsAGrenadeFromTheCameraWithoutAWeaponReference()
         {
-            using (var host = Play.Start("Nade [Grenade, Rigidbody, SphereCollider]\n  .position = (0, -50, 0)\n  .Rigidbody.isKinematic = true\n" +
+            using (var host = Play.Start(Drawn + "Nade [Grenade, Rigidbody, SphereCollider]\n  .position = (0, -50, 0)\n  .Rigidbody.isKinematic = true\n" +
                 "Launcher [WelnerixWeapon]\n  .WelnerixWeapon.fireType = PHYSIC_PROJECTILE\n  .WelnerixWeapon.projectilePrefab = @Nade\n  .WelnerixWeapon.currentRounds = 1\n  .WelnerixWeapon.hitLayer = 768\n" +
                 "@/Pistol\n  .WelnerixEvent.weaponsTypes += @Launcher"))
             {
@@ -239,7 +253,7 @@ namespace Welnerix.Tests
         [Fact]
         public void ClipsRunOutWithoutAnAmmoSymbol()
         {
-            using (var host = Play.Start("@/Pistol\n  .WelnerixWeapon.AmmoSymbol = \"\"\n  .WelnerixWeapon.unlimited = false\n  .WelnerixWeapon.totalClips = 1"))
+            using (var host = Play.Start(Drawn + "@/Pistol\n  .WelnerixWeapon.AmmoSymbol = \"\"\n  .WelnerixWeapon.unlimited = false\n  .WelnerixWeapon.totalClips = 1"))
             {
                 Run(host, "aim on", "hold Fire1", "wait 2", "release Fire1", "key R", "wait 1.5");
                 Assert.Equal(6, Gun.currentRounds);
@@ -253,7 +267,7 @@ namespace Welnerix.Tests
         [Fact]
         public void AWeaponGivenAwayNoLongerTakesTheFormerOwnersKeys()
         {
-            using (var host = Play.Start("@/Pistol\n  .WelnerixWeapon.currentRounds = 3"))
+            using (var host = Play.Start(Drawn + "@/Pistol\n  .WelnerixWeapon.currentRounds = 3"))
             {
                 Ev("Pistol").SetWelnerixInternalValues("Owner", Ev("Anna"));
                 Assert.DoesNotContain("Log string:reloading", Run(host, "key R", "wait 1.5"));

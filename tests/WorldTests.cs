@@ -63,5 +63,23 @@ Bob [WelnerixEvent, CapsuleCollider]
                 Assert.True(at.x > 2f && Mathf.Abs(at.z) < 0.1f, "player at " + at);
             }
         }
+
+        [Fact]
+        public void AnAxisLetGoAtZeroFollowsItsKeysAgainAndAPointBehindTheCameraIsNotClicked()
+        {
+            using (var host = Play.Start())
+            {
+                host.Do("axis Horizontal 1");
+                host.Do("axis Horizontal 0");
+                host.Do("hold D");
+                host.Do("wait 1");
+                host.Do("release D");
+                Vector3 at = GameObject.Find("Player").transform.position;
+                Assert.True(at.x > 2f, "player at " + at);
+                Assert.Contains("0 30 0 is not in front of the camera", host.Do("click 0 30 0"));
+                host.Do("wait 1");
+                Assert.Equal(at, GameObject.Find("Player").transform.position);
+            }
+        }
     }
 }
