@@ -803,7 +803,7 @@ public class WelnerixEvent : WelnerixObjCommon
 			// the animator.
 			Vector3 p1 = transform.position + telem[0].ragElementsP[1] - animator.GetBoneTransform (HumanBodyBones.Hips).position;
 			// Takes the highest hit below the hips, where the ragdoll ended, that is not part of this
-			// character as the ground height.
+			// character as the ground height. With no ground found, the root keeps its own height.
 			RaycastHit[] rcast = Physics.RaycastAll(new Ray(telem[0].ragElementsP[1], Vector3.down));
 			p1.y = float.MinValue;
 			foreach(RaycastHit hit in rcast)
@@ -813,6 +813,7 @@ public class WelnerixEvent : WelnerixObjCommon
 					p1.y = Mathf.Max(p1.y, hit.point.y);
 				}
 			}
+			if(p1.y == float.MinValue) p1.y = transform.position.y;
 			transform.position = p1;
 			// Both vectors run from the feet to the head and are flattened to the ground plane.
 			// Turning the root by the angle between them makes the standing body face along the

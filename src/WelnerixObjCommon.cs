@@ -4571,6 +4571,13 @@ public class WelnerixObjCommon : MonoBehaviour {
         {
             currWeapon = weaponsTypes[type];
             currWeaponId = type;
+            // Once the gun is enabled, a newly chosen type is prepared as OnEnableGun prepares
+            // the first.
+            if (enablegunstart)
+            {
+                enablegunstart = false;
+                OnEnableGun();
+            }
             return type;
         }
         currWeaponId = -1;

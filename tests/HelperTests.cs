@@ -187,6 +187,16 @@ namespace Welnerix.Tests
         }
 
         [Fact]
+        public void RagdollOverNoGroundStandsUpWhereItLies()
+        {
+            using Host host = Start("@/Ground\n  .active = false\n" + Doll(0, On("OnStart", "this:SetRagdoll(true) this:AnalysisRagdoll(1)")));
+            host.Do("wait 1.6");
+            Assert.Equal(0f, Pos("Doll").y);
+            Assert.InRange(Flat(Pos("Doll"), new Vector3(-6, 0, 6)), 0f, 0.5f);
+            Assert.False(float.IsNaN(Go("Doll").transform.rotation.w));
+        }
+
+        [Fact]
         public void LookAtAndLookAtTargetOfClickCentreOrFront()
         {
             using Host host = Start(Pump + """

@@ -237,6 +237,24 @@ namespace Welnerix.Tests
         }
 
         [Fact]
+        public void ATypeChosenWhileTheGunIsDrawnKeepsItsFireRateAndThrowsItsProjectile()
+        {
+            using (var host = Play.Start("Rifle [WelnerixWeapon]\n  .WelnerixWeapon.fireRate = 2\n  .WelnerixWeapon.currentRounds = 9\n  .WelnerixWeapon.hitLayer = 0\n  .WelnerixWeapon.weaponTransformReference = @Pistol\n" +
+                "prefab Nade [Grenade, Rigidbody]\nLauncher [WelnerixWeapon]\n  .WelnerixWeapon.projectilePrefab = @Nade\n  .WelnerixWeapon.currentRounds = 1\n" +
+                "@/Pistol\n  .WelnerixEvent.weaponsTypes += @Rifle\n  .WelnerixEvent.weaponsTypes += @Launcher"))
+            {
+                WelnerixEvent pistol = Ev("Pistol");
+                Ev("Player").UseItem(pistol, "shoot", 0);
+                pistol.SetNextWeaponType();
+                Run(host, "aim on", "hold Fire1", "wait 1", "release Fire1");
+                Assert.InRange(Gun.currentRounds, 6, 7);
+                pistol.SetNextWeaponType();
+                Run(host, "hold Fire1", "release Fire1");
+                Assert.NotNull(GameObject.Find("Nade(Clone)"));
+            }
+        }
+
+        [Fact]
         public void ClipsRunOutWithoutAnAmmoSymbol()
         {
             using (var host = Play.Start("@/Pistol\n  .WelnerixWeapon.AmmoSymbol = \"\"\n  .WelnerixWeapon.unlimited = false\n  .WelnerixWeapon.totalClips = 1"))
