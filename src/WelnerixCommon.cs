@@ -686,12 +686,15 @@ end
         }
 
         float _buttonDownPhaseStart;
-        float _doubleClickPhaseStart;
+        float _doubleClickPhaseStart = -1f;
+        GameObject _pressedObject;
         /// <summary>
-        /// Sorts left clicks into clicktype values. -1 is set on the press frame. 100 means
-        /// released after more than 1 s. 2 means released within 0.2 s of the previous release. 1
-        /// is set once 0.2 s pass after a release with no second one. World clicks are handled only
-        /// on the press frame, where -1 is turned into a single click before OnClick is sent.
+        /// Sorts left clicks into clicktype values. -1 is set on the press frame, or 2 when the
+        /// press comes within 0.2 s of the previous release. 100 means released after more than 1
+        /// s, and the object pressed then gets OnClick again. 2 is also set on a release within 0.2
+        /// s of the previous release. 1 is set once 0.2 s pass after a release with no second one.
+        /// World clicks are handled on the press frame, where -1 is turned into a single click
+        /// before OnClick is sent.
         /// </summary>
         void Update()
         {
@@ -699,7 +702,8 @@ end
             if (Input.GetMouseButtonDown(0))
             {
                 _buttonDownPhaseStart = Time.time;
-                clicktype = -1;
+                clicktype = Time.time - _doubleClickPhaseStart < 0.2f ? 2 : -1;
+                _pressedObject = null;
             }
 
 
@@ -715,6 +719,10 @@ end
                     Debug.Log("long click");
                     _doubleClickPhaseStart = -1f;
                     clicktype = 100;
+                    if (_pressedObject != null)
+                    {
+                        _pressedObject.SendMessage("OnClick", transform);
+                    }
                 }
                 else if (Time.time - _doubleClickPhaseStart < 0.2f)
                 {
@@ -799,6 +807,7 @@ end
                             if (hit.collider.gameObject.GetComponent<WelnerixEvent>())
                             {
                                 hit.collider.gameObject.SendMessage("OnClick", transform);
+                                _pressedObject = hit.collider.gameObject;
                             }
                             else
                             {
@@ -807,6 +816,7 @@ end
                                 if (hit.collider.gameObject.transform.parent.gameObject.GetComponent<WelnerixEvent>())
                                 {
                                     hit.collider.gameObject.transform.parent.gameObject.SendMessage("OnClick", transform);
+                                    _pressedObject = hit.collider.gameObject.transform.parent.gameObject;
                                 }
                             }
                         }
@@ -836,6 +846,7 @@ end
                         clicktype = 1;
                     }
                     hit2D.collider.gameObject.SendMessage("OnClick", transform);
+                    _pressedObject = hit2D.collider.gameObject;
                 }
 
             }

@@ -134,6 +134,7 @@ public class WelnerixObjCommon : MonoBehaviour {
         // returns earlier decides the result itself.
         source = source + "\nreturn true;";
         object[] res = new object[0];
+        pv = WelnerixCommon.Instance;
         pv.env["this"] = this;
         res=  pv.env.DoString(source);
 
@@ -1184,10 +1185,10 @@ public class WelnerixObjCommon : MonoBehaviour {
         // The component is published under the numbered global and copied into this at the top of
         // the generated function.
         pv.env["this"+cour] = gameObject.GetComponent<WelnerixEvent>();
-        // The trailing coroutine.yield leaves the coroutine suspended after the write-back. A
-        // script that yields on its own stops there. The rest of its body and the write-back then
-        // run only if co plus the number is resumed later.
-        source = " \r\n\t\tfunction mainfunc"+ cour + "()\r\n\t\t\tthis=this"+ cour + "\r\n\t\t\t" +source+zapuscode+"\r\n\t\t\tcoroutine.yield()\r\n\t\t\tend \r\n\t\t\tco"+ cour + "=coroutine.create(mainfunc"+ cour + ")\r\n\t\t\tcoroutine.resume(co"+ cour + ")\r\n\t\t\t";
+        // A script that ends is dead at once and frees its slot. A script that yields on its own
+        // stops there. The rest of its body and the write-back then run only if co plus the number
+        // is resumed later.
+        source = " \r\n\t\tfunction mainfunc"+ cour + "()\r\n\t\t\tthis=this"+ cour + "\r\n\t\t\t" +source+zapuscode+"\r\n\t\t\tend \r\n\t\t\tco"+ cour + "=coroutine.create(mainfunc"+ cour + ")\r\n\t\t\tcoroutine.resume(co"+ cour + ")\r\n\t\t\t";
         // DoString runs the chunk at once, and its return value is not needed.
         DoString(source);
     }
@@ -1499,7 +1500,7 @@ public class WelnerixObjCommon : MonoBehaviour {
     {
         object[] res = new object[0];
 		if (pv.env == null) return res;
-        LuaFunction func = pv.env.GetFunction(function);
+        LuaFunction func = pv.env[function] as LuaFunction;
         if (func == null) return res;
         if (args != null)
         { 

@@ -122,6 +122,28 @@ Scripter [WelnerixEvent]
         }
 
         [Fact]
+        public void FinishedScriptsFreeTheirSlotsSoWaitingOnesStartedAtBootFinish()
+        {
+            // With the demo's own, more than ten scripts start in the first frame; only the board's and these six wait.
+            using (Host host = Play.Start(string.Concat(Enumerable.Range(1, 6).Select(i => Obj("Waiter" + i, "", "OnStart", "coroutine.yield() this:Log(this.name..' done')")))))
+            {
+                Assert.Equal(6, Logs(host.Output()).Count(l => l.EndsWith(" done")));
+            }
+        }
+
+        [Fact]
+        public void AwakeEventRunsByItsCondition()
+        {
+            using (Host host = Play.Start(Obj("Sleeper", "  .WelnerixEvent.Events += UINode{Name = \"OnAwake\", ViewConditions = \"if this.name == 'Sleeper' then return false end\", Instructions = \"this:Log('woken')\"}\n",
+                "OnAwake", "this:Log('slept on')")))
+            {
+                List<string> logs = Logs(host.Output());
+                Assert.Contains("slept on", logs);
+                Assert.DoesNotContain("woken", logs);
+            }
+        }
+
+        [Fact]
         public void RepeatingEventRunsEveryPeriodAfterItsStart()
         {
             using (Host host = Play.Start(Obj("Clock", "  .WelnerixEvent.LocalValues += EvNode{varname = \"n\", type = 2}\n"
@@ -185,6 +207,15 @@ Scripter [WelnerixEvent]
                 Assert.Contains("Log string:r 42 scripted 4", seen);
                 Assert.Contains("Log GameObject:Helper", seen);
                 Assert.Contains("Log string:extra", seen);
+            }
+        }
+
+        [Fact]
+        public void CallOnAMissingFunctionGivesAnEmptyArray()
+        {
+            using (Host host = Play.Start(Obj("Asker", "", "OnStart", "this:Log('got '..this:Call('nosuch', 1).Length)")))
+            {
+                Assert.Contains("got 0", Logs(host.Output()));
             }
         }
     }

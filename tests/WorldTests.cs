@@ -40,6 +40,21 @@ Bob [WelnerixEvent, CapsuleCollider]
         }
 
         [Fact]
+        public void DoubleClickAndLongPressRunTheirEvents()
+        {
+            using (var host = Play.Start(Bob + @"
+  .WelnerixEvent.Events += UINode{Name = ""OnClick"", Instructions = ""this:Log('Bob click')""}
+  .WelnerixEvent.Events += UINode{Name = ""OnDoubleClick"", Instructions = ""this:Log('Bob double')""}
+  .WelnerixEvent.Events += UINode{Name = ""OnLongClick"", Instructions = ""this:Log('Bob long')""}"))
+            {
+                List<string> seen = new List<string>();
+                foreach (string line in new[] { "click Bob", "click Bob", "wait 1", "hold Fire1", "wait 1.2", "release Fire1" })
+                    seen.AddRange(host.Do(line));
+                Assert.Equal(new[] { "Log string:Bob click", "Log string:Bob double", "Log string:Bob click", "Log string:Bob long" }, seen.FindAll(s => s.StartsWith("Log string:Bob")));
+            }
+        }
+
+        [Fact]
         public void ClickOnGroundWalksThePlayerThere()
         {
             using (var host = Play.Start())
