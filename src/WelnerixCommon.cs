@@ -1598,9 +1598,7 @@ end
                                         {
                                             ShortcutsInDialogs[i].last_type = 2;
                                             ShortcutsInDialogs[i].last_float = an.GetFloat(parametry[1]);
-                                            // Convert.ToDecimal reads the value with the current
-                                            // culture's decimal separator.
-                                            an.SetFloat(parametry[1], (float)Convert.ToDecimal(parametry[2]));
+                                            an.SetFloat(parametry[1], (float)Convert.ToDecimal(parametry[2], System.Globalization.CultureInfo.InvariantCulture));
                                         }
                                         else
                                         {
@@ -1710,6 +1708,11 @@ end
                     {
                         TextObject.GetComponent<Text>().text = string.Empty;
                         TextObject.SetActive(false);
+                        if (lineParam[biezacyclip].speaklist != null && lineParam[biezacyclip].speaklist.TextObject != null)
+                        {
+                            lineParam[biezacyclip].speaklist.TextObject.GetComponent<Text>().text = string.Empty;
+                            lineParam[biezacyclip].speaklist.TextObject.SetActive(false);
+                        }
                     }
 
                     Instance.talking = 0;

@@ -495,8 +495,9 @@ namespace Welnerix
                 }
             }
 
-            // A line still playing ends the dialogue at its [exit. Otherwise a null node ends it now.
-            if (o_element == null && WelnerixCommon.Instance.talking == 1)
+            // A line still playing ends the dialogue at its [exit, and a dialogue that has taken
+            // over (a [dialog:x] line) goes on alone. Otherwise a null node ends it now.
+            if ((o_element == null && WelnerixCommon.Instance.talking == 1) || WelnerixCommon.Instance.Curr_Dialog != this)
             {
                 return true;
             }

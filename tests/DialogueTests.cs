@@ -105,6 +105,36 @@ namespace Welnerix.Tests
             }
         }
 
+        // Fault: when the dialogue ends, the last speaker's own text object is emptied and hidden.
+        [Fact]
+        public void SpeakersOwnTextIsClearedAtTheEnd()
+        {
+            using (Host host = Start("this:Dialog('t')", Bob + Dialog("t", Say(0, "[bob]One."))))
+            {
+                Assert.Contains("/Bob/Line: One.", host.Do("wait 0.2"));
+                host.Do("wait 2");
+                GameObject line = SceneLoader.Objects["/Bob/Line"];
+                Assert.False(line.activeSelf);
+                Assert.Equal(string.Empty, line.GetComponent<UnityEngine.UI.Text>().text);
+            }
+        }
+
+        // Fault: a [dialog:x] to a dialogue that opens with a choice keeps the dialogue on until that one ends.
+        [Fact]
+        public void DialogLineToAChoiceKeepsTheDialogueOn()
+        {
+            string choice = Node(0, "podrodzaj = 2, alternatives = [\"One\"], conditions = [\"\"]", 1);
+            using (Host host = Start("this:Dialog('hop')", Dialog("hop", Say(0, "[dialog:c]")) + Dialog("c", choice, Say(1, "[vman]One."))))
+            {
+                host.Do("wait 0.5");
+                Assert.Equal(1, Pv.talkingDialog);
+                host.Do("press " + Choice(0));
+                Assert.Equal(1, Pv.talkingDialog);
+                host.Do("wait 1.5");
+                Assert.Equal(0, Pv.talkingDialog);
+            }
+        }
+
         // Job 3: only alternatives whose condition passes or is empty get a button; a press hides them and follows its exit.
         [Fact]
         public void ChoiceShowsPassingAlternativesAndFollowsThePressedOne()
@@ -243,6 +273,23 @@ namespace Welnerix.Tests
                     Assert.Contains(Subtitle + "Nil.", host.Do("wait 0.3"));
                     Assert.Contains(Subtitle + "One.", host.Do("wait 1.1"));
                     Assert.Contains(Subtitle + "Two.", host.Do("wait 0.45"));
+                }
+            }
+            finally { CultureInfo.CurrentCulture = was; }
+        }
+
+        // Fault: an [anim float is read the same under a comma-decimal culture.
+        [Fact]
+        public void AnimFloatUnderCommaDecimalCulture()
+        {
+            CultureInfo was = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                using (Host host = Start("this:Dialog('t')", Bob + Dialog("t", Say(0, "[anim:bob,Speed,0.5]"))))
+                {
+                    host.Do("wait 0.2");
+                    Assert.Equal(0.5f, GameObject.Find("Bob").GetComponent<Animator>().GetFloat("Speed"));
                 }
             }
             finally { CultureInfo.CurrentCulture = was; }
