@@ -113,6 +113,11 @@ namespace Welnerix
 			{
 				return null;
 			}
+			// An inventory slot that holds another item refuses it; only the same item stacks.
+			if (EquipmentSlotAllow == string.Empty && DropItem != null && DropItem.name.Replace("(Clone)", string.Empty) != drag.DragItem.name.Replace("(Clone)", string.Empty))
+			{
+				return null;
+			}
 			return drag;
 		}
 

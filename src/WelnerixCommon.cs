@@ -2238,6 +2238,7 @@ end
                 WelnerixEvent aitem = (WelnerixEvent)s.GetComponent<WelnerixEvent>().GetItem(item);
                 t.GetComponent<WelnerixEvent>().AddItem(aitem);
                 s.GetComponent<WelnerixEvent>().RemoveItem(aitem);
+                aitem.SetWelnerixInternalValues("Owner", t.GetComponent<WelnerixEvent>());
             }
         }
 

@@ -27,7 +27,7 @@ namespace Welnerix
         {
             dd = GetComponent<Dropdown>();
             // Starts with no valid option chosen. DropdownItems later moves the selection to the
-            // blank entry.
+            // item in use or the blank entry.
             dd.value = -1;
         }
         public void OnPointerEnter(PointerEventData data)
@@ -192,10 +192,11 @@ namespace Welnerix
                 }
             }
 
-            // The blank entry is added last so its index equals ddlist.Count.
+            // The blank entry is added last so its index equals ddlist.Count. With no choice of its
+            // own, the dropdown shows the item in use (and its weapon type).
             Dropdown.OptionData select = new Dropdown.OptionData("");
             dd.options.Add(select);
-            int keep = (selectItem == null) ? -1 : ddlist.FindIndex(n => n.o_value == selectItem.o_value && n.a_int[2] == selectItem.a_int[2]);
+            int keep = (selectItem == null) ? ddlist.FindIndex(n => n.o_value == obj.GetUseItem(Keywords) && (!showWeapon || n.a_int[2] == n.o_value.currWeaponId)) : ddlist.FindIndex(n => n.o_value == selectItem.o_value && n.a_int[2] == selectItem.a_int[2]);
             dd.value = (keep < 0) ? dd.options.Count - 1 : keep;
         }
     }

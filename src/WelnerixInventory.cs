@@ -1288,6 +1288,7 @@ namespace Welnerix
 				{
 					owner.CallEvent("OnGive", string.Empty);
 					owner.Items[ActiveItem].o_value.CallEvent("OnGive", string.Empty);
+					owner.Items[ActiveItem].o_value.SetWelnerixInternalValues("Owner", alldent);
 					alldent.Items.Add(owner.Items[ActiveItem]);
 					owner.Items.Remove(owner.Items[ActiveItem]);
 					alldent.CallEvent("OnReceive", string.Empty);
@@ -1515,6 +1516,13 @@ namespace Welnerix
 								DestroyImmediate(Owner.EquipmentSlots[y].o_value.gameObject);
 								Owner.EquipmentSlots[y].o_value = null;
 							}
+							// The item worn there before is released, as when it is dragged off; the
+							// inventory gives it a free slot when it is next drawn.
+							if (Owner.EquipmentSlots[y].o_value != null && Owner.EquipmentSlots[y].o_value != obj)
+							{
+								Owner.Items.FindAll(e => e.o_value == Owner.EquipmentSlots[y].o_value).ForEach(e => e.select = false);
+								Owner.SetOffInItemEquipment(Owner.EquipmentSlots[y].o_value);
+							}
 							Owner.EquipmentSlots[y].o_value = (WelnerixEvent)obj;
 							Owner.EquipmentSlots[y].b_value = false;
 							Owner.EquipmentSlots[y].last_bool = false;
@@ -1605,8 +1613,9 @@ namespace Welnerix
 				}
 				
 				List<string> oldEquipment = new List<string>(0);
-				// Slot numbers from 160 up are equipment slots. Leaving one unequips the item:
-				// b_value false and last_bool true mark the slot as emptied.
+				// Slot numbers from 160 up are equipment slots. Leaving one unequips the item: it is
+				// hidden and no longer in use, the slot holds no item, and b_value false and
+				// last_bool true mark the slot as emptied.
 				if(oldslot >= 160)
 				{
 					for ( int y = 0; y < Owner.EquipmentSlots.Count; y++)
@@ -1618,6 +1627,12 @@ namespace Welnerix
 								DestroyImmediate(Owner.EquipmentSlots[y].o_value.gameObject);
 								Owner.EquipmentSlots[y].o_value = null;
 							}
+							if (Owner.EquipmentSlots[y].o_value != null)
+							{
+								Owner.EquipmentSlots[y].o_value.gameObject.SetActive(false);
+							}
+							Owner.EquipmentSlots[y].o_value = null;
+							Owner.Items.FindAll(e => e.o_value == obj).ForEach(e => e.select = false);
 							Owner.EquipmentSlots[y].b_value = false;
 							Owner.EquipmentSlots[y].last_bool = true;
 							break;
@@ -1750,9 +1765,10 @@ namespace Welnerix
 			{
 				int slotPos = slot;
 				WelnerixObjCommon owner = objSlot.GetWelnerixInternalValues("Owner") as WelnerixObjCommon;
-				// When SetItemInSlot has already put objSlot's own entry in this slot, no other
-				// entry of the same name is moved.
-				if(owner && !owner.Items.Exists(e => e.o_value == objSlot && e.last_int == slotPos))
+				// When SetItemInSlot has already put objSlot's own entry in this slot, or the entry
+				// waits for the slot its caller gives it (-100, an item just worn), no other entry of
+				// the same name is moved.
+				if(owner && !owner.Items.Exists(e => e.o_value == objSlot && (e.last_int == slotPos || e.last_int == -100)))
 				{
 					foreach (EvNode item in owner.Items) 
 					{
@@ -2323,6 +2339,7 @@ namespace Welnerix
 						child.gameObject.AddComponent(typeof(DropInventory));
 					}
 					child.gameObject.GetComponent<DragInventory>().EnableDrag = false;
+					child.gameObject.GetComponent<DragInventory>().DragItem = null;
 					child.gameObject.GetComponent<DropInventory>().EnableDrop = false;
 					foreach (Transform child1  in child.transform) 
 					{
@@ -2581,6 +2598,7 @@ namespace Welnerix
 						child.gameObject.AddComponent(typeof(DropInventory));
 					}
 					child.gameObject.GetComponent<DragInventory>().EnableDrag = false;
+					child.gameObject.GetComponent<DragInventory>().DragItem = null;
 					child.gameObject.GetComponent<DropInventory>().EnableDrop = false;
 					foreach (Transform child1  in child.transform) 
 					{

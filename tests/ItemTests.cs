@@ -398,5 +398,108 @@ namespace Welnerix.Tests
                 Assert.Same(Ev("Helmet"), Ev("Player").GetUseItem("helmet"));
             }
         }
+
+        [Fact]
+        public void TheReceiverOwnsAnItemGivenByScriptOrByTheMenu()
+        {
+            string chest = "Chest [WelnerixEvent, BoxCollider]\n  .layer = 8\n  .position = (2, 0.5, -3)\n" +
+                On("OnClick", "this.pv:GiveItem('Helmet', selected.gameObject, this.gameObject)");
+            using (var host = Play.Start(Unarmed + chest))
+            {
+                Take(host, "Apple", "Helmet");
+                host.Do("click Chest");
+                Assert.Same(Ev("Chest"), Ev("Helmet").GetWelnerixInternalValues("Owner"));
+                host.Do("click 4 0 1");
+                host.Do("wait 3");
+                OpenMenu(host, 1, "Give");
+                Assert.Same(Ev("Anna"), Ev("Apple").GetWelnerixInternalValues("Owner"));
+            }
+        }
+
+        [Fact]
+        public void AnEmptiedVendorSlotOffersNothing()
+        {
+            string all = "slide Canvas Vendor Transaction/ModalPanel/ModalDialog/Slider 4";
+            using (var host = Play.Start())
+            {
+                host.Do("click Trader");
+                host.Do("press " + Buy + "Slot1");
+                host.Do("press " + Buy + "Info/Ok");
+                host.Do(all);
+                host.Do(Yes);
+                host.Do("press " + Buy + "Slot1");
+                Assert.Null(Dragged(Buy + "Slot1"));
+                Assert.False(Gui(Buy + "Info/Ok").activeSelf);
+                host.Do("press Canvas Vendor-Sell/Inventory/Slot1");
+                host.Do("press Canvas Vendor-Sell/Inventory/Info/Ok");
+                host.Do(all);
+                host.Do(Yes);
+                Assert.Null(Dragged("Canvas Vendor-Sell/Inventory/Slot1"));
+            }
+        }
+
+        [Fact]
+        public void ASlotHoldingAnotherItemRefusesTheDrop()
+        {
+            using (var host = Play.Start(Unarmed))
+            {
+                Take(host, "Apple", "Helmet");
+                host.Do("press Canvas Buttons/Inventory");
+                host.Do("drag " + Inv + "2 -> " + Inv + "1");
+                Assert.Same(Ev("Apple"), Dragged(Inv + 1));
+                Assert.Same(Ev("Helmet"), Dragged(Inv + 2));
+            }
+        }
+
+        [Fact]
+        public void WearingOneOfTwoItemsOfANameLeavesTheOtherInItsSlot()
+        {
+            using (var host = Play.Start(Unarmed + Carried("Helmet", "    .WelnerixEvent.EquipmentSlot = \"Head\"\n    .WelnerixEvent.picture = $HelmetIcon\n" + Hat)))
+            {
+                Take(host, "Helmet");
+                host.Do("enter Canvas Equipment/Wear");
+                host.Do("choose Canvas Equipment/Wear 1");
+                Assert.Same(Ev("Helmet"), Ev("Player").GetItemInEquipmentSlot("Head"));
+                host.Do("press Canvas Buttons/Inventory");
+                Assert.Same(Ev("/Player/Helmet"), Dragged(Inv + 1));
+            }
+        }
+
+        [Fact]
+        public void AnItemDraggedOntoAWornOneReleasesItAndDraggedOffLeavesTheSlotEmpty()
+        {
+            string hood = Carried("Hood", "    .WelnerixEvent.EquipmentSlot = \"Head\"\n" + Hat) + "@/Helmet\n" + On("OnUse", "selected:UseItem(this, 'helmet', 0)");
+            using (var host = Play.Start(Unarmed + hood))
+            {
+                Take(host, "Helmet");
+                OpenMenu(host, 2, "Use");
+                host.Do("press Canvas Buttons/Inventory");
+                host.Do("press Canvas Buttons/Equipment");
+                WelnerixEvent player = Ev("Player"), helmet = Ev("Helmet");
+                host.Do("drag " + Inv + "1 -> " + Eq + "161");
+                host.Do("wait 0.5");
+                Assert.False(helmet.gameObject.activeSelf);
+                Assert.Null(player.GetUseItem("helmet"));
+                Assert.Same(Ev("/Player/Hood"), player.GetItemInEquipmentSlot("Head"));
+                host.Do("press Canvas Buttons/Inventory");
+                host.Do("press Canvas Buttons/Inventory");
+                Assert.Same(helmet, Dragged(Inv + 1));
+                host.Do("drag " + Eq + "161 -> " + Inv + "2");
+                Assert.Null(player.GetItemInEquipmentSlot("Head"));
+            }
+        }
+
+        [Fact]
+        public void PointingAtTheDropdownKeepsTheItemInUse()
+        {
+            using (var host = Play.Start(Unarmed + "@/Helmet\n" + On("OnUse", "selected:UseItem(this, 'helmet', 0)")))
+            {
+                Take(host, "Helmet");
+                OpenMenu(host, 1, "Use");
+                host.Do("enter Canvas Equipment/Wear");
+                Assert.Same(Ev("Helmet"), Ev("Player").GetUseItem("helmet"));
+                Assert.Equal(0, Gui("Canvas Equipment/Wear").GetComponent<Dropdown>().value);
+            }
+        }
     }
 }
