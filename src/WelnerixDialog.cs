@@ -28,6 +28,8 @@ namespace Welnerix
 
         public DialogElement o_element = null;
         public int last_id;
+        // Counts StartDialog calls, so Analyse sees a [dialog:x] line start this dialogue again.
+        int starts;
 
         public AudioClip BackgroundClip = null;
         public float centerx;
@@ -373,6 +375,7 @@ namespace Welnerix
         /// </summary>
         public void StartDialog()
         {
+            starts++;
             WelnerixCommon.Instance.talking =0;
             o_element = null;
             foreach (DialogElement o in elements)
@@ -434,7 +437,14 @@ namespace Welnerix
 
             if (o_element.podrodzaj == 0)
             {
+                int start = starts;
                 WelnerixCommon.Instance.playvoicetxt(o_element.conversationtxt);
+                // A [dialog:x] line that started this dialogue again leaves its new start to run on
+                // alone; this graph stops here.
+                if (starts != start)
+                {
+                    return true;
+                }
 
                 // Kinds 0 and 1 always follow exit 0. With no link on that exit the dialogue ends:
                 // after a script at once, after a line at its [exit.

@@ -116,8 +116,8 @@ namespace Welnerix
                 dd = GetComponent<Dropdown>();
                 dd.value = -1;
             }
-            // The current choice is captured before the lists are cleared, so it survives the
-            // rebuild; dd.value then follows it to its new index, or to the blank when it is gone.
+            // The current choice is captured before the lists are cleared. The rebuild then shows
+            // what is worn, which may have changed by another path, so it changes nothing.
             if (ddlist.Count == dd.value)
             {
                 selectItem = null;
@@ -192,11 +192,11 @@ namespace Welnerix
                 }
             }
 
-            // The blank entry is added last so its index equals ddlist.Count. With no choice of its
-            // own, the dropdown shows the item in use (and its weapon type).
+            // The blank entry is added last so its index equals ddlist.Count. The dropdown shows the
+            // item in use (and its weapon type), or the blank when none is.
             Dropdown.OptionData select = new Dropdown.OptionData("");
             dd.options.Add(select);
-            int keep = (selectItem == null) ? ddlist.FindIndex(n => n.o_value == obj.GetUseItem(Keywords) && (!showWeapon || n.a_int[2] == n.o_value.currWeaponId)) : ddlist.FindIndex(n => n.o_value == selectItem.o_value && n.a_int[2] == selectItem.a_int[2]);
+            int keep = ddlist.FindIndex(n => n.o_value == obj.GetUseItem(Keywords) && (!showWeapon || n.a_int[2] == n.o_value.currWeaponId));
             dd.value = (keep < 0) ? dd.options.Count - 1 : keep;
         }
     }

@@ -1526,6 +1526,8 @@ namespace Welnerix
 							Owner.EquipmentSlots[y].o_value = (WelnerixEvent)obj;
 							Owner.EquipmentSlots[y].b_value = false;
 							Owner.EquipmentSlots[y].last_bool = false;
+							// The worn item is in use, so wearing another one for this slot releases it.
+							Owner.Items.FindAll(e => e.o_value == obj).ForEach(e => e.select = true);
 
 							SetObjInSlot(go.gameObject, obj, slotnr);
 							break;
@@ -1928,6 +1930,8 @@ namespace Welnerix
 				if(sl != null && sl.gameObject.GetComponent<DropInventory>()!=null)
 				{
 					DropInventory drop = sl.gameObject.GetComponent<DropInventory>();
+					// Emptied first, so a slot with nothing worn is drawn empty.
+					ClearSlot(sl, Convert.ToInt32(sl.gameObject.name.Substring(4)));
 
 					for ( int y = 0; y < owner.EquipmentSlots.Count; y++)
 					{
@@ -2030,6 +2034,7 @@ namespace Welnerix
 				if(sl != null && sl.gameObject.GetComponent<DropInventory>()!=null)
 				{
 					DropInventory drop = sl.gameObject.GetComponent<DropInventory>();
+					ClearSlot(sl, Convert.ToInt32(sl.gameObject.name.Substring(4)));
 					
 					for ( int y = 0; y < owner.EquipmentSlots.Count; y++)
 					{
@@ -3182,6 +3187,8 @@ namespace Welnerix
 						{			
 							// Copied into a local so each listener keeps its own quest symbol.
 							string paramc1 =  q.dialog_symbol;
+							// Drawn from whether the quest is tracked before the listener is added.
+							child1.gameObject.GetComponent<Toggle>().isOn = q.active > 0;
 							child1.gameObject.GetComponent<Toggle>().onValueChanged.AddListener(
 								delegate(bool value)
 								{

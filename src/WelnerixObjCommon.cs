@@ -3998,6 +3998,13 @@ public class WelnerixObjCommon : MonoBehaviour {
                 {
                     if (item.EquipmentSlot == EquipmentSlots[s].varname)
                     {
+                        // The item worn there before is released: hidden, no longer in use, and
+                        // back in the inventory.
+                        if (EquipmentSlots[s].o_value != null && EquipmentSlots[s].o_value != item)
+                        {
+                            Items.FindAll(e => e.o_value == EquipmentSlots[s].o_value).ForEach(e => e.select = false);
+                            SetOffInItemEquipment(EquipmentSlots[s].o_value);
+                        }
                         EquipmentSlots[s].b_value = false;
                         EquipmentSlots[s].last_bool = false;
                         EquipmentSlots[s].o_value = item;

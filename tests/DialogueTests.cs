@@ -135,6 +135,22 @@ namespace Welnerix.Tests
             }
         }
 
+        // Fault: a [dialog:x] line that starts its own dialogue again shows its opening choice once more.
+        [Fact]
+        public void DialogLineToItsOwnDialogueStartsItOnce()
+        {
+            string choice = Node(0, "podrodzaj = 2, alternatives = [\"Again.\", \"Stop.\"], conditions = [\"\", \"\"]", 1, 2);
+            using (Host host = Start("this:Dialog('again')", Dialog("again", choice, Say(1, "[dialog:again]"), Say(2, "[vman]Bye."))))
+            {
+                host.Do("wait 0.5");
+                host.Do("press " + Choice(0));
+                Assert.True(Pv.AlternativeObjects[1].activeSelf);
+                host.Do("press " + Choice(1));
+                host.Do("wait 1.5");
+                Assert.Equal(0, Pv.talkingDialog);
+            }
+        }
+
         // Job 3: only alternatives whose condition passes or is empty get a button; a press hides them and follows its exit.
         [Fact]
         public void ChoiceShowsPassingAlternativesAndFollowsThePressedOne()

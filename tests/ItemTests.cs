@@ -25,6 +25,9 @@ namespace Welnerix.Tests
             return "@/Player\n  .WelnerixEvent.Items += EvNode{o_value = @/Player/" + name + entry + "}\n  " + name + " [WelnerixEvent]\n    .active = false\n" + members;
         }
 
+        /// <summary>A second head item the hero carries, listed in the Wear dropdown before the Helmet.</summary>
+        static readonly string Hood = Carried("Hood", "    .WelnerixEvent.EquipmentSlot = \"Head\"\n    .WelnerixEvent.picture = $HelmetIcon\n" + Hat);
+
         static WelnerixEvent Ev(string path) { return SceneLoader.Objects[path].GetComponent<WelnerixEvent>(); }
         static GameObject Gui(string path) { return SceneLoader.Objects[G + path]; }
         static WelnerixEvent Dragged(string slot) { return Gui(slot).GetComponent<DragInventory>().DragItem; }
@@ -42,6 +45,18 @@ namespace Welnerix.Tests
             host.Do("press Canvas Buttons/Inventory");
             host.Do("press " + Inv + slot);
             return host.Do("press " + Menu + button);
+        }
+
+        /// <summary>Asserts the Hood is worn and in use, and the Helmet hidden and drawn again in the inventory's first slot.</summary>
+        static void TheHoodIsWornAndTheHelmetBackInTheInventory(Host host)
+        {
+            WelnerixEvent player = Ev("Player"), helmet = Ev("Helmet");
+            Assert.False(helmet.gameObject.activeSelf);
+            Assert.Same(Ev("/Player/Hood"), player.GetUseItem("helmet"));
+            Assert.Same(Ev("/Player/Hood"), player.GetItemInEquipmentSlot("Head"));
+            host.Do("press Canvas Buttons/Inventory");
+            host.Do("press Canvas Buttons/Inventory");
+            Assert.Same(helmet, Dragged(Inv + 1));
         }
 
         [Fact]
@@ -475,17 +490,58 @@ namespace Welnerix.Tests
                 OpenMenu(host, 2, "Use");
                 host.Do("press Canvas Buttons/Inventory");
                 host.Do("press Canvas Buttons/Equipment");
-                WelnerixEvent player = Ev("Player"), helmet = Ev("Helmet");
                 host.Do("drag " + Inv + "1 -> " + Eq + "161");
                 host.Do("wait 0.5");
-                Assert.False(helmet.gameObject.activeSelf);
-                Assert.Null(player.GetUseItem("helmet"));
-                Assert.Same(Ev("/Player/Hood"), player.GetItemInEquipmentSlot("Head"));
-                host.Do("press Canvas Buttons/Inventory");
-                host.Do("press Canvas Buttons/Inventory");
-                Assert.Same(helmet, Dragged(Inv + 1));
+                TheHoodIsWornAndTheHelmetBackInTheInventory(host);
                 host.Do("drag " + Eq + "161 -> " + Inv + "2");
+                Assert.Null(Ev("Player").GetItemInEquipmentSlot("Head"));
+            }
+        }
+
+        [Fact]
+        public void AnItemTakenOffByTheDropdownIsDrawnInNoSlot()
+        {
+            using (var host = Play.Start(Unarmed))
+            {
+                Take(host, "Helmet");
+                host.Do("press Canvas Buttons/Equipment");
+                host.Do("enter Canvas Equipment/Wear");
+                host.Do("choose Canvas Equipment/Wear 0");
+                host.Do("choose Canvas Equipment/Wear 1");
+                host.Do("wait 0.5");
+                Assert.Null(Dragged(Eq + 161));
+            }
+        }
+
+        [Fact]
+        public void WearingAnotherItemReleasesTheOneDraggedOn()
+        {
+            using (var host = Play.Start(Unarmed + Hood))
+            {
+                Take(host, "Helmet");
+                host.Do("press Canvas Buttons/Equipment");
+                host.Do("press Canvas Buttons/Inventory");
+                host.Do("drag " + Inv + "2 -> " + Eq + "161");
+                host.Do("enter Canvas Equipment/Wear");
+                host.Do("choose Canvas Equipment/Wear 0");
+                TheHoodIsWornAndTheHelmetBackInTheInventory(host);
+            }
+        }
+
+        [Fact]
+        public void PointingAtTheDropdownAfterAScriptTookTheItemOffPutsNothingOn()
+        {
+            using (var host = Play.Start(Unarmed + Hood))
+            {
+                Take(host, "Helmet");
+                host.Do("enter Canvas Equipment/Wear");
+                host.Do("choose Canvas Equipment/Wear 1");
+                WelnerixEvent player = Ev("Player");
+                player.UseItem(null, "helmet");
+                player.RemoveItem(Ev("/Player/Hood"));
+                host.Do("enter Canvas Equipment/Wear");
                 Assert.Null(player.GetItemInEquipmentSlot("Head"));
+                Assert.Null(player.GetUseItem("helmet"));
             }
         }
 

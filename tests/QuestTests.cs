@@ -221,6 +221,21 @@ namespace Welnerix.Tests
         }
 
         [Fact]
+        public void AnUntrackedQuestsShowToggleIsOffWhenTheJournalOpensAgain()
+        {
+            using (Host host = Play.Start())
+            {
+                Run(host, "this:AcceptQuest('pie')");
+                host.Do("press Canvas Windows/Journal");
+                host.Do("press " + Journal + "ScrollRectItem/Content/BItem(Clone)/Show");
+                host.Do("press Canvas Windows/Journal");
+                host.Do("press Canvas Windows/Journal");
+                host.Do("press " + Journal + "ScrollRectItem/Content/BItem(Clone)/Show");
+                Assert.Equal(1, Hero.Quests[0].active);
+            }
+        }
+
+        [Fact]
         public void PieIsCraftedFromGoldAndTheApple()
         {
             using (Host host = Play.Start(Unarmed))
