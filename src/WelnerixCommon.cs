@@ -589,7 +589,7 @@ end
             // whichever event applies.
             if (Input.GetMouseButton(1))
             {
-                if (lasttrybe != 1 && Selected != null && Selected[0] != null)
+                if (lasttrybe != 1 && Selected != null && Selected.Count > 0 && Selected[0] != null)
                 {
                     WelnerixEvent ev = Selected[0].GetComponent<WelnerixEvent>();
                     if (ev)

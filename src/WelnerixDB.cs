@@ -205,6 +205,7 @@ namespace Welnerix
 		return (slot);
 		}
 	}
+	[System.Serializable]
 	public class WelnerixJournalType : System.ICloneable
 	{
 		public string id;

@@ -504,6 +504,11 @@ namespace Welnerix
                     o_element = null;
                 }
             }
+            else
+            {
+                // A node of an unknown kind ends the dialogue.
+                o_element = null;
+            }
 
             // A line still playing ends the dialogue at its [exit, and a dialogue that has taken
             // over (a [dialog:x] line) goes on alone. Otherwise a null node ends it now.

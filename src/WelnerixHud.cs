@@ -150,9 +150,8 @@ namespace Welnerix
                             {
                                 if (cw_picture && i.picture != null && i.symbol == u.currWeapon.AmmoSymbol && m_Image != null && m_Image.gameObject == t.gameObject)
                                 {
-                                    // A new Sprite copy is instantiated on every frame that this
-                                    // matches, not just when the ammunition changes.
-                                    m_Image.sprite = Instantiate<Sprite>(i.picture);
+                                    // The supply's own sprite is shown; no copy is made each frame.
+                                    m_Image.sprite = i.picture;
                                     t.gameObject.SetActive(true);
                                 }
                                 if (cw_name && i.symbol == u.currWeapon.AmmoSymbol && m_TextTitle != null && m_TextTitle.gameObject == t.gameObject)

@@ -323,7 +323,7 @@ namespace Welnerix
 			pv = WelnerixCommon.Instance;
 			if(pv != null)
 			{
-				pv.BlockTarget = true;
+				pv.BlockTarget = false;
 			}
 		}
 
@@ -1577,6 +1577,7 @@ namespace Welnerix
 							ClearSlot(child2.gameObject, oldslot);
 						}
 					}
+					if(SkillsPanel != null)
 					foreach (Transform child2  in SkillsPanel.gameObject.transform) 
 					{
 						if (child2.gameObject.name.Substring(0,4) == "Slot" && child2.gameObject.name.Substring(4) == oldslot.ToString())
@@ -1605,6 +1606,7 @@ namespace Welnerix
 							SetObjInSlot(child2.gameObject, item, oldslot);
 						}
 					}
+					if(SkillsPanel != null)
 					foreach (Transform child2  in SkillsPanel.gameObject.transform) 
 					{
 						if (child2.gameObject.name.Substring(0,4) == "Slot" && child2.gameObject.name.Substring(4) == oldslot.ToString())

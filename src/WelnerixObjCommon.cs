@@ -478,8 +478,8 @@ public class WelnerixObjCommon : MonoBehaviour {
     public IEnumerator MyCoroutine()
     {
         object[] res = new object[0];
-        LuaFunction func = pv.env.GetFunction("MyCoroutine");
-        if (func == null) return (IEnumerator)res[0];
+        LuaFunction func = pv.env["MyCoroutine"] as LuaFunction;
+        if (func == null) return null;
 
         res = func.Call();
         return (IEnumerator)res[0];
@@ -3526,7 +3526,7 @@ public class WelnerixObjCommon : MonoBehaviour {
                     }
                     if (Skills[ni].skill.LocalValues[nv].type == 7)
                     {
-                        SetAudioClipInternalValues(Skills[ni].skill.LocalValues[nv].varname, Skills[ni].skill.LocalValues[nv].audio_value);
+                        SetAudioClipInternalValues(Skills[ni].skill.LocalValues[nv].varname, Skills[ni].skill.LocalValues[nv].audio_value, WelnerixCommon.VariableOptions.Temporary);
                     }
                 }
                 if (gameObject.tag == "Player")

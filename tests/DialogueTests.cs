@@ -184,6 +184,17 @@ namespace Welnerix.Tests
             }
         }
 
+        // Job 4's fault of a node of no known kind: it ends the dialogue instead of being walked again forever.
+        [Fact]
+        public void NodeOfUnknownKindEndsTheDialogue()
+        {
+            using (Host host = Start("this:Dialog('t')", Dialog("t", Node(0, "podrodzaj = 4"))))
+            {
+                host.Do("wait 0.1");
+                Assert.Equal(0, Pv.talkingDialog);
+            }
+        }
+
         // Job 5, and the fault of a script node as the last node: the script sets dialogue values, then the dialogue ends.
         [Fact]
         public void ScriptNodeSetsDialogueValuesAndCanEndTheDialogue()

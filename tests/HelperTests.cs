@@ -246,11 +246,11 @@ namespace Welnerix.Tests
         }
 
         [Fact]
-        public void AmmoHudTitleShowsSupplyName()
+        public void AmmoHudShowsSupplyNameAndItsOwnPicture()
         {
             using Host host = Start("""
             asset WelnerixDB WelnerixDB
-              .supply += WelnerixSupply{symbol = "shells", name = "Shells"}
+              .supply += WelnerixSupply{symbol = "shells", name = "Shells", picture = $GoldIcon}
             Blaster [WelnerixEvent, WelnerixWeapon]
               .WelnerixEvent.Keywords = "weapon"
               .WelnerixEvent.currWeapon = @Blaster
@@ -267,8 +267,11 @@ namespace Welnerix.Tests
               Total [Text]
               VTitle [Text]
               VCount_curr [Text]
+              VImage [Image]
             """);
             Saw(host.Output(), "/AmmoHud/Total: 40", "/AmmoHud/VTitle: Shells", "/AmmoHud/VCount_curr: 12");
+            host.Do("wait 0.1");
+            Assert.Same(SceneLoader.Assets["GoldIcon"], Go("/AmmoHud/VImage").GetComponent<Image>().sprite);
         }
 
         [Fact]

@@ -168,6 +168,23 @@ namespace Welnerix.Tests
             }
         }
 
+        // The fault of a move while no skills panel was found: a worn item dragged off is still taken off.
+        [Fact]
+        public void DragOffWithoutASkillsPanelUnequips()
+        {
+            using (var host = Play.Start(Unarmed))
+            {
+                SceneLoader.Objects["/Welnerix"].GetComponent<WelnerixInventory>().SkillsPanel = null;
+                Take(host, "Helmet");
+                host.Do("press Canvas Buttons/Inventory");
+                host.Do("press Canvas Buttons/Equipment");
+                host.Do("drag " + Inv + "1 -> " + Eq + "161");
+                host.Do("drag " + Eq + "161 -> " + Inv + "5");
+                Assert.Null(Ev("Player").GetItemInEquipmentSlot("Head"));
+                Assert.False(Ev("Helmet").gameObject.activeSelf);
+            }
+        }
+
         [Fact]
         public void UseItemWearsOnTheBoneReleasesTheSameKeywordsAndTheEquipmentShowsIt()
         {

@@ -211,11 +211,12 @@ Scripter [WelnerixEvent]
         }
 
         [Fact]
-        public void CallOnAMissingFunctionGivesAnEmptyArray()
+        public void CallOnAMissingFunctionGivesAnEmptyArrayAndMyCoroutineNothing()
         {
             using (Host host = Play.Start(Obj("Asker", "", "OnStart", "this:Log('got '..this:Call('nosuch', 1).Length)")))
             {
                 Assert.Contains("got 0", Logs(host.Output()));
+                Assert.Null(Ev("Asker").MyCoroutine());
             }
         }
     }
