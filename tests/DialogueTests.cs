@@ -40,7 +40,7 @@ namespace Welnerix.Tests
 
         static string Say(int id, string text, params int[] exits) { return Node(id, "conversationtxt = \"" + text + "\"", exits); }
 
-        // Job 1, and the [dialog; fault: this:Dialog and a [dialog:name] line both start a dialogue.
+        // this:Dialog and a [dialog:name] line both start a dialogue.
         [Fact]
         public void ScriptAndDialogLineStartDialogues()
         {
@@ -52,7 +52,7 @@ namespace Welnerix.Tests
             }
         }
 
-        // Job 2 on Anna's talk: lines in turn with their voices, the [wait, the camera cut, no [[ comment, then the choice.
+        // Anna's talk: lines in turn with their voices, the [wait, the camera cut, no [[ comment, then the choice.
         [Fact]
         public void SpeechShowsLinesInTurnWithVoiceAndGoesOn()
         {
@@ -73,7 +73,7 @@ namespace Welnerix.Tests
             }
         }
 
-        // Job 2: PlayText speaks a line in the object's voice, with no dialogue running.
+        // PlayText speaks a line in the object's voice, with no dialogue running.
         [Fact]
         public void PlayTextSpeaksInTheObjectsVoice()
         {
@@ -88,7 +88,7 @@ namespace Welnerix.Tests
             }
         }
 
-        // Job 2: [audio:clip] plays under the lines, [anim sets the speaker's animator, [camera cuts to the speaker,
+        // [audio:clip] plays under the lines, [anim sets the speaker's animator, [camera cuts to the speaker,
         // [showtext:off] hides the lines and a speaker's own text object shows its lines.
         [Fact]
         public void AudioAnimCameraAndShowtextCommands()
@@ -105,7 +105,7 @@ namespace Welnerix.Tests
             }
         }
 
-        // Fault: when the dialogue ends, the last speaker's own text object is emptied and hidden.
+        // When the dialogue ends, the last speaker's own text object is emptied and hidden.
         [Fact]
         public void SpeakersOwnTextIsClearedAtTheEnd()
         {
@@ -119,7 +119,7 @@ namespace Welnerix.Tests
             }
         }
 
-        // Fault: a [dialog:x] to a dialogue that opens with a choice keeps the dialogue on until that one ends.
+        // A [dialog:x] to a dialogue that opens with a choice keeps the dialogue on until that one ends.
         [Fact]
         public void DialogLineToAChoiceKeepsTheDialogueOn()
         {
@@ -135,7 +135,7 @@ namespace Welnerix.Tests
             }
         }
 
-        // Fault: a [dialog:x] line that starts its own dialogue again shows its opening choice once more.
+        // A [dialog:x] line that starts its own dialogue again shows its opening choice once more.
         [Fact]
         public void DialogLineToItsOwnDialogueStartsItOnce()
         {
@@ -151,7 +151,7 @@ namespace Welnerix.Tests
             }
         }
 
-        // Job 3: only alternatives whose condition passes or is empty get a button; a press hides them and follows its exit.
+        // Only alternatives whose condition passes or is empty get a button; a press hides them and follows its exit.
         [Fact]
         public void ChoiceShowsPassingAlternativesAndFollowsThePressedOne()
         {
@@ -168,7 +168,7 @@ namespace Welnerix.Tests
             }
         }
 
-        // Job 4, and its faults: the first true condition wins; an empty condition is true; with none true the dialogue ends.
+        // The first true condition wins; an empty condition is true; with none true the dialogue ends.
         [Theory]
         [InlineData("\"false\", \"1 == 1\", \"\"", "One.")]
         [InlineData("\"false\", \"\", \"1 == 1\"", "One.")]
@@ -184,7 +184,7 @@ namespace Welnerix.Tests
             }
         }
 
-        // Job 4's fault of a node of no known kind: it ends the dialogue instead of being walked again forever.
+        // A node of no known kind ends the dialogue instead of being walked again forever.
         [Fact]
         public void NodeOfUnknownKindEndsTheDialogue()
         {
@@ -195,7 +195,7 @@ namespace Welnerix.Tests
             }
         }
 
-        // Job 5, and the fault of a script node as the last node: the script sets dialogue values, then the dialogue ends.
+        // A script node as the last node: the script sets dialogue values, then the dialogue ends.
         [Fact]
         public void ScriptNodeSetsDialogueValuesAndCanEndTheDialogue()
         {
@@ -209,7 +209,7 @@ namespace Welnerix.Tests
             }
         }
 
-        // Job 6 on Anna's talk, with the choice, script and condition nodes and the translated line of the demo:
+        // Anna's talk, with the choice, script and condition nodes and the translated line of the demo:
         // after the last line talkingDialog is 0, the dialogue camera off, the game camera on, and world clicks work.
         [Fact]
         public void AnnasDialogueEndsAndGivesClicksBack()
@@ -230,7 +230,7 @@ namespace Welnerix.Tests
             }
         }
 
-        // Job 7, and the fault of a last line without a newline: dChangeLang picks the file, a line found there is
+        // dChangeLang picks the file (its last line may lack a newline), a line found there is
         // translated, a line not found stays as it is.
         [Fact]
         public void ChosenLanguageFileTranslatesLines()
@@ -244,7 +244,7 @@ namespace Welnerix.Tests
             }
         }
 
-        // Fault: [mute], [showtext], [autocamera] and [audio] without an argument take their defaults.
+        // [mute], [showtext], [autocamera] and [audio] without an argument take their defaults.
         [Fact]
         public void CommandsWithoutArgumentTakeTheirDefaults()
         {
@@ -259,7 +259,7 @@ namespace Welnerix.Tests
             }
         }
 
-        // Fault: a line whose previous entry has no speaker shows in the speaker's own text object.
+        // A line whose previous entry has no speaker shows in the speaker's own text object.
         [Fact]
         public void SpeakerLineAfterLineWithoutSpeaker()
         {
@@ -271,7 +271,7 @@ namespace Welnerix.Tests
             }
         }
 
-        // Fault: an explicit built-in voice is kept, and the following lines go on in it.
+        // An explicit built-in voice is kept, and the following lines go on in it.
         [Fact]
         public void BuiltInVoiceIsKept()
         {
@@ -286,7 +286,7 @@ namespace Welnerix.Tests
             }
         }
 
-        // Fault: waits are read the same under a comma-decimal culture.
+        // Waits are read the same under a comma-decimal culture.
         [Fact]
         public void WaitsUnderCommaDecimalCulture()
         {
@@ -305,7 +305,7 @@ namespace Welnerix.Tests
             finally { CultureInfo.CurrentCulture = was; }
         }
 
-        // Fault: an [anim float is read the same under a comma-decimal culture.
+        // An [anim float is read the same under a comma-decimal culture.
         [Fact]
         public void AnimFloatUnderCommaDecimalCulture()
         {

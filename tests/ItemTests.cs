@@ -168,7 +168,7 @@ namespace Welnerix.Tests
             }
         }
 
-        // The fault of a move while no skills panel was found: a worn item dragged off is still taken off.
+        // A move while no skills panel was found: a worn item dragged off is still taken off.
         [Fact]
         public void DragOffWithoutASkillsPanelUnequips()
         {
@@ -292,7 +292,7 @@ namespace Welnerix.Tests
             }
         }
 
-        // The faults mended on these paths.
+        // The rules these paths rest on.
 
         [Fact]
         public void SuppliesOfOneSymbolAddUpInAnEmptyPurse()
