@@ -39,25 +39,25 @@ namespace Welnerix
 		/// Matches single flags and All exactly. A combination such as 3 returns an empty string.
 		/// </summary>
 		public string AttitudeToName(int i) {
-			if ((i == 1)) {
+			if ((i == (int)Attitude.Neutral)) {
 				return "Neutral";
 			}
-			if ((i == 2)) {
+			if ((i == (int)Attitude.Friend)) {
 				return "Friend";
 			}
-			if ((i == 4)) {
+			if ((i == (int)Attitude.Enemy)) {
 				return "Enemy";
 			}
-			if ((i == 8)) {
+			if ((i == (int)Attitude.Objects)) {
 				return "Objects";
 			}
-			if ((i == 16)) {
+			if ((i == (int)Attitude.Unknow)) {
 				return "Unknow";
 			}
-			if ((i == 32)) {
+			if ((i == (int)Attitude.Item)) {
 				return "Item";
 			}
-			if ((i == 4095)) {
+			if ((i == (int)Attitude.All)) {
 				return "All";
 			}
 			return string.Empty;
@@ -81,12 +81,12 @@ namespace Welnerix
 		public int[] AttitudeToInt() {
 			int[] a = new int[6];
 			int i = 0;
-			a[(i++)] = 1;
-			a[(i++)] = 2;
-			a[(i++)] = 4;
-			a[(i++)] = 8;
-			a[(i++)] = 16;
-			a[(i++)] = 32;
+			a[(i++)] = (int)Attitude.Neutral;
+			a[(i++)] = (int)Attitude.Friend;
+			a[(i++)] = (int)Attitude.Enemy;
+			a[(i++)] = (int)Attitude.Objects;
+			a[(i++)] = (int)Attitude.Unknow;
+			a[(i++)] = (int)Attitude.Item;
 			return a;
 		}
 
@@ -263,10 +263,7 @@ namespace Welnerix
 
 		public int skill_type;
 
-		/// <summary>
-		/// 4 is Enemy in WelnerixDB.Attitude.
-		/// </summary>
-		public int skill_attitude    =    4;
+		public int skill_attitude    =    (int)WelnerixDB.Attitude.Enemy;
 		public float max_distance    =    1.5f;
 
 		public float time_delay;
@@ -784,9 +781,9 @@ namespace Welnerix
 		/// 1.026, atan gives 45.7, so about 91.5 degrees.
 		/// </summary>
 		private float GetCameraHorizontalFOV(Camera c) {
-			float vOrthographicSize = Mathf.Tan(((c.fieldOfView * 0.0174532924f) / 2));
+			float vOrthographicSize = Mathf.Tan(((c.fieldOfView * Mathf.Deg2Rad) / 2));
 			float v1OrthographicSize = (Mathf.Atan(vOrthographicSize * c.aspect) * 2);
-			return (v1OrthographicSize * 57.29578f);
+			return (v1OrthographicSize * Mathf.Rad2Deg);
 		}
 	}
 }

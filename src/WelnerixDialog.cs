@@ -79,7 +79,7 @@ namespace Welnerix
 
             for (int i = 0; i < LocalValues.Count; i++)
             {
-                if (LocalValues[i].varname == varname && LocalValues[i].type == 0)
+                if (LocalValues[i].varname == varname && LocalValues[i].type == (int)VariableTypeEvent.String)
                 {
                     return LocalValues[i].s_value;
                 }
@@ -91,7 +91,7 @@ namespace Welnerix
 
             for (int i = 0; i < LocalValues.Count; i++)
             {
-                if (LocalValues[i].varname == varname && LocalValues[i].type == 1)
+                if (LocalValues[i].varname == varname && LocalValues[i].type == (int)VariableTypeEvent.WelnerixEvent)
                 {
                     return LocalValues[i].o_value;
                 }
@@ -103,7 +103,7 @@ namespace Welnerix
 
             for (int i = 0; i < LocalValues.Count; i++)
             {
-                if (LocalValues[i].varname == varname && LocalValues[i].type == 2)
+                if (LocalValues[i].varname == varname && LocalValues[i].type == (int)VariableTypeEvent.Float)
                 {
                     return LocalValues[i].f_value;
                 }
@@ -115,7 +115,7 @@ namespace Welnerix
 
             for (int i = 0; i < LocalValues.Count; i++)
             {
-                if (LocalValues[i].varname == varname && LocalValues[i].type == 3)
+                if (LocalValues[i].varname == varname && LocalValues[i].type == (int)VariableTypeEvent.GameObject)
                 {
                     return LocalValues[i].go_value;
                 }
@@ -127,7 +127,7 @@ namespace Welnerix
 
             for (int i = 0; i < LocalValues.Count; i++)
             {
-                if (LocalValues[i].varname == varname && LocalValues[i].type == 4)
+                if (LocalValues[i].varname == varname && LocalValues[i].type == (int)VariableTypeEvent.Vector3)
                 {
                     return LocalValues[i].v3_value;
                 }
@@ -140,7 +140,7 @@ namespace Welnerix
 
             for (int i = 0; i < LocalValues.Count; i++)
             {
-                if (LocalValues[i].varname == varname && LocalValues[i].type == 5)
+                if (LocalValues[i].varname == varname && LocalValues[i].type == (int)VariableTypeEvent.Vector2)
                 {
                     return LocalValues[i].v2_value;
                 }
@@ -153,7 +153,7 @@ namespace Welnerix
 
             for (int i = 0; i < LocalValues.Count; i++)
             {
-                if (LocalValues[i].varname == varname && LocalValues[i].type == 6)
+                if (LocalValues[i].varname == varname && LocalValues[i].type == (int)VariableTypeEvent.Bool)
                 {
                     return LocalValues[i].b_value;
                 }
@@ -166,7 +166,7 @@ namespace Welnerix
 
             for (int i = 0; i < LocalValues.Count; i++)
             {
-                if (LocalValues[i].varname == varname && LocalValues[i].type ==7)
+                if (LocalValues[i].varname == varname && LocalValues[i].type == (int)VariableTypeEvent.AudioClip)
                 {
                     return LocalValues[i].audio_value;
                 }
@@ -204,41 +204,41 @@ namespace Welnerix
                 // Slots with an empty name are neither exposed to the script nor saved back.
                 if (LocalValues[i].varname.Length > 0)
                 {
-                    if (LocalValues[i].type == 0)
+                    if (LocalValues[i].type == (int)VariableTypeEvent.String)
                     {
                         // Each assignment is prepended, so the slots appear in the script in
                         // reverse list order. If two slots share a name, the one earlier in the
                         // list is declared last and its value wins.
                         source = "local " + LocalValues[i].varname + "='" + LuaQuote(LocalValues[i].s_value) + "'\n" + source;
                     }
-                    else if (LocalValues[i].type == 1)
+                    else if (LocalValues[i].type == (int)VariableTypeEvent.WelnerixEvent)
                     {
                         // Object-like values cannot be written as Lua literals, so the script
                         // fetches them back from this dialog by name.
                         source = "local " + LocalValues[i].varname + "=CurrDialog:GetWelnerixLocalValues('" + LocalValues[i].varname + "')\n" + source;
                     }
-                    else if (LocalValues[i].type == 2)
+                    else if (LocalValues[i].type == (int)VariableTypeEvent.Float)
                     {
                         // The float is written as Lua reads it, whatever the culture.
                         source = "local " + LocalValues[i].varname + "=" + LocalValues[i].f_value.ToString("R", System.Globalization.CultureInfo.InvariantCulture) + "\n" + source;
                     }
-                    else if (LocalValues[i].type == 3)
+                    else if (LocalValues[i].type == (int)VariableTypeEvent.GameObject)
                     {
                         source = "local " + LocalValues[i].varname + "=CurrDialog:GetGOLocalValues('" + LocalValues[i].varname + "')\n" + source;
                     }
-                    else if (LocalValues[i].type == 4)
+                    else if (LocalValues[i].type == (int)VariableTypeEvent.Vector3)
                     {
                         source = "local " + LocalValues[i].varname + "=CurrDialog:GetVector3LocalValues('" + LocalValues[i].varname + "')\n" + source;
                     }
-                    else if (LocalValues[i].type == 5)
+                    else if (LocalValues[i].type == (int)VariableTypeEvent.Vector2)
                     {
                         source = "local " + LocalValues[i].varname + "=CurrDialog:GetVector2LocalValues('" + LocalValues[i].varname + "')\n" + source;
                     }
-                    else if (LocalValues[i].type == 6)
+                    else if (LocalValues[i].type == (int)VariableTypeEvent.Bool)
                     {
                         source = "local " + LocalValues[i].varname + "=CurrDialog:GetBoolLocalValues('" + LocalValues[i].varname + "')\n" + source;
                     }
-                    else if (LocalValues[i].type == 7)
+                    else if (LocalValues[i].type == (int)VariableTypeEvent.AudioClip)
                     {
                         source = "local " + LocalValues[i].varname + "=CurrDialog:GetACLocalValues('" + LocalValues[i].varname + "')\n" + source;
                     }
@@ -253,19 +253,19 @@ namespace Welnerix
             {
                 if (pv.ObjectsForLua.WelnerixForLua[i].varname.Length > 0)
                 {
-                    if (pv.ObjectsForLua.WelnerixForLua[i].type == 0)
+                    if (pv.ObjectsForLua.WelnerixForLua[i].type == (int)VariableTypeEvent.String)
                     {
                         source = "local " + pv.ObjectsForLua.WelnerixForLua[i].varname + "='" + LuaQuote(pv.ObjectsForLua.WelnerixForLua[i].s_value) + "'\n" + source;
                     }
-                    else if (pv.ObjectsForLua.WelnerixForLua[i].type == 1)
+                    else if (pv.ObjectsForLua.WelnerixForLua[i].type == (int)VariableTypeEvent.WelnerixEvent)
                     {
                         source = "local " + pv.ObjectsForLua.WelnerixForLua[i].varname + "=App:GetWelnerixForLua('" + pv.ObjectsForLua.WelnerixForLua[i].varname + "')\n" + source;
                     }
-                    else if (pv.ObjectsForLua.WelnerixForLua[i].type == 3)
+                    else if (pv.ObjectsForLua.WelnerixForLua[i].type == (int)VariableTypeEvent.GameObject)
                     {
                         source = "local " + pv.ObjectsForLua.WelnerixForLua[i].varname + "=App:GetGOForLua('" + pv.ObjectsForLua.WelnerixForLua[i].varname + "')\n" + source;
                     }
-                    else if (pv.ObjectsForLua.WelnerixForLua[i].type == 2)
+                    else if (pv.ObjectsForLua.WelnerixForLua[i].type == (int)VariableTypeEvent.Float)
                     {
                         // For shared values of type 2 the raw s_value text becomes the right-hand
                         // side of the assignment as is, without quoting.
@@ -280,37 +280,37 @@ namespace Welnerix
             {
                 if (pv.GlobalValues[i].varname.Length > 0)
                 {
-                    if (pv.GlobalValues[i].type == 0)
+                    if (pv.GlobalValues[i].type == (int)VariableTypeEvent.String)
                     {
                         // Globals are assigned without "local", so they become Lua globals that
                         // stay in the environment after this script has run.
                         source = string.Empty + pv.GlobalValues[i].varname + "='" + LuaQuote(pv.GlobalValues[i].s_value) + "'\n" + source;
                     }
-                    else if (pv.GlobalValues[i].type == 1)
+                    else if (pv.GlobalValues[i].type == (int)VariableTypeEvent.WelnerixEvent)
                     {
                         source = string.Empty + pv.GlobalValues[i].varname + "=App:GetWelnerixGlobalValues('" + pv.GlobalValues[i].varname + "')\n" + source;
                     }
-                    else if (pv.GlobalValues[i].type == 2)
+                    else if (pv.GlobalValues[i].type == (int)VariableTypeEvent.Float)
                     {
                         source = string.Empty + pv.GlobalValues[i].varname + "=" + pv.GlobalValues[i].f_value.ToString("R", System.Globalization.CultureInfo.InvariantCulture) + "\n" + source;
                     }
-                    else if (pv.GlobalValues[i].type == 3)
+                    else if (pv.GlobalValues[i].type == (int)VariableTypeEvent.GameObject)
                     {
                         source = string.Empty + pv.GlobalValues[i].varname + "=App:GetGOGlobalValues('" + pv.GlobalValues[i].varname + "')\n" + source;
                     }
-                    else if (pv.GlobalValues[i].type == 4)
+                    else if (pv.GlobalValues[i].type == (int)VariableTypeEvent.Vector3)
                     {
                         source = string.Empty + pv.GlobalValues[i].varname + "=App:GetVector3GlobalValues('" + pv.GlobalValues[i].varname + "')\n" + source;
                     }
-                    else if (pv.GlobalValues[i].type == 5)
+                    else if (pv.GlobalValues[i].type == (int)VariableTypeEvent.Vector2)
                     {
                         source = string.Empty + pv.GlobalValues[i].varname + "=App:GetVector2GlobalValues('" + pv.GlobalValues[i].varname + "')\n" + source;
                     }
-                    else if (pv.GlobalValues[i].type == 6)
+                    else if (pv.GlobalValues[i].type == (int)VariableTypeEvent.Bool)
                     {
                         source = string.Empty + pv.GlobalValues[i].varname + "=App:GetBoolGlobalValues('" + pv.GlobalValues[i].varname + "')\n" + source;
                     }
-                    else if (pv.GlobalValues[i].type == 7)
+                    else if (pv.GlobalValues[i].type == (int)VariableTypeEvent.AudioClip)
                     {
                         source = string.Empty + pv.GlobalValues[i].varname + "=App:GetACGlobalValues('" + pv.GlobalValues[i].varname + "')\n" + source;
                     }
@@ -550,7 +550,7 @@ namespace Welnerix
         {
             if (LocalValues.Count > i)
             {
-                LocalValues[i].type = 0;
+                LocalValues[i].type = (int)VariableTypeEvent.String;
                 LocalValues[i].s_value = value;
             }
             return 1;
@@ -560,7 +560,7 @@ namespace Welnerix
         {
             if (LocalValues.Count > i)
             {
-                LocalValues[i].type = 1;
+                LocalValues[i].type = (int)VariableTypeEvent.WelnerixEvent;
                 LocalValues[i].o_value = value;
             }
 
@@ -571,7 +571,7 @@ namespace Welnerix
         {
             if (LocalValues.Count > i)
             {
-                LocalValues[i].type = 2;
+                LocalValues[i].type = (int)VariableTypeEvent.Float;
                 LocalValues[i].f_value = value;
             }
 
@@ -582,7 +582,7 @@ namespace Welnerix
         {
             if (LocalValues.Count > i)
             {
-                LocalValues[i].type = 3;
+                LocalValues[i].type = (int)VariableTypeEvent.GameObject;
                 LocalValues[i].go_value = value;
             }
 
@@ -593,7 +593,7 @@ namespace Welnerix
         {
             if (LocalValues.Count > i)
             {
-                LocalValues[i].type = 7;
+                LocalValues[i].type = (int)VariableTypeEvent.AudioClip;
                 LocalValues[i].audio_value = value;
             }
 
@@ -604,7 +604,7 @@ namespace Welnerix
         {
             if (LocalValues.Count > i)
             {
-                LocalValues[i].type = 4;
+                LocalValues[i].type = (int)VariableTypeEvent.Vector3;
                 LocalValues[i].v3_value = value;
             }
 
@@ -615,7 +615,7 @@ namespace Welnerix
         {
             if (LocalValues.Count > i)
             {
-                LocalValues[i].type = 0;
+                LocalValues[i].type = (int)VariableTypeEvent.String;
                 LocalValues[i].s_value = value;
             }
             
@@ -670,7 +670,7 @@ namespace Welnerix
         {
             if (LocalValues.Count > i)
             {
-                LocalValues[i].type = 1;
+                LocalValues[i].type = (int)VariableTypeEvent.WelnerixEvent;
                 LocalValues[i].o_value = value;
             }
 
@@ -681,7 +681,7 @@ namespace Welnerix
         {
             if (LocalValues.Count > i)
             {
-                LocalValues[i].type = 2;
+                LocalValues[i].type = (int)VariableTypeEvent.Float;
                 LocalValues[i].f_value = value;
             }
 
@@ -692,7 +692,7 @@ namespace Welnerix
         {
             if (LocalValues.Count > i)
             {
-                LocalValues[i].type = 3;
+                LocalValues[i].type = (int)VariableTypeEvent.GameObject;
                 LocalValues[i].go_value = value;
             }
 
@@ -702,7 +702,7 @@ namespace Welnerix
         {
             if (LocalValues.Count > i)
             {
-                LocalValues[i].type = 4;
+                LocalValues[i].type = (int)VariableTypeEvent.Vector3;
                 LocalValues[i].v3_value = value;
             }
 
@@ -713,7 +713,7 @@ namespace Welnerix
         {
             if (LocalValues.Count > i)
             {
-                LocalValues[i].type = 5;
+                LocalValues[i].type = (int)VariableTypeEvent.Vector2;
                 LocalValues[i].v2_value = value;
             }
 
@@ -724,7 +724,7 @@ namespace Welnerix
         {
             if (LocalValues.Count > i)
             {
-                LocalValues[i].type = 6;
+                LocalValues[i].type = (int)VariableTypeEvent.Bool;
                 LocalValues[i].b_value = value;
             }
 
@@ -734,7 +734,7 @@ namespace Welnerix
         {
             if (LocalValues.Count > i)
             {
-                LocalValues[i].type = 7;
+                LocalValues[i].type = (int)VariableTypeEvent.AudioClip;
                 LocalValues[i].audio_value = value;
             }
 
@@ -750,7 +750,7 @@ namespace Welnerix
             {
                 if (LocalValues[i].varname == varname)
                 {
-                    LocalValues[i].type = 0;
+                    LocalValues[i].type = (int)VariableTypeEvent.String;
                     LocalValues[i].s_value = value;
                     return i;
                 }
@@ -759,7 +759,7 @@ namespace Welnerix
             LocalValues.Add(new EvNode());
             int ind = LocalValues.Count - 1;
             LocalValues[ind].varname = varname;
-            LocalValues[ind].type = 0;
+            LocalValues[ind].type = (int)VariableTypeEvent.String;
             LocalValues[ind].s_value = value;
             return ind;
         }
@@ -770,7 +770,7 @@ namespace Welnerix
             {
                 if (LocalValues[i].varname == varname)
                 {
-                    LocalValues[i].type = 1;
+                    LocalValues[i].type = (int)VariableTypeEvent.WelnerixEvent;
                     LocalValues[i].o_value = value;
                     return i;
                 }
@@ -779,7 +779,7 @@ namespace Welnerix
             LocalValues.Add(new EvNode());
             int ind = LocalValues.Count - 1;
             LocalValues[ind].varname = varname;
-            LocalValues[ind].type = 1;
+            LocalValues[ind].type = (int)VariableTypeEvent.WelnerixEvent;
             LocalValues[ind].o_value = value;
             return ind;
         }
@@ -790,7 +790,7 @@ namespace Welnerix
             {
                 if (LocalValues[i].varname == varname)
                 {
-                    LocalValues[i].type = 2;
+                    LocalValues[i].type = (int)VariableTypeEvent.Float;
                     LocalValues[i].f_value = value;
                     return i;
                 }
@@ -799,7 +799,7 @@ namespace Welnerix
             LocalValues.Add(new EvNode());
             int ind = LocalValues.Count - 1;
             LocalValues[ind].varname = varname;
-            LocalValues[ind].type = 2;
+            LocalValues[ind].type = (int)VariableTypeEvent.Float;
             LocalValues[ind].f_value = value;
             return ind;
         }
@@ -810,7 +810,7 @@ namespace Welnerix
             {
                 if (LocalValues[i].varname == varname)
                 {
-                    LocalValues[i].type = 3;
+                    LocalValues[i].type = (int)VariableTypeEvent.GameObject;
                     LocalValues[i].go_value = value;
                     return i;
                 }
@@ -819,7 +819,7 @@ namespace Welnerix
             LocalValues.Add(new EvNode());
             int ind = LocalValues.Count - 1;
             LocalValues[ind].varname = varname;
-            LocalValues[ind].type = 3;
+            LocalValues[ind].type = (int)VariableTypeEvent.GameObject;
             LocalValues[ind].go_value = value;
             return ind;
         }
@@ -829,7 +829,7 @@ namespace Welnerix
             {
                 if (LocalValues[i].varname == varname)
                 {
-                    LocalValues[i].type = 4;
+                    LocalValues[i].type = (int)VariableTypeEvent.Vector3;
                     LocalValues[i].v3_value = value;
                     return i;
                 }
@@ -838,7 +838,7 @@ namespace Welnerix
             LocalValues.Add(new EvNode());
             int ind = LocalValues.Count - 1;
             LocalValues[ind].varname = varname;
-            LocalValues[ind].type = 4;
+            LocalValues[ind].type = (int)VariableTypeEvent.Vector3;
             LocalValues[ind].v3_value = value;
             return ind;
         }
@@ -849,7 +849,7 @@ namespace Welnerix
             {
                 if (LocalValues[i].varname == varname)
                 {
-                    LocalValues[i].type = 5;
+                    LocalValues[i].type = (int)VariableTypeEvent.Vector2;
                     LocalValues[i].v2_value = value;
                     return i;
                 }
@@ -858,7 +858,7 @@ namespace Welnerix
             LocalValues.Add(new EvNode());
             int ind = LocalValues.Count - 1;
             LocalValues[ind].varname = varname;
-            LocalValues[ind].type = 5;
+            LocalValues[ind].type = (int)VariableTypeEvent.Vector2;
             LocalValues[ind].v2_value = value;
             return ind;
         }
@@ -869,7 +869,7 @@ namespace Welnerix
             {
                 if (LocalValues[i].varname == varname)
                 {
-                    LocalValues[i].type = 6;
+                    LocalValues[i].type = (int)VariableTypeEvent.Bool;
                     LocalValues[i].b_value = value;
                     return i;
                 }
@@ -878,7 +878,7 @@ namespace Welnerix
             LocalValues.Add(new EvNode());
             int ind = LocalValues.Count - 1;
             LocalValues[ind].varname = varname;
-            LocalValues[ind].type = 6;
+            LocalValues[ind].type = (int)VariableTypeEvent.Bool;
             LocalValues[ind].b_value = value;
             return ind;
         }
@@ -889,7 +889,7 @@ namespace Welnerix
             {
                 if (LocalValues[i].varname == varname)
                 {
-                    LocalValues[i].type = 7;
+                    LocalValues[i].type = (int)VariableTypeEvent.AudioClip;
                     LocalValues[i].audio_value = value;
                     return i;
                 }
@@ -898,7 +898,7 @@ namespace Welnerix
             LocalValues.Add(new EvNode());
             int ind = LocalValues.Count - 1;
             LocalValues[ind].varname = varname;
-            LocalValues[ind].type = 7;
+            LocalValues[ind].type = (int)VariableTypeEvent.AudioClip;
             LocalValues[ind].audio_value = value;
             return ind;
         }

@@ -1079,31 +1079,31 @@ namespace Welnerix
 					// se adauga variabilele skillului in memoria proprietarului
 					for (int l = 0; l<item.Skills[count].skill.LocalValues.Count; l++) 
 					{
-						if(item.Skills[count].skill.LocalValues[l].type == 1) 
+						if(item.Skills[count].skill.LocalValues[l].type == (int)VariableTypeEvent.WelnerixEvent) 
 						{
 							owner.SetWelnerixInternalValues(item.Skills[count].skill.LocalValues[l].varname, item.Skills[count].skill.LocalValues[l].o_value, WelnerixCommon.VariableOptions.Temporary);
 						}
-						if(item.Skills[count].skill.LocalValues[l].type == 2) 
+						if(item.Skills[count].skill.LocalValues[l].type == (int)VariableTypeEvent.Float) 
 						{
 							owner.SetFloatInternalValues(item.Skills[count].skill.LocalValues[l].varname, item.Skills[count].skill.LocalValues[l].f_value, WelnerixCommon.VariableOptions.Temporary);
 						}
-						if(item.Skills[count].skill.LocalValues[l].type == 3) 
+						if(item.Skills[count].skill.LocalValues[l].type == (int)VariableTypeEvent.GameObject) 
 						{
 							owner.SetGOInternalValues(item.Skills[count].skill.LocalValues[l].varname, item.Skills[count].skill.LocalValues[l].go_value, WelnerixCommon.VariableOptions.Temporary);
 						}
-						if(item.Skills[count].skill.LocalValues[l].type == 4) 
+						if(item.Skills[count].skill.LocalValues[l].type == (int)VariableTypeEvent.Vector3) 
 						{
 							owner.SetVector3InternalValues(item.Skills[count].skill.LocalValues[l].varname, item.Skills[count].skill.LocalValues[l].v3_value, WelnerixCommon.VariableOptions.Temporary);
 						}
-						if(item.Skills[count].skill.LocalValues[l].type == 5) 
+						if(item.Skills[count].skill.LocalValues[l].type == (int)VariableTypeEvent.Vector2) 
 						{
 							owner.SetVector2InternalValues(item.Skills[count].skill.LocalValues[l].varname, item.Skills[count].skill.LocalValues[l].v2_value, WelnerixCommon.VariableOptions.Temporary);
 						}
-						if(item.Skills[count].skill.LocalValues[l].type == 6) 
+						if(item.Skills[count].skill.LocalValues[l].type == (int)VariableTypeEvent.Bool) 
 						{
 							owner.SetBoolInternalValues(item.Skills[count].skill.LocalValues[l].varname, item.Skills[count].skill.LocalValues[l].b_value, WelnerixCommon.VariableOptions.Temporary);
 						}
-						if(item.Skills[count].skill.LocalValues[l].type == 7) 
+						if(item.Skills[count].skill.LocalValues[l].type == (int)VariableTypeEvent.AudioClip) 
 						{
 							owner.SetAudioClipInternalValues(item.Skills[count].skill.LocalValues[l].varname, item.Skills[count].skill.LocalValues[l].audio_value, WelnerixCommon.VariableOptions.Temporary);
 						}

@@ -164,7 +164,7 @@ public class WelnerixObjCommon : MonoBehaviour {
         {
             // Type codes used throughout: 0 string, 1 WelnerixEvent, 2 float, 3 GameObject, 4
             // Vector3, 5 Vector2, 6 bool, 7 AudioClip.
-            LocalValues[i].type = 0;
+            LocalValues[i].type = (int)VariableTypeEvent.String;
             LocalValues[i].s_value = value;
         }
        
@@ -174,7 +174,7 @@ public class WelnerixObjCommon : MonoBehaviour {
     {
         if (LocalValues.Count > i)
         {
-            LocalValues[i].type = 1;
+            LocalValues[i].type = (int)VariableTypeEvent.WelnerixEvent;
             LocalValues[i].o_value = value;
         }
         
@@ -185,7 +185,7 @@ public class WelnerixObjCommon : MonoBehaviour {
     {
         if (LocalValues.Count > i)
         {
-            LocalValues[i].type = 2;
+            LocalValues[i].type = (int)VariableTypeEvent.Float;
             LocalValues[i].f_value = value;
         }
         
@@ -195,7 +195,7 @@ public class WelnerixObjCommon : MonoBehaviour {
     {
         if (LocalValues.Count > i)
         {
-            LocalValues[i].type = 3;
+            LocalValues[i].type = (int)VariableTypeEvent.GameObject;
             LocalValues[i].go_value = value;
         }
         
@@ -205,7 +205,7 @@ public class WelnerixObjCommon : MonoBehaviour {
     {
         if (LocalValues.Count > i)
         {
-            LocalValues[i].type = 7;
+            LocalValues[i].type = (int)VariableTypeEvent.AudioClip;
             LocalValues[i].audio_value = value;
         }
 
@@ -215,7 +215,7 @@ public class WelnerixObjCommon : MonoBehaviour {
     {
         if (LocalValues.Count > i)
         {
-            LocalValues[i].type = 4;
+            LocalValues[i].type = (int)VariableTypeEvent.Vector3;
             LocalValues[i].v3_value = value;
         }
         
@@ -226,7 +226,7 @@ public class WelnerixObjCommon : MonoBehaviour {
     {
         if (LocalValues.Count > i)
         {
-            LocalValues[i].type = 0;
+            LocalValues[i].type = (int)VariableTypeEvent.String;
             LocalValues[i].s_value = value;
         }
         
@@ -236,7 +236,7 @@ public class WelnerixObjCommon : MonoBehaviour {
     {
         if (LocalValues.Count > i)
         {
-            LocalValues[i].type = 1;
+            LocalValues[i].type = (int)VariableTypeEvent.WelnerixEvent;
             LocalValues[i].o_value = value;
         }
         
@@ -247,7 +247,7 @@ public class WelnerixObjCommon : MonoBehaviour {
     {
         if (LocalValues.Count > i)
         {
-            LocalValues[i].type = 2;
+            LocalValues[i].type = (int)VariableTypeEvent.Float;
             LocalValues[i].f_value = value;
         }
         
@@ -257,7 +257,7 @@ public class WelnerixObjCommon : MonoBehaviour {
     {
         if (LocalValues.Count > i)
         {
-            LocalValues[i].type = 3;
+            LocalValues[i].type = (int)VariableTypeEvent.GameObject;
             LocalValues[i].go_value = value;
         }
         
@@ -267,7 +267,7 @@ public class WelnerixObjCommon : MonoBehaviour {
     {
         if (LocalValues.Count > i)
         {
-            LocalValues[i].type = 4;
+            LocalValues[i].type = (int)VariableTypeEvent.Vector3;
             LocalValues[i].v3_value = value;
         }
         
@@ -277,7 +277,7 @@ public class WelnerixObjCommon : MonoBehaviour {
     {
         if (LocalValues.Count > i)
         {
-            LocalValues[i].type = 5;
+            LocalValues[i].type = (int)VariableTypeEvent.Vector2;
             LocalValues[i].v2_value = value;
         }
         
@@ -288,7 +288,7 @@ public class WelnerixObjCommon : MonoBehaviour {
     {
         if (LocalValues.Count > i)
         {
-            LocalValues[i].type = 6;
+            LocalValues[i].type = (int)VariableTypeEvent.Bool;
             LocalValues[i].b_value = value;
         }
         
@@ -299,7 +299,7 @@ public class WelnerixObjCommon : MonoBehaviour {
     {
         if (LocalValues.Count > i)
         {
-            LocalValues[i].type = 7;
+            LocalValues[i].type = (int)VariableTypeEvent.AudioClip;
             LocalValues[i].audio_value = value;
         }
         
@@ -314,7 +314,7 @@ public class WelnerixObjCommon : MonoBehaviour {
     {
         if (InternalValues.Count > i)
         {
-            InternalValues[i].type = 0;
+            InternalValues[i].type = (int)VariableTypeEvent.String;
             InternalValues[i].s_value = value;
         }
 
@@ -324,7 +324,7 @@ public class WelnerixObjCommon : MonoBehaviour {
     {
         if (InternalValues.Count > i)
         {
-            InternalValues[i].type = 1;
+            InternalValues[i].type = (int)VariableTypeEvent.WelnerixEvent;
             InternalValues[i].o_value = value;
         }
 
@@ -335,7 +335,7 @@ public class WelnerixObjCommon : MonoBehaviour {
     {
         if (InternalValues.Count > i)
         {
-            InternalValues[i].type = 2;
+            InternalValues[i].type = (int)VariableTypeEvent.Float;
             InternalValues[i].f_value = value;
         }
 
@@ -345,7 +345,7 @@ public class WelnerixObjCommon : MonoBehaviour {
     {
         if (InternalValues.Count > i)
         {
-            InternalValues[i].type = 3;
+            InternalValues[i].type = (int)VariableTypeEvent.GameObject;
             InternalValues[i].go_value = value;
         }
 
@@ -355,7 +355,7 @@ public class WelnerixObjCommon : MonoBehaviour {
     {
         if (InternalValues.Count > i)
         {
-            InternalValues[i].type = 7;
+            InternalValues[i].type = (int)VariableTypeEvent.AudioClip;
             InternalValues[i].audio_value = value;
         }
 
@@ -365,7 +365,7 @@ public class WelnerixObjCommon : MonoBehaviour {
     {
         if (InternalValues.Count > i)
         {
-            InternalValues[i].type = 4;
+            InternalValues[i].type = (int)VariableTypeEvent.Vector3;
             InternalValues[i].v3_value = value;
         }
 
@@ -376,7 +376,7 @@ public class WelnerixObjCommon : MonoBehaviour {
     {
         if (InternalValues.Count > i)
         {
-            InternalValues[i].type = 0;
+            InternalValues[i].type = (int)VariableTypeEvent.String;
             InternalValues[i].s_value = value;
         }
 
@@ -386,7 +386,7 @@ public class WelnerixObjCommon : MonoBehaviour {
     {
         if (InternalValues.Count > i)
         {
-            InternalValues[i].type = 1;
+            InternalValues[i].type = (int)VariableTypeEvent.WelnerixEvent;
             InternalValues[i].o_value = value;
         }
 
@@ -397,7 +397,7 @@ public class WelnerixObjCommon : MonoBehaviour {
     {
         if (InternalValues.Count > i)
         {
-            InternalValues[i].type = 2;
+            InternalValues[i].type = (int)VariableTypeEvent.Float;
             InternalValues[i].f_value = value;
         }
 
@@ -407,7 +407,7 @@ public class WelnerixObjCommon : MonoBehaviour {
     {
         if (InternalValues.Count > i)
         {
-            InternalValues[i].type = 3;
+            InternalValues[i].type = (int)VariableTypeEvent.GameObject;
             InternalValues[i].go_value = value;
         }
 
@@ -417,7 +417,7 @@ public class WelnerixObjCommon : MonoBehaviour {
     {
         if (InternalValues.Count > i)
         {
-            InternalValues[i].type = 4;
+            InternalValues[i].type = (int)VariableTypeEvent.Vector3;
             InternalValues[i].v3_value = value;
         }
 
@@ -427,7 +427,7 @@ public class WelnerixObjCommon : MonoBehaviour {
     {
         if (InternalValues.Count > i)
         {
-            InternalValues[i].type = 5;
+            InternalValues[i].type = (int)VariableTypeEvent.Vector2;
             InternalValues[i].v2_value = value;
         }
 
@@ -438,7 +438,7 @@ public class WelnerixObjCommon : MonoBehaviour {
     {
         if (InternalValues.Count > i)
         {
-            InternalValues[i].type = 6;
+            InternalValues[i].type = (int)VariableTypeEvent.Bool;
             InternalValues[i].b_value = value;
         }
 
@@ -449,7 +449,7 @@ public class WelnerixObjCommon : MonoBehaviour {
     {
         if (InternalValues.Count > i)
         {
-            InternalValues[i].type = 7;
+            InternalValues[i].type = (int)VariableTypeEvent.AudioClip;
             InternalValues[i].audio_value = value;
         }
 
@@ -493,7 +493,7 @@ public class WelnerixObjCommon : MonoBehaviour {
         for (int a = 0; a < LocalValues.Count; a++)
         {
             if (LocalValues[a].varname == varname)            
-                if (LocalValues[a].type == 1)
+                if (LocalValues[a].type == (int)VariableTypeEvent.WelnerixEvent)
             {
                 return LocalValues[a].o_value;
             }
@@ -506,7 +506,7 @@ public class WelnerixObjCommon : MonoBehaviour {
         for (int a = 0; a < InternalValues.Count; a++)
         {
             if (InternalValues[a].varname == varname)
-                if (InternalValues[a].type == 1)
+                if (InternalValues[a].type == (int)VariableTypeEvent.WelnerixEvent)
                 {
                     return InternalValues[a].o_value;
                 }
@@ -539,14 +539,14 @@ public class WelnerixObjCommon : MonoBehaviour {
         {
             if (InternalValues[a].varname == varname)
             {
-                InternalValues[a].type = 1;
+                InternalValues[a].type = (int)VariableTypeEvent.WelnerixEvent;
                 InternalValues[a].o_value = val;
                 InternalValues[a].options =(int) options;
                 return;
             }
         }
         EvNode node = new EvNode();
-        node.type = 1;
+        node.type = (int)VariableTypeEvent.WelnerixEvent;
         node.o_value = val;
         node.varname = varname;
         node.options = (int)options;
@@ -559,14 +559,14 @@ public class WelnerixObjCommon : MonoBehaviour {
         {
             if (InternalValues[a].varname == varname)
             {
-                InternalValues[a].type = 2;
+                InternalValues[a].type = (int)VariableTypeEvent.Float;
                 InternalValues[a].f_value = val;
                 InternalValues[a].options = (int)options;
                 return;
             }
         }
         EvNode node = new EvNode();
-        node.type = 2;
+        node.type = (int)VariableTypeEvent.Float;
         node.f_value = val;
         node.varname = varname;
         node.options = (int)options;
@@ -579,14 +579,14 @@ public class WelnerixObjCommon : MonoBehaviour {
         {
             if (InternalValues[a].varname == varname)
             {
-                InternalValues[a].type = 3;
+                InternalValues[a].type = (int)VariableTypeEvent.GameObject;
                 InternalValues[a].go_value = val;
                 InternalValues[a].options = (int)options;
                 return;
             }
         }
         EvNode node = new EvNode();
-        node.type = 3;
+        node.type = (int)VariableTypeEvent.GameObject;
         node.go_value = val;
         node.varname = varname;
         node.options = (int)options;
@@ -599,14 +599,14 @@ public class WelnerixObjCommon : MonoBehaviour {
         {
             if (InternalValues[a].varname == varname)
             {
-                InternalValues[a].type = 4;
+                InternalValues[a].type = (int)VariableTypeEvent.Vector3;
                 InternalValues[a].v3_value = val;
                 InternalValues[a].options = (int)options;
                 return;
             }
         }
         EvNode node = new EvNode();
-        node.type = 4;
+        node.type = (int)VariableTypeEvent.Vector3;
         node.v3_value = val;
         node.varname = varname;
         node.options = (int)options;
@@ -619,14 +619,14 @@ public class WelnerixObjCommon : MonoBehaviour {
         {
             if (InternalValues[a].varname == varname)
             {
-                InternalValues[a].type = 5;
+                InternalValues[a].type = (int)VariableTypeEvent.Vector2;
                 InternalValues[a].v2_value = val;
                 InternalValues[a].options = (int)options;
                 return;
             }
         }
         EvNode node = new EvNode();
-        node.type = 5;
+        node.type = (int)VariableTypeEvent.Vector2;
         node.v2_value = val;
         node.varname = varname;
         node.options = (int)options;
@@ -639,14 +639,14 @@ public class WelnerixObjCommon : MonoBehaviour {
         {
             if (InternalValues[a].varname == varname)
             {
-                InternalValues[a].type = 6;
+                InternalValues[a].type = (int)VariableTypeEvent.Bool;
                 InternalValues[a].b_value = val;
                 InternalValues[a].options = (int)options;
                 return;
             }
         }
         EvNode node = new EvNode();
-        node.type = 6;
+        node.type = (int)VariableTypeEvent.Bool;
         node.b_value = val;
         node.varname = varname;
         node.options = (int)options;
@@ -659,14 +659,14 @@ public class WelnerixObjCommon : MonoBehaviour {
         {
             if (InternalValues[a].varname == varname)
             {
-                InternalValues[a].type = 7;
+                InternalValues[a].type = (int)VariableTypeEvent.AudioClip;
                 InternalValues[a].audio_value = val;
                 InternalValues[a].options = (int) options;
                 return;
             }
         }
         EvNode node = new EvNode();
-        node.type = 7;
+        node.type = (int)VariableTypeEvent.AudioClip;
         node.audio_value = val;
         node.varname = varname;
         node.options = (int)options;
@@ -691,7 +691,7 @@ public class WelnerixObjCommon : MonoBehaviour {
         for (int a = 0; a < LocalValues.Count; a++)
         {
             if (LocalValues[a].varname == varname)            
-                            if (LocalValues[a].type == 3)
+                            if (LocalValues[a].type == (int)VariableTypeEvent.GameObject)
                 {
                     return LocalValues[a].go_value;
                 }
@@ -707,7 +707,7 @@ public class WelnerixObjCommon : MonoBehaviour {
         for (int a = 0; a < LocalValues.Count; a++)
         {
             if (LocalValues[a].varname == varname)
-                if (LocalValues[a].type == 4)
+                if (LocalValues[a].type == (int)VariableTypeEvent.Vector3)
                 {
                     return LocalValues[a].v3_value;
                 }
@@ -719,7 +719,7 @@ public class WelnerixObjCommon : MonoBehaviour {
         for (int a = 0; a < LocalValues.Count; a++)
         {
             if (LocalValues[a].varname == varname)
-                if (LocalValues[a].type == 5)
+                if (LocalValues[a].type == (int)VariableTypeEvent.Vector2)
                 {
                     return LocalValues[a].v2_value;
                 }
@@ -731,7 +731,7 @@ public class WelnerixObjCommon : MonoBehaviour {
         for (int a = 0; a < LocalValues.Count; a++)
         {
             if (LocalValues[a].varname == varname)
-                if (LocalValues[a].type == 6)
+                if (LocalValues[a].type == (int)VariableTypeEvent.Bool)
                 {
                     return LocalValues[a].b_value;
                 }
@@ -743,7 +743,7 @@ public class WelnerixObjCommon : MonoBehaviour {
         for (int a = 0; a < LocalValues.Count; a++)
         {
             if (LocalValues[a].varname == varname)
-                if (LocalValues[a].type == 7)
+                if (LocalValues[a].type == (int)VariableTypeEvent.AudioClip)
                 {
                     return LocalValues[a].audio_value;
                 }
@@ -755,7 +755,7 @@ public class WelnerixObjCommon : MonoBehaviour {
         for (int a = 0; a < InternalValues.Count; a++)
         {
             if (InternalValues[a].varname == varname)
-                if (InternalValues[a].type == 3)
+                if (InternalValues[a].type == (int)VariableTypeEvent.GameObject)
                 {
                     return InternalValues[a].go_value;
                 }
@@ -768,7 +768,7 @@ public class WelnerixObjCommon : MonoBehaviour {
         for (int a = 0; a < InternalValues.Count; a++)
         {
             if (InternalValues[a].varname == varname)
-                if (InternalValues[a].type == 4)
+                if (InternalValues[a].type == (int)VariableTypeEvent.Vector3)
                 {
                     return InternalValues[a].v3_value;
                 }
@@ -780,7 +780,7 @@ public class WelnerixObjCommon : MonoBehaviour {
         for (int a = 0; a < InternalValues.Count; a++)
         {
             if (InternalValues[a].varname == varname)
-                if (InternalValues[a].type == 5)
+                if (InternalValues[a].type == (int)VariableTypeEvent.Vector2)
                 {
                     return InternalValues[a].v2_value;
                 }
@@ -792,7 +792,7 @@ public class WelnerixObjCommon : MonoBehaviour {
         for (int a = 0; a < InternalValues.Count; a++)
         {
             if (InternalValues[a].varname == varname)
-                if (InternalValues[a].type == 6)
+                if (InternalValues[a].type == (int)VariableTypeEvent.Bool)
                 {
                     return InternalValues[a].b_value;
                 }
@@ -804,7 +804,7 @@ public class WelnerixObjCommon : MonoBehaviour {
         for (int a = 0; a < InternalValues.Count; a++)
         {
             if (InternalValues[a].varname == varname)
-                if (InternalValues[a].type == 7)
+                if (InternalValues[a].type == (int)VariableTypeEvent.AudioClip)
                 {
                     return InternalValues[a].audio_value;
                 }
@@ -868,7 +868,7 @@ public class WelnerixObjCommon : MonoBehaviour {
                 // With Owner set, the projectile ignores its own triggers, and OnTriggerEnter
                 // reports contacts with it for this object.
                 EvNode addowner = new EvNode();
-                addowner.type = 1;
+                addowner.type = (int)VariableTypeEvent.WelnerixEvent;
                 addowner.varname = "Owner";
                 addowner.o_value = (WelnerixEvent)this;
                 cgo.GetComponent<WelnerixEvent>().InternalValues.Add(addowner);
@@ -986,13 +986,13 @@ public class WelnerixObjCommon : MonoBehaviour {
         {
             if (LocalValues[a].varname.Length > 0)
             {
-                if (LocalValues[a].type == 0)
+                if (LocalValues[a].type == (int)VariableTypeEvent.String)
                 {
                     // String values are placed between single quotes, escaped by LuaQuote.
                     source = "local " + LocalValues[a].varname + "='" + WelnerixDialog.LuaQuote(LocalValues[a].s_value) + "'\n" + source;
                 }
                 else
-                    if (LocalValues[a].type == 1)
+                    if (LocalValues[a].type == (int)VariableTypeEvent.WelnerixEvent)
                 {
                     // Object-typed values are not inlined. The local is read back through a getter
                     // on this, which works because the generated function assigns this before any
@@ -1000,34 +1000,34 @@ public class WelnerixObjCommon : MonoBehaviour {
                     source = "local " + LocalValues[a].varname + "=this:GetWelnerixLocalValues('" + LocalValues[a].varname + "')\n" + source;
                 }
                 else
-                    if (LocalValues[a].type == 2)
+                    if (LocalValues[a].type == (int)VariableTypeEvent.Float)
                 {
                     // Floats are written as literals, so the Lua local holds a copy taken when the
                     // chunk is built. They are written as Lua reads them, whatever the culture.
                     source = "local " + LocalValues[a].varname + "=" + LocalValues[a].f_value.ToString("R", System.Globalization.CultureInfo.InvariantCulture) + "\n" + source;
                 }
                 else
-                    if (LocalValues[a].type == 3)
+                    if (LocalValues[a].type == (int)VariableTypeEvent.GameObject)
                 {
                     source = "local " + LocalValues[a].varname + "=this:GetGOLocalValues('" + LocalValues[a].varname + "')\n" + source;
                 }
                 else
-                    if (LocalValues[a].type == 4)
+                    if (LocalValues[a].type == (int)VariableTypeEvent.Vector3)
                 {
                     source = "local " + LocalValues[a].varname + "=this:GetVector3LocalValues('" + LocalValues[a].varname + "')\n" + source;
                 }
                 else
-                    if (LocalValues[a].type == 5)
+                    if (LocalValues[a].type == (int)VariableTypeEvent.Vector2)
                 {
                     source = "local " + LocalValues[a].varname + "=this:GetVector2LocalValues('" + LocalValues[a].varname + "')\n" + source;
                 }
                 else
-                    if (LocalValues[a].type == 6)
+                    if (LocalValues[a].type == (int)VariableTypeEvent.Bool)
                 {
                     source = "local " + LocalValues[a].varname + "=this:GetBoolLocalValues('" + LocalValues[a].varname + "')\n" + source;
                 }
                 else
-                    if (LocalValues[a].type == 7)
+                    if (LocalValues[a].type == (int)VariableTypeEvent.AudioClip)
                 {
                     source = "local " + LocalValues[a].varname + "=this:GetACLocalValues('" + LocalValues[a].varname + "')\n" + source;
                 }               
@@ -1044,42 +1044,42 @@ public class WelnerixObjCommon : MonoBehaviour {
         {
             if (InternalValues[a].varname.Length > 0)
             {
-                if (InternalValues[a].type == 0)
+                if (InternalValues[a].type == (int)VariableTypeEvent.String)
                 {
                     source = "local " + InternalValues[a].varname + "='" + WelnerixDialog.LuaQuote(InternalValues[a].s_value) + "'\n" + source;
                 }
                 else
-                    if (InternalValues[a].type == 1)
+                    if (InternalValues[a].type == (int)VariableTypeEvent.WelnerixEvent)
                 {
                     source = "local " + InternalValues[a].varname + "=this:GetWelnerixInternalValues('" + InternalValues[a].varname + "')\n" + source;
                 }
                 else
-                    if (InternalValues[a].type == 2)
+                    if (InternalValues[a].type == (int)VariableTypeEvent.Float)
                 {
                     source = "local " + InternalValues[a].varname + "=" + InternalValues[a].f_value.ToString("R", System.Globalization.CultureInfo.InvariantCulture) + "\n" + source;
                 }
                 else
-                    if (InternalValues[a].type == 3)
+                    if (InternalValues[a].type == (int)VariableTypeEvent.GameObject)
                 {
                     source = "local " + InternalValues[a].varname + "=this:GetGOInternalValues('" + InternalValues[a].varname + "')\n" + source;
                 }
                 else
-                    if (InternalValues[a].type == 4)
+                    if (InternalValues[a].type == (int)VariableTypeEvent.Vector3)
                 {
                     source = "local " + InternalValues[a].varname + "=this:GetVector3InternalValues('" + InternalValues[a].varname + "')\n" + source;
                 }
                 else
-                    if (InternalValues[a].type == 5)
+                    if (InternalValues[a].type == (int)VariableTypeEvent.Vector2)
                 {
                     source = "local " + InternalValues[a].varname + "=this:GetVector2InternalValues('" + InternalValues[a].varname + "')\n" + source;
                 }
                 else
-                    if (InternalValues[a].type == 6)
+                    if (InternalValues[a].type == (int)VariableTypeEvent.Bool)
                 {
                     source = "local " + InternalValues[a].varname + "=this:GetBoolInternalValues('" + InternalValues[a].varname + "')\n" + source;
                 }
                 else
-                    if (InternalValues[a].type == 7)
+                    if (InternalValues[a].type == (int)VariableTypeEvent.AudioClip)
                 {
                     source = "local " + InternalValues[a].varname + "=this:GetACInternalValues('" + InternalValues[a].varname + "')\n" + source;
                 }
@@ -1100,22 +1100,22 @@ public class WelnerixObjCommon : MonoBehaviour {
             // instead.
             if ((pv.ObjectsForLua.WelnerixForLua[a].varname.Length > 0) && (pv.ObjectsForLua.WelnerixForLua[a].varname != "this"))
             {
-                if (pv.ObjectsForLua.WelnerixForLua[a].type == 0)
+                if (pv.ObjectsForLua.WelnerixForLua[a].type == (int)VariableTypeEvent.String)
                 {
                     source = "local " + pv.ObjectsForLua.WelnerixForLua[a].varname + "='" + WelnerixDialog.LuaQuote(pv.ObjectsForLua.WelnerixForLua[a].s_value) + "'\n" + source;
                 }
                 else
-                    if (pv.ObjectsForLua.WelnerixForLua[a].type == 1)
+                    if (pv.ObjectsForLua.WelnerixForLua[a].type == (int)VariableTypeEvent.WelnerixEvent)
                 {
                     source = "local " + pv.ObjectsForLua.WelnerixForLua[a].varname + "=App:GetWelnerixForLua('" + pv.ObjectsForLua.WelnerixForLua[a].varname + "')\n" + source;
                 }
                 else
-                    if (pv.ObjectsForLua.WelnerixForLua[a].type == 3)
+                    if (pv.ObjectsForLua.WelnerixForLua[a].type == (int)VariableTypeEvent.GameObject)
                 {
                     source = "local " + pv.ObjectsForLua.WelnerixForLua[a].varname + "=App:GetGOForLua('" + pv.ObjectsForLua.WelnerixForLua[a].varname + "')\n" + source;
                 }
                 else
-                if (pv.ObjectsForLua.WelnerixForLua[a].type == 2)
+                if (pv.ObjectsForLua.WelnerixForLua[a].type == (int)VariableTypeEvent.Float)
                 {
                     // Type 2 entries in ObjectsForLua are inlined from s_value as a bare Lua
                     // expression, not from f_value.
@@ -1135,42 +1135,42 @@ public class WelnerixObjCommon : MonoBehaviour {
         {
             if (pv.GlobalValues[a].varname.Length > 0)
             {
-                if (pv.GlobalValues[a].type == 0)
+                if (pv.GlobalValues[a].type == (int)VariableTypeEvent.String)
                 {
                     source = string.Empty + pv.GlobalValues[a].varname + "='" + WelnerixDialog.LuaQuote(pv.GlobalValues[a].s_value) + "'\n" + source;
                 }
                 else
-                    if (pv.GlobalValues[a].type == 1)
+                    if (pv.GlobalValues[a].type == (int)VariableTypeEvent.WelnerixEvent)
                 {
                     source = string.Empty + pv.GlobalValues[a].varname + "=App:GetWelnerixGlobalValues('" + pv.GlobalValues[a].varname + "')\n" + source;
                 }
                 else
-                    if (pv.GlobalValues[a].type == 2)
+                    if (pv.GlobalValues[a].type == (int)VariableTypeEvent.Float)
                 {
                     source = string.Empty + pv.GlobalValues[a].varname + "=" + pv.GlobalValues[a].f_value.ToString("R", System.Globalization.CultureInfo.InvariantCulture) + "\n" + source;
                 }
                 else
-                    if (pv.GlobalValues[a].type == 3)
+                    if (pv.GlobalValues[a].type == (int)VariableTypeEvent.GameObject)
                 {
                     source = string.Empty + pv.GlobalValues[a].varname + "=App:GetGOGlobalValues('" + pv.GlobalValues[a].varname + "')\n" + source;
                 }
                 else
-                    if (pv.GlobalValues[a].type == 4)
+                    if (pv.GlobalValues[a].type == (int)VariableTypeEvent.Vector3)
                 {
                     source = string.Empty + pv.GlobalValues[a].varname + "=App:GetVector3GlobalValues('" + pv.GlobalValues[a].varname + "')\n" + source;
                 }
                 else
-                    if (pv.GlobalValues[a].type == 5)
+                    if (pv.GlobalValues[a].type == (int)VariableTypeEvent.Vector2)
                 {
                     source = string.Empty + pv.GlobalValues[a].varname + "=App:GetVector2GlobalValues('" + pv.GlobalValues[a].varname + "')\n" + source;
                 }
                 else
-                    if (pv.GlobalValues[a].type == 6)
+                    if (pv.GlobalValues[a].type == (int)VariableTypeEvent.Bool)
                 {
                     source = string.Empty + pv.GlobalValues[a].varname + "=App:GetBoolGlobalValues('" + pv.GlobalValues[a].varname + "')\n" + source;
                 }
                 else
-                    if (pv.GlobalValues[a].type == 7)
+                    if (pv.GlobalValues[a].type == (int)VariableTypeEvent.AudioClip)
                 {
                     source = string.Empty + pv.GlobalValues[a].varname + "=App:GetACGlobalValues('" + pv.GlobalValues[a].varname + "')\n" + source;
                 }
@@ -1846,7 +1846,7 @@ public class WelnerixObjCommon : MonoBehaviour {
                     {
                         if (obj.InternalValues[i1].varname == "Owner")
                         {
-                            obj.InternalValues[i1].type = 1;
+                            obj.InternalValues[i1].type = (int)VariableTypeEvent.WelnerixEvent;
                             obj.InternalValues[i1].o_value = (WelnerixEvent)this;
                             was = 1;
                         }
@@ -1854,7 +1854,7 @@ public class WelnerixObjCommon : MonoBehaviour {
                     if (was==0)
                     { 
                         EvNode addowner = new EvNode();
-                        addowner.type = 1;
+                        addowner.type = (int)VariableTypeEvent.WelnerixEvent;
                         addowner.varname = "Owner";
                         addowner.o_value = (WelnerixEvent)this;
                         obj.InternalValues.Add(addowner);
@@ -1991,7 +1991,7 @@ public class WelnerixObjCommon : MonoBehaviour {
         {
             if (obj.InternalValues[i1].varname == "Owner")
             {
-                obj.InternalValues[i1].type = 1;
+                obj.InternalValues[i1].type = (int)VariableTypeEvent.WelnerixEvent;
                 obj.InternalValues[i1].o_value = (WelnerixEvent)this;
                 was = 1;
             }
@@ -1999,7 +1999,7 @@ public class WelnerixObjCommon : MonoBehaviour {
         if (was == 0)
         {
             EvNode addowner = new EvNode();
-            addowner.type = 1;
+            addowner.type = (int)VariableTypeEvent.WelnerixEvent;
             addowner.varname = "Owner";
             addowner.o_value = (WelnerixEvent)this;
             obj.InternalValues.Add(addowner);
@@ -3498,33 +3498,33 @@ public class WelnerixObjCommon : MonoBehaviour {
                 bool evendone = false;
                 for (int nv = 0; nv < Skills[ni].skill.LocalValues.Count; nv++)
                 {
-                    if (Skills[ni].skill.LocalValues[nv].type == 1)
+                    if (Skills[ni].skill.LocalValues[nv].type == (int)VariableTypeEvent.WelnerixEvent)
                     {
                         // Copies marked Temporary are removed at the end of the next generated
                         // script.
                         SetWelnerixInternalValues(Skills[ni].skill.LocalValues[nv].varname, Skills[ni].skill.LocalValues[nv].o_value, WelnerixCommon.VariableOptions.Temporary);
                     }                    
-                    if (Skills[ni].skill.LocalValues[nv].type == 2)
+                    if (Skills[ni].skill.LocalValues[nv].type == (int)VariableTypeEvent.Float)
                     {
                         SetFloatInternalValues(Skills[ni].skill.LocalValues[nv].varname, Skills[ni].skill.LocalValues[nv].f_value, WelnerixCommon.VariableOptions.Temporary);
                     }
-                    if (Skills[ni].skill.LocalValues[nv].type == 3)
+                    if (Skills[ni].skill.LocalValues[nv].type == (int)VariableTypeEvent.GameObject)
                     {
                         SetGOInternalValues(Skills[ni].skill.LocalValues[nv].varname, Skills[ni].skill.LocalValues[nv].go_value, WelnerixCommon.VariableOptions.Temporary);
                     }
-                    if (Skills[ni].skill.LocalValues[nv].type == 4)
+                    if (Skills[ni].skill.LocalValues[nv].type == (int)VariableTypeEvent.Vector3)
                     {
                         SetVector3InternalValues(Skills[ni].skill.LocalValues[nv].varname, Skills[ni].skill.LocalValues[nv].v3_value, WelnerixCommon.VariableOptions.Temporary);
                     }
-                    if (Skills[ni].skill.LocalValues[nv].type == 5)
+                    if (Skills[ni].skill.LocalValues[nv].type == (int)VariableTypeEvent.Vector2)
                     {
                         SetVector2InternalValues(Skills[ni].skill.LocalValues[nv].varname, Skills[ni].skill.LocalValues[nv].v2_value, WelnerixCommon.VariableOptions.Temporary);
                     }
-                    if (Skills[ni].skill.LocalValues[nv].type == 6)
+                    if (Skills[ni].skill.LocalValues[nv].type == (int)VariableTypeEvent.Bool)
                     {
                         SetBoolInternalValues(Skills[ni].skill.LocalValues[nv].varname, Skills[ni].skill.LocalValues[nv].b_value, WelnerixCommon.VariableOptions.Temporary);
                     }
-                    if (Skills[ni].skill.LocalValues[nv].type == 7)
+                    if (Skills[ni].skill.LocalValues[nv].type == (int)VariableTypeEvent.AudioClip)
                     {
                         SetAudioClipInternalValues(Skills[ni].skill.LocalValues[nv].varname, Skills[ni].skill.LocalValues[nv].audio_value, WelnerixCommon.VariableOptions.Temporary);
                     }
