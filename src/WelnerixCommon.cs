@@ -518,8 +518,8 @@ end
                 for (int ntry = 0; ntry < 6; ntry++)
                 {
                     shootTargetSize = 0.01f * ntry;
-                    float docelowy_x = (float)Screen.width;
-                    float docelowy_y = (float)Screen.height;
+                    float docelowy_x = Screen.width;
+                    float docelowy_y = Screen.height;
                     // Vertical offsets are multiplied by the aspect ratio so each ring is square
                     // in pixels. At 1920x1080 and size 0.03, dx = 1920*0.03 = 57.6 and dy =
                     // 1080*0.03*1.78, about 57.6.
@@ -1300,7 +1300,7 @@ end
                         else
                         {
                             lastshortcut = ShortcutsInDialogs[ip].varname;
-                            speakobj = (WelnerixEvent)ShortcutsInDialogs[ip].o_value;
+                            speakobj = ShortcutsInDialogs[ip].o_value;
                             if (speakobj != null)
                             {
                                 funcs = speakobj.PersonDefaultVoice;
@@ -2116,7 +2116,7 @@ end
             GameObject what = null;
             if (true)
             {
-                what = Instantiate(what0, pos.transform.position, pos.transform.localRotation) as UnityEngine.GameObject;
+                what = Instantiate(what0, pos.transform.position, pos.transform.localRotation);
                 what.gameObject.transform.position = pos.transform.position;
                 what.gameObject.transform.localRotation = pos.transform.localRotation;
                 what.SetActive(true);
@@ -2124,13 +2124,13 @@ end
 
             float dy = AngleAboutY(pos.transform);
             float height = 1.3f;
-            if (((CapsuleCollider)pos.gameObject.GetComponent<CapsuleCollider>()) != null)
+            if (pos.gameObject.GetComponent<CapsuleCollider>() != null)
             {
-                height = ((CapsuleCollider)pos.gameObject.GetComponent<CapsuleCollider>()).height * 0.7f;
+                height = pos.gameObject.GetComponent<CapsuleCollider>().height * 0.7f;
             }
-            else if (((BoxCollider)pos.gameObject.GetComponent<BoxCollider>()) != null)
+            else if (pos.gameObject.GetComponent<BoxCollider>() != null)
             {
-                height = ((BoxCollider)pos.gameObject.GetComponent<BoxCollider>()).bounds.size.y * 0.7f;
+                height = pos.gameObject.GetComponent<BoxCollider>().bounds.size.y * 0.7f;
             }
             what.transform.position -= new Vector3(Mathf.Sin(dy * Mathf.Deg2Rad) * 1, -height, Mathf.Sin((dy - 90) * Mathf.Deg2Rad) * 1) - offset;
 
@@ -2149,7 +2149,7 @@ end
             bool pr = IsPrefab(what);
             if (pr)
             {
-                what2 = Instantiate(what, pos, Quaternion.LookRotation(rot, Vector3.up)) as UnityEngine.GameObject;
+                what2 = Instantiate(what, pos, Quaternion.LookRotation(rot, Vector3.up));
                 what2.SetActive(true);
                 return what2;
             }
@@ -2169,7 +2169,7 @@ end
             bool pr = IsPrefab(what);
             if (pr)
             {
-                what2 = Instantiate(what, pos.transform.position, Quaternion.LookRotation(rot, new Vector3(0, 1, 0))) as UnityEngine.GameObject;
+                what2 = Instantiate(what, pos.transform.position, Quaternion.LookRotation(rot, new Vector3(0, 1, 0)));
                 if (what2.GetComponent<WelnerixEvent>())
                 {
                     what2.GetComponent<WelnerixEvent>().myprefab = what;
@@ -2191,7 +2191,7 @@ end
             bool pr = IsPrefab(what);
             if (pr)
             {
-                what2 = Instantiate(what, pos.transform.position, pos.transform.localRotation) as UnityEngine.GameObject;
+                what2 = Instantiate(what, pos.transform.position, pos.transform.localRotation);
                 what2.SetActive(true);
                 return what2;
             }
@@ -2451,7 +2451,7 @@ end
             {
                 Destroy(inequipment.gameObject);
             }
-            inequipment = Instantiate(obj, new Vector3(0, -1.5f, 0), Quaternion.LookRotation(new Vector3(0, 200f, 0), new Vector3(0, 1, 0))) as WelnerixEvent;
+            inequipment = Instantiate(obj, new Vector3(0, -1.5f, 0), Quaternion.LookRotation(new Vector3(0, 200f, 0), new Vector3(0, 1, 0)));
             inequipment.transform.SetParent(GameObject.Find("/Welnerix/Camera Equipment").transform);
             inequipment.gameObject.tag = "Untagged";
             foreach (Transform child in inequipment.transform)

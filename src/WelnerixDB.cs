@@ -330,7 +330,7 @@ namespace Welnerix
 		private Vector3 PointToPosition;
 		
 		public void OnTriggerEnter(Collider other) {
-			if ((bool)ae) {
+			if (ae) {
 				// Ignore the detector's own object, the object held in its Owner variable, and any
 				// object whose Owner variable points back at ae.
 				if ((ae.gameObject == other.gameObject)) {
@@ -474,7 +474,7 @@ namespace Welnerix
 					// is filled only during that lookup.
 					if ((WelnerixCommon.Instance.MenuForAction == null)) {
 						GameObject ag = GameObject.Find("/Welnerix/WelnerixGUI");
-						if ((bool)ag) {
+						if (ag) {
 							foreach (Transform child in ag.gameObject.transform) {
 								if ((child.gameObject.name == "Canvas Object Action")) {
 									GameObject child2;
@@ -498,7 +498,7 @@ namespace Welnerix
 						}
 					}
 					if (((detector == "Interact") 
-								&& (bool)WelnerixCommon.Instance.MenuForAction)) {
+								&& WelnerixCommon.Instance.MenuForAction)) {
 						GameObject child4;
 						foreach (Transform child4_loopVariable in WelnerixCommon.Instance.MenuForAction.transform) {
 							child4 = child4_loopVariable.gameObject;
@@ -571,7 +571,7 @@ namespace Welnerix
 						}
 					}
 					if (((detector == "Enemy") 
-								&& (bool)WelnerixCommon.Instance.MenuForFight)) {
+								&& WelnerixCommon.Instance.MenuForFight)) {
 						WelnerixHud WelnerixHudScript = WelnerixCommon.Instance.MenuForFight.gameObject.GetComponent<WelnerixHud>();
 						// The fight HUD follows the closest target only while the class value
 						// named by the HUD is above 0. Otherwise the HUD is hidden.
@@ -606,11 +606,11 @@ namespace Welnerix
 				}
 				else {
 					if (((detector == "Interact") 
-								&& (bool)WelnerixCommon.Instance.MenuForAction)) {
+								&& WelnerixCommon.Instance.MenuForAction)) {
 						WelnerixCommon.Instance.MenuForAction.SetActive(value: false);
 					}
 					if (((detector == "Enemy") 
-								&& (bool)WelnerixCommon.Instance.MenuForFight)) {
+								&& WelnerixCommon.Instance.MenuForFight)) {
 						WelnerixCommon.Instance.MenuForFight.SetActive(value: false);
 					}
 				}
@@ -620,7 +620,7 @@ namespace Welnerix
 		public void OnTriggerExit(Collider other) {
 			// Unlike entry, exit does not filter by Owner. Removing an object that was never added
 			// leaves the lists unchanged.
-			if ((bool)ae) {
+			if (ae) {
 				if ((ae.gameObject == other.gameObject)) {
 					return;
 				}
@@ -637,10 +637,10 @@ namespace Welnerix
 				if ((other.gameObject.GetComponent<WelnerixEvent>() != ae)) {
 					InteractObjects.Remove(other.gameObject.GetComponent<WelnerixEvent>());
 					ae.CallEvent(("OnDetect" + (detector + "Exit")), string.Empty);
-					if ((bool)WelnerixCommon.Instance.MenuForAction) {
+					if (WelnerixCommon.Instance.MenuForAction) {
 						WelnerixCommon.Instance.MenuForAction.SetActive(value: false);
 					}
-					if ((bool)WelnerixCommon.Instance.MenuForFight) {
+					if (WelnerixCommon.Instance.MenuForFight) {
 						WelnerixCommon.Instance.MenuForFight.SetActive(value: false);
 					}
 				}
@@ -689,7 +689,7 @@ namespace Welnerix
 					WelnerixCommon.Instance.ActionForObject = CloseObject.gameObject;
 					if ((WelnerixCommon.Instance.MenuForAction == null)) {
 						GameObject ag = GameObject.Find("/Welnerix/WelnerixGUI");
-						if ((bool)ag) {
+						if (ag) {
 							foreach (Transform child in ag.gameObject.transform) {
 								if ((child.gameObject.name == "Canvas Object Action")) {
 									GameObject child2;
@@ -712,7 +712,7 @@ namespace Welnerix
 							}
 						}
 					}
-					if ((bool)WelnerixCommon.Instance.MenuForAction) {
+					if (WelnerixCommon.Instance.MenuForAction) {
 						GameObject child4;
 						foreach (Transform child4_loopVariable in WelnerixCommon.Instance.MenuForAction.transform) {
 							child4 = child4_loopVariable.gameObject;
@@ -735,7 +735,7 @@ namespace Welnerix
 						WelnerixCommon.Instance.MenuForAction.GetComponent<UnityEngine.UI.Image>().transform.position = point2;
 						ae.SetGOInternalValues("ClosestInterativeObject", CloseObject.gameObject, WelnerixCommon.VariableOptions.None);
 					}
-					if ((bool)WelnerixCommon.Instance.MenuForFight) {
+					if (WelnerixCommon.Instance.MenuForFight) {
 						GameObject child5;
 						foreach (Transform child5_loopVariable in WelnerixCommon.Instance.MenuForFight.transform) {
 							child5 = child5_loopVariable.gameObject;
@@ -759,10 +759,10 @@ namespace Welnerix
 					}
 				}
 				else {
-					if ((bool)WelnerixCommon.Instance.MenuForAction) {
+					if (WelnerixCommon.Instance.MenuForAction) {
 						WelnerixCommon.Instance.MenuForAction.SetActive(value: false);
 					}
-					if ((bool)WelnerixCommon.Instance.MenuForFight) {
+					if (WelnerixCommon.Instance.MenuForFight) {
 						WelnerixCommon.Instance.MenuForFight.SetActive(value: false);
 					}
 				}

@@ -267,7 +267,7 @@ namespace Welnerix
                     }
                     else if (pv.ObjectsForLua.WelnerixForLua[i].type == (int)VariableTypeEvent.Float)
                     {
-                        // For shared values of type 2 the raw s_value text becomes the right-hand
+                        // For shared Float values the raw s_value text becomes the right-hand
                         // side of the assignment as is, without quoting.
                         source = "local " + pv.ObjectsForLua.WelnerixForLua[i].varname + "=" + pv.ObjectsForLua.WelnerixForLua[i].s_value + "\n" + source;
                     }

@@ -1171,7 +1171,7 @@ namespace Welnerix
 			// entry. myprefab keeps the link to the source.
 			if(isPrefab)
 			{
-				WelnerixEvent ev2 = Instantiate(ev) as WelnerixEvent;
+				WelnerixEvent ev2 = Instantiate(ev);
 				ev2.myprefab = ev.gameObject;
 				pv.Selected[0].GetComponent<WelnerixEvent>().Items[ActiveItem].o_value = ev2;
 
@@ -1232,7 +1232,7 @@ namespace Welnerix
 				if(isPrefab)
 				{
 					GameObject initialItem = previewItem.gameObject;
-					previewItem = Instantiate(previewItem) as WelnerixEvent;
+					previewItem = Instantiate(previewItem);
 					previewItem.myprefab = initialItem;
 					// The instantiated copy replaces the inventory entry only when it is the item
 					// itself and not a separate preview object.
@@ -1445,7 +1445,7 @@ namespace Welnerix
 		{
 			if(oldslot == -1)
 			{
-				WelnerixObjCommon owner = obj.GetWelnerixInternalValues("Owner") as WelnerixObjCommon;
+				WelnerixObjCommon owner = obj.GetWelnerixInternalValues("Owner");
 				if(owner)
 				{
 					foreach (EvNode item in owner.Items) 
@@ -1495,7 +1495,7 @@ namespace Welnerix
 				{
 					foundPos = true;
 					int count = slotnr;
-					WelnerixObjCommon owner = obj.GetWelnerixInternalValues("Owner") as WelnerixObjCommon;
+					WelnerixObjCommon owner = obj.GetWelnerixInternalValues("Owner");
 					if(owner)
 					{
 						foreach (EvNode item in owner.Items) 
@@ -1768,7 +1768,7 @@ namespace Welnerix
 			if(objSlot)
 			{
 				int slotPos = slot;
-				WelnerixObjCommon owner = objSlot.GetWelnerixInternalValues("Owner") as WelnerixObjCommon;
+				WelnerixObjCommon owner = objSlot.GetWelnerixInternalValues("Owner");
 				// When SetItemInSlot has already put objSlot's own entry in this slot, or the entry
 				// waits for the slot its caller gives it (-100, an item just worn), no other entry of
 				// the same name is moved.
@@ -1953,7 +1953,7 @@ namespace Welnerix
 										diff = true;
 										itemToEquip = owner.EquipmentSlots[y].o_value.ItemComponents[w].o_value;
 										int slotPr = Convert.ToInt32(sl.gameObject.name.Substring(4));
-										WelnerixObjCommon ownerEq = itemToEquip.GetWelnerixInternalValues("Owner") as WelnerixObjCommon;
+										WelnerixObjCommon ownerEq = itemToEquip.GetWelnerixInternalValues("Owner");
 										if(ownerEq)
 										{
 											foreach (EvNode item in ownerEq.Items) 
@@ -1977,7 +1977,7 @@ namespace Welnerix
 								{
 									itemToEquip = owner.EquipmentSlots[y].o_value;
 									int slotPr = Convert.ToInt32(sl.gameObject.name.Substring(4));
-									WelnerixObjCommon ownerEq = itemToEquip.GetWelnerixInternalValues("Owner") as WelnerixObjCommon;
+									WelnerixObjCommon ownerEq = itemToEquip.GetWelnerixInternalValues("Owner");
 									if(ownerEq)
 									{
 										foreach (EvNode item in ownerEq.Items) 
@@ -2054,7 +2054,7 @@ namespace Welnerix
 										diff = true;
 										itemToEquip = owner.EquipmentSlots[y].o_value.ItemComponents[w].o_value;
 										int slotPr = Convert.ToInt32(sl.gameObject.name.Substring(4));
-										WelnerixObjCommon ownerEq = itemToEquip.GetWelnerixInternalValues("Owner") as WelnerixObjCommon;
+										WelnerixObjCommon ownerEq = itemToEquip.GetWelnerixInternalValues("Owner");
 										if(ownerEq)
 										{
 											foreach (EvNode item in ownerEq.Items) 
@@ -2076,7 +2076,7 @@ namespace Welnerix
 								{
 									itemToEquip = owner.EquipmentSlots[y].o_value;
 									int slotPr = Convert.ToInt32(sl.gameObject.name.Substring(4));
-									WelnerixObjCommon ownerEq = itemToEquip.GetWelnerixInternalValues("Owner") as WelnerixObjCommon;
+									WelnerixObjCommon ownerEq = itemToEquip.GetWelnerixInternalValues("Owner");
 									if(ownerEq)
 									{
 										foreach (EvNode item in ownerEq.Items) 
@@ -3165,7 +3165,7 @@ namespace Welnerix
 			foreach (WelnerixDialog q in Owner.Quests)
 			{
 				{
-					GameObject go = Instantiate(JournalprefabButtonItem) as GameObject;
+					GameObject go = Instantiate(JournalprefabButtonItem);
 					
 					go.transform.SetParent(JournalparentItem ,true);
 					go.transform.localScale = new Vector3(1, 1, 1);
@@ -3426,7 +3426,7 @@ namespace Welnerix
 					}
 				}
 				
-				GameObject go = Instantiate(CraftingprefabButtonType) as GameObject;
+				GameObject go = Instantiate(CraftingprefabButtonType);
 				
 				go.transform.SetParent(CraftingparentType ,true);
 				go.transform.localScale = new Vector3(1, 1, 1);
@@ -3532,7 +3532,7 @@ namespace Welnerix
 			{
 				if(sm != null && sm.type_symbol == type)
 				{
-					GameObject go = Instantiate(CraftingprefabButtonItem) as GameObject;
+					GameObject go = Instantiate(CraftingprefabButtonItem);
 					
 					go.transform.SetParent(CraftingparentItem ,true);
 					go.transform.localScale = new Vector3(1, 1, 1);

@@ -162,8 +162,6 @@ public class WelnerixObjCommon : MonoBehaviour {
     {
         if (LocalValues.Count > i)
         {
-            // Type codes used throughout: 0 string, 1 WelnerixEvent, 2 float, 3 GameObject, 4
-            // Vector3, 5 Vector2, 6 bool, 7 AudioClip.
             LocalValues[i].type = (int)VariableTypeEvent.String;
             LocalValues[i].s_value = value;
         }
@@ -1619,7 +1617,7 @@ public class WelnerixObjCommon : MonoBehaviour {
                                 // so later passes reuse it instead of making another copy.
                                 if ((isbyl == false) && (pv.IsPrefab(EquipmentSlots[s].o_value.ItemComponents[b].o_value.gameObject)))
                                 {
-                                    prefab = Instantiate(EquipmentSlots[s].o_value.ItemComponents[b].o_value, bone.position, bone.rotation) as WelnerixEvent;
+                                    prefab = Instantiate(EquipmentSlots[s].o_value.ItemComponents[b].o_value, bone.position, bone.rotation);
                                     prefab.myprefab = EquipmentSlots[s].o_value.ItemComponents[b].o_value.gameObject;
                                     EquipmentSlots[s].o_value.ItemComponents[b].o_value = prefab;
                                 }
@@ -4844,11 +4842,11 @@ public class WelnerixObjCommon : MonoBehaviour {
         {
             origin = pv.GameCamera.transform.position + (pv.GameCamera.transform.rotation * Vector3.forward);
         }
-        GameObject projectile = (Instantiate(currWeapon.projectilePrefab, origin, Quaternion.identity) as GameObject);
+        GameObject projectile = Instantiate(currWeapon.projectilePrefab, origin, Quaternion.identity);
         Grenade grenade = projectile.GetComponent<Grenade>();
         grenade.soldierCamera = pv.GameCamera;
         // The grenade's owner is the item's Owner when there is one, otherwise this object.
-        grenade.owner = (WelnerixEvent)GetWelnerixInternalValues("Owner");
+        grenade.owner = GetWelnerixInternalValues("Owner");
         if (grenade.owner == null)
         {
             grenade.owner = (WelnerixEvent)this;
@@ -5101,46 +5099,46 @@ public class WelnerixObjCommon : MonoBehaviour {
 
             case "wood":
                 ht = BulletMarks.HitType.WOOD;
-                decal = (Instantiate(currWeapon.woodParticle, forw, Quaternion.FromToRotation(Vector3.up, rot)) as GameObject);
+                decal = Instantiate(currWeapon.woodParticle, forw, Quaternion.FromToRotation(Vector3.up, rot));
                 break;
 
 
             case "metal":
                 ht = BulletMarks.HitType.METAL;
-                decal = (Instantiate(currWeapon.metalParticle, forw, Quaternion.FromToRotation(Vector3.up, rot)) as GameObject);
+                decal = Instantiate(currWeapon.metalParticle, forw, Quaternion.FromToRotation(Vector3.up, rot));
                 break;
             case "car":
                 ht = BulletMarks.HitType.METAL;
-                decal = (Instantiate(currWeapon.metalParticle, forw, Quaternion.FromToRotation(Vector3.up, rot)) as GameObject);
+                decal = Instantiate(currWeapon.metalParticle, forw, Quaternion.FromToRotation(Vector3.up, rot));
                 break;
 
 
             case "concrete":
                 ht = BulletMarks.HitType.CONCRETE;
-                decal = (Instantiate(currWeapon.concreteParticle, forw, Quaternion.FromToRotation(Vector3.up, rot)) as GameObject);
+                decal = Instantiate(currWeapon.concreteParticle, forw, Quaternion.FromToRotation(Vector3.up, rot));
                 break;
 
 
             case "dirt":
                 ht = BulletMarks.HitType.CONCRETE;
-                decal = (Instantiate(currWeapon.sandParticle, forw, Quaternion.FromToRotation(Vector3.up, rot)) as GameObject);
+                decal = Instantiate(currWeapon.sandParticle, forw, Quaternion.FromToRotation(Vector3.up, rot));
                 break;
 
 
             case "sand":
                 ht = BulletMarks.HitType.CONCRETE;
-                decal = (Instantiate(currWeapon.sandParticle, forw, Quaternion.FromToRotation(Vector3.up, rot)) as GameObject);
+                decal = Instantiate(currWeapon.sandParticle, forw, Quaternion.FromToRotation(Vector3.up, rot));
                 break;
 
 
             case "water":
-                decal = (Instantiate(currWeapon.waterParticle, forw, Quaternion.FromToRotation(Vector3.up, rot)) as GameObject);
+                decal = Instantiate(currWeapon.waterParticle, forw, Quaternion.FromToRotation(Vector3.up, rot));
                 break;
             // Any other tag gets the sand effect and returns before the mark step, so such
             // surfaces get no bullet mark.
             default:
                 ht = BulletMarks.HitType.CONCRETE;
-                decal = (Instantiate(currWeapon.sandParticle, forw, Quaternion.FromToRotation(Vector3.up, rot)) as GameObject);
+                decal = Instantiate(currWeapon.sandParticle, forw, Quaternion.FromToRotation(Vector3.up, rot));
                 return;
         }
         decal.layer = hit.collider.gameObject.layer;
@@ -5153,7 +5151,7 @@ public class WelnerixObjCommon : MonoBehaviour {
         // per 0.02 s. Water never gets marks.
         if ((currWeapon.timerToCreateDecal < 0) && (hit.collider.tag != "water"))
         {
-            decal = (Instantiate(currWeapon.bulletMark, hit.point, Quaternion.FromToRotation(Vector3.forward, -hit.normal)) as GameObject);
+            decal = Instantiate(currWeapon.bulletMark, hit.point, Quaternion.FromToRotation(Vector3.forward, -hit.normal));
             BulletMarks bm = decal.GetComponent<BulletMarks>();
             bm.GenerateDecal(ht, hit.collider.gameObject);
             currWeapon.timerToCreateDecal = 0.02f;

@@ -60,7 +60,7 @@ namespace Welnerix
 			return 1;
 		}
 		/// <summary>
-		/// The value also goes into s_value as a Lua number literal, since a type 2 entry is
+		/// The value also goes into s_value as a Lua number literal, since a Float entry is
 		/// declared from s_value.
 		/// </summary>
 		public int SaveWelnerixForLuaAsFloat(int i, string varname, float value)
