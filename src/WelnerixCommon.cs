@@ -263,8 +263,7 @@ end
         public WelnerixObjCommon Find(string varname)
         {
 
-            WelnerixObjCommon temp_a = GameObject.Find(varname).GetComponent<WelnerixObjCommon>();
-            return temp_a;
+            return GameObject.Find(varname).GetComponent<WelnerixObjCommon>();
         }
 
         WelnerixInventory ai;
@@ -1069,8 +1068,7 @@ end
                 if (kwiersza.Length == 1 && kwiersza[0].Contains("[") == false)
                 {
                     // Text with no bracket is given the last shortcut as its head.
-                    string hhh = "[" + lastshortcut + "]" + wiersze[i];
-                    kwiersza = hhh.Split(new char[] { ']' });
+                    kwiersza = ("[" + lastshortcut + "]" + wiersze[i]).Split(new char[] { ']' });
                 }
                 if (kwiersza.Length == 1)
                 {
@@ -1100,8 +1098,7 @@ end
                     if (kwiersza[1].Length == 0) kwiersza[1] = "end";
                     if (kwiersza[1].Trim(new char[] { ' ', ']' }) == "end" || lastplay != string.Empty)
                     {
-                        LineParameters wwa = new LineParameters();
-                        lineParam.Add(wwa);
+                        lineParam.Add(new LineParameters());
 
                         lineParam[biezacyclip].speaklist = speakobj;
 
@@ -1135,8 +1132,7 @@ end
                     }
                     if (kwiersza[1].Trim(new char[] { ' ', ']' }) != "end")
                     {
-                        LineParameters wwa = new LineParameters();
-                        lineParam.Add(wwa);
+                        lineParam.Add(new LineParameters());
 
                         lineParam[biezacyclip].speaklist = speakobj;
                         // Clips load from Resources under "audio/". The clip must exist, because
@@ -1154,8 +1150,7 @@ end
                 }
                 else if (funcs == "[wait")
                 {
-                    LineParameters aw = new LineParameters();
-                    lineParam.Add(aw);
+                    lineParam.Add(new LineParameters());
 
                     lineParam[biezacyclip].speaklist = speakobj;
                     lineParam[biezacyclip].Commands = "wait:" + kwiersza[1].Substring(0, kwiersza[1].Length - 1) + ";";
@@ -1163,8 +1158,7 @@ end
                 }
                 else if (funcs == "[autocamera" || funcs.Trim() == "[autocamera]")
                 {
-                    LineParameters aw = new LineParameters();
-                    lineParam.Add(aw);
+                    lineParam.Add(new LineParameters());
 
                     lineParam[biezacyclip].speaklist = speakobj;
                     lineParam[biezacyclip].Textlist = string.Empty;
@@ -1179,8 +1173,7 @@ end
                 }
                 else if (funcs == "[mute" || funcs.Trim() == "[mute]")
                 {
-                    LineParameters aw = new LineParameters();
-                    lineParam.Add(aw);
+                    lineParam.Add(new LineParameters());
 
                     lineParam[biezacyclip].speaklist = speakobj;
                     lineParam[biezacyclip].Textlist = string.Empty;
@@ -1195,8 +1188,7 @@ end
                 }
                 else if (funcs == "[showtext" || funcs.Trim() == "[showtext]")
                 {
-                    LineParameters aw = new LineParameters();
-                    lineParam.Add(aw);
+                    lineParam.Add(new LineParameters());
 
                     lineParam[biezacyclip].speaklist = speakobj;
                     lineParam[biezacyclip].Textlist = string.Empty;
@@ -1211,8 +1203,7 @@ end
                 }
                 else if (funcs == "[anim" || funcs == "[camera")
                 {
-                    LineParameters aw = new LineParameters();
-                    lineParam.Add(aw);
+                    lineParam.Add(new LineParameters());
 
                     lineParam[biezacyclip].speaklist = speakobj;
                     // Keeps the raw "[anim" or "[camera" head as Playlist, which dSpeak matches
@@ -1225,8 +1216,7 @@ end
                 {
                     if (lastplay != string.Empty)
                     {
-                        LineParameters aw = new LineParameters();
-                        lineParam.Add(aw);
+                        lineParam.Add(new LineParameters());
                         if (lastplaytime < 0)
                         {
                             float procent = -lastplaytime / (audiolen - lastplaytime);
@@ -1249,8 +1239,7 @@ end
                         biezacyclip++;
                     }
 
-                    LineParameters aw2 = new LineParameters();
-                    lineParam.Add(aw2);
+                    lineParam.Add(new LineParameters());
 
                     lineParam[biezacyclip].speaklist = speakobj;
                     lineParam[biezacyclip].Playlist = funcs;
@@ -1267,8 +1256,7 @@ end
                     funcs = funcs.TrimStart(new[] { '[', ' ' });
                     kwiersza[0] = kwiersza[0].TrimStart(new[] { '[', ' ' });
 
-                    LineParameters aw = new LineParameters();
-                    lineParam.Add(aw);
+                    lineParam.Add(new LineParameters());
 
                     // A blank placeholder makes the loop below run at least once when no shortcuts
                     // are registered.
@@ -2146,8 +2134,7 @@ end
         {
             UnityEngine.GameObject what2 = null;
 
-            bool pr = IsPrefab(what);
-            if (pr)
+            if (IsPrefab(what))
             {
                 what2 = Instantiate(what, pos, Quaternion.LookRotation(rot, Vector3.up));
                 what2.SetActive(true);
@@ -2166,8 +2153,7 @@ end
         public UnityEngine.GameObject SpawnToObjectR(UnityEngine.GameObject what, UnityEngine.GameObject pos, Vector3 rot)
         {
             UnityEngine.GameObject what2 = null;
-            bool pr = IsPrefab(what);
-            if (pr)
+            if (IsPrefab(what))
             {
                 what2 = Instantiate(what, pos.transform.position, Quaternion.LookRotation(rot, new Vector3(0, 1, 0)));
                 if (what2.GetComponent<WelnerixEvent>())
@@ -2188,8 +2174,7 @@ end
         public UnityEngine.GameObject SpawnToObject(UnityEngine.GameObject what, UnityEngine.GameObject pos)
         {
             UnityEngine.GameObject what2 = null;
-            bool pr = IsPrefab(what);
-            if (pr)
+            if (IsPrefab(what))
             {
                 what2 = Instantiate(what, pos.transform.position, pos.transform.localRotation);
                 what2.SetActive(true);

@@ -669,9 +669,7 @@ namespace Welnerix
 									{
 										if (child3.gameObject.name=="CurrValue")
 										{
-											Text g = child3.gameObject.GetComponent<Text>();
-											float vl = child2.gameObject.GetComponent<Slider>().value;
-											g.text = vl.ToString();
+											child3.gameObject.GetComponent<Text>().text = child2.gameObject.GetComponent<Slider>().value.ToString();
 										}
 									}
 								}
@@ -1402,7 +1400,6 @@ namespace Welnerix
 					if (child.gameObject.name.Substring(0,4) == "Slot" && child.gameObject.name.Substring(4) == slotnr.ToString())
 					{
 						obj.slot = slotnr;
-						int count = slotnr;
 						child.gameObject.SetActive(true);
 						child.gameObject.GetComponent<DropInventory>().DropSlot = child.gameObject;
 						child.gameObject.GetComponent<DropInventory>().Owner = Owner;
@@ -1420,10 +1417,10 @@ namespace Welnerix
 						{
 							if(child1.gameObject.name == "itemcount")
 							{
-								countitem[count] = 1;
-								if(countitem[count] > 1)
+								countitem[slotnr] = 1;
+								if(countitem[slotnr] > 1)
 								{
-									child1.GetComponent<Text>().text = countitem[count].ToString();
+									child1.GetComponent<Text>().text = countitem[slotnr].ToString();
 								}
 								else
 								{
@@ -1464,8 +1461,7 @@ namespace Welnerix
 			{
 				if (child.gameObject.name.Substring(0,4) == "Slot" && child.gameObject.name.Substring(4) == slotnr.ToString())
 				{
-					int count = slotnr;
-					countitem[count]++;
+					countitem[slotnr]++;
 					SetObjInSlot(child.gameObject, obj, slotnr);
 				}
 			}
@@ -1476,8 +1472,7 @@ namespace Welnerix
 				{
 					if (child.gameObject.name.Substring(0,4) == "Slot" && child.gameObject.name.Substring(4) == slotnr.ToString())
 					{
-						int count = slotnr;
-						countitem[count]++;
+						countitem[slotnr]++;
 						SetObjInSlot(child.gameObject, obj, slotnr);
 					}
 				}
@@ -1494,7 +1489,6 @@ namespace Welnerix
 				if (go.gameObject.name.Substring(0,4) == "Slot" && go.gameObject.name.Substring(4) == slotnr.ToString())
 				{
 					foundPos = true;
-					int count = slotnr;
 					WelnerixObjCommon owner = obj.GetWelnerixInternalValues("Owner");
 					if(owner)
 					{
@@ -1502,7 +1496,7 @@ namespace Welnerix
 						{
 							if(item.o_value == obj)
 							{
-								item.last_int = count;
+								item.last_int = slotnr;
 							}
 						}
 					}
@@ -3292,8 +3286,7 @@ namespace Welnerix
 		public void SelectQuest()
 		{
 			Owner.SelectQuest(SelectedQuest.dialog_symbol, true);
-			GameObject m = SelectedQuest.GetGOLocalValues("TargetMarker");
-			Owner.QuestMarkerGO(SelectedQuest.dialog_symbol, m, true );
+			Owner.QuestMarkerGO(SelectedQuest.dialog_symbol, SelectedQuest.GetGOLocalValues("TargetMarker"), true );
 		}
 
 		// crafting

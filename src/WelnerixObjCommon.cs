@@ -2360,8 +2360,7 @@ public class WelnerixObjCommon : MonoBehaviour {
 
         if (source != string.Empty)
         {
-            AudioClip s = (AudioClip)Resources.Load(source);
-            audioSource.clip = s;
+            audioSource.clip = (AudioClip)Resources.Load(source);
         }
 			audioSource.Play();
 		
