@@ -888,11 +888,11 @@ end
             Instance = this;
             ShowCursorOrg = ShowCursor;
 
-            for (int daa = 0; daa < LayerValues.Count; daa++)
+            for (int i = 0; i < LayerValues.Count; i++)
             {
                 // b1 true means the two layers collide. False makes Physics2D ignore contacts
                 // between them.
-                Physics2D.IgnoreLayerCollision(LayerValues[daa].i1, LayerValues[daa].i2, !LayerValues[daa].b1);
+                Physics2D.IgnoreLayerCollision(LayerValues[i].i1, LayerValues[i].i2, !LayerValues[i].b1);
             }
 
             DBInit();
@@ -1301,33 +1301,33 @@ end
                             // Line length picks the voice sample. 20 characters / 0.91 = 21.98,
                             // giving index 21; the index is clamped to 3..50.
                             float dlwiersza = kwiersza[1].Length / speedtext;
-                            int fff = (int)dlwiersza;
-                            if (fff < 3)
+                            int sampleIndex = (int)dlwiersza;
+                            if (sampleIndex < 3)
                             {
-                                fff = 3;
+                                sampleIndex = 3;
                             }
-                            else if (fff > 50)
+                            else if (sampleIndex > 50)
                             {
-                                fff = 50;
+                                sampleIndex = 50;
                             }
 
                             // vman uses v_man, vman2 and vmanrobot use m_ko, and every other voice
                             // uses k_kh.
                             if (funcs == "vman")
                             {
-                                funcs = funcs + "/" + v_man[fff] + string.Empty;
+                                funcs = funcs + "/" + v_man[sampleIndex] + string.Empty;
                             }
                             else if (funcs == "vman2" || funcs == "vmanrobot")
                             {
-                                funcs = funcs + "/" + m_ko[fff] + string.Empty;
+                                funcs = funcs + "/" + m_ko[sampleIndex] + string.Empty;
                             }
                             else if (funcs == "vwoman")
                             {
-                                funcs = funcs + "/" + k_kh[fff] + string.Empty;
+                                funcs = funcs + "/" + k_kh[sampleIndex] + string.Empty;
                             }
                             else
                             {
-                                funcs = funcs + "/" + k_kh[fff] + string.Empty;
+                                funcs = funcs + "/" + k_kh[sampleIndex] + string.Empty;
                             }
                             // Empty text gets "[null]": no sound, only the camera step.
                             if (kwiersza[1].Trim() == string.Empty)
@@ -2258,14 +2258,14 @@ end
                     WelnerixObjCommon aitem = buyer.GetItem(item);
                     foreach (WelnerixIngredient ib in aitem.Price)
                     {
-                        bool i2 = false;
+                        bool found = false;
                         foreach (WelnerixIngredient ibb in seller.Supplies)
                         {
                             // Every Supplies entry with this symbol must hold the full quantity,
                             // and every one of them is debited below.
                             if (ibb.symbol == ib.symbol)
                             {
-                                i2 = true;
+                                found = true;
                                 if (ibb.quantity >= ib.quantity)
                                 {
 
@@ -2276,7 +2276,7 @@ end
                                 }
                             }
                         }
-                        if (!i2)
+                        if (!found)
                         {
                             return -1;
                         }
@@ -2288,18 +2288,18 @@ end
                             if (ibb.symbol == ib.symbol)
                             {
                                 ibb.quantity -= ib.quantity;
-                                bool i2 = false;
+                                bool found = false;
                                 foreach (WelnerixIngredient ibb2 in buyer.Supplies)
                                 {
                                     if (ibb2.symbol == ib.symbol)
                                     {
                                         ibb2.quantity += ib.quantity;
-                                        i2 = true;
+                                        found = true;
                                     }
                                 }
                                 // s gains a clone of the price entry when it has none with that
                                 // symbol.
-                                if (!i2)
+                                if (!found)
                                 {
                                     buyer.Supplies.Add(ib.Clone());
                                 }

@@ -478,8 +478,8 @@ namespace Welnerix
 							foreach (Transform child in ag.gameObject.transform) {
 								if ((child.gameObject.name == "Canvas Object Action")) {
 									GameObject child2;
-									foreach (Transform child2_loopVariable in child) {
-										child2 = child2_loopVariable.gameObject;
+									foreach (Transform grandchild in child) {
+										child2 = grandchild.gameObject;
 										if ((child2.name == "Pulpit")) {
 											WelnerixCommon.Instance.MenuForAction = child2;
 										}
@@ -487,8 +487,8 @@ namespace Welnerix
 								}
 								if ((child.gameObject.name == "Canvas Object HUD")) {
 									GameObject child3;
-									foreach (Transform child3_loopVariable in child) {
-										child3 = child3_loopVariable.gameObject;
+									foreach (Transform grandchild in child) {
+										child3 = grandchild.gameObject;
 										if ((child3.name == "Pulpit")) {
 											WelnerixCommon.Instance.MenuForFight = child3;
 										}
@@ -500,8 +500,8 @@ namespace Welnerix
 					if (((detector == "Interact") 
 								&& WelnerixCommon.Instance.MenuForAction)) {
 						GameObject child4;
-						foreach (Transform child4_loopVariable in WelnerixCommon.Instance.MenuForAction.transform) {
-							child4 = child4_loopVariable.gameObject;
+						foreach (Transform menuChild in WelnerixCommon.Instance.MenuForAction.transform) {
+							child4 = menuChild.gameObject;
 							if ((child4.name == "Text")) {
 								string ttext = CloseObject.FullName;
 								// The label falls back from FullName to ShortcutInDialogs, then to
@@ -693,8 +693,8 @@ namespace Welnerix
 							foreach (Transform child in ag.gameObject.transform) {
 								if ((child.gameObject.name == "Canvas Object Action")) {
 									GameObject child2;
-									foreach (Transform child2_loopVariable in child) {
-										child2 = child2_loopVariable.gameObject;
+									foreach (Transform grandchild in child) {
+										child2 = grandchild.gameObject;
 										if ((child2.name == "Pulpit")) {
 											WelnerixCommon.Instance.MenuForAction = child2;
 										}
@@ -702,8 +702,8 @@ namespace Welnerix
 								}
 								if ((child.gameObject.name == "Canvas Object HUD")) {
 									GameObject child3;
-									foreach (Transform child3_loopVariable in child) {
-										child3 = child3_loopVariable.gameObject;
+									foreach (Transform grandchild in child) {
+										child3 = grandchild.gameObject;
 										if ((child3.name == "Pulpit")) {
 											WelnerixCommon.Instance.MenuForFight = child3;
 										}
@@ -714,8 +714,8 @@ namespace Welnerix
 					}
 					if (WelnerixCommon.Instance.MenuForAction) {
 						GameObject child4;
-						foreach (Transform child4_loopVariable in WelnerixCommon.Instance.MenuForAction.transform) {
-							child4 = child4_loopVariable.gameObject;
+						foreach (Transform menuChild in WelnerixCommon.Instance.MenuForAction.transform) {
+							child4 = menuChild.gameObject;
 							if ((child4.name == "Text")) {
 								string ttext = CloseObject.FullName;
 								if (ttext == string.Empty && CloseObject.ShortcutInDialogs != string.Empty) {
@@ -737,8 +737,8 @@ namespace Welnerix
 					}
 					if (WelnerixCommon.Instance.MenuForFight) {
 						GameObject child5;
-						foreach (Transform child5_loopVariable in WelnerixCommon.Instance.MenuForFight.transform) {
-							child5 = child5_loopVariable.gameObject;
+						foreach (Transform menuChild in WelnerixCommon.Instance.MenuForFight.transform) {
+							child5 = menuChild.gameObject;
 							if ((child5.name == "Text")) {
 								string ttext = CloseObject.FullName;
 								if (ttext == string.Empty && CloseObject.ShortcutInDialogs != string.Empty) {

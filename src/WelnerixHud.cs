@@ -146,17 +146,17 @@ namespace Welnerix
                                 // supply's name below.
                                 m_TextTitle.text = u.currWeapon.AmmoSymbol;
                             }
-                            foreach (WelnerixSupply i in WelnerixCommon.Instance.welnerixDB.supply)
+                            foreach (WelnerixSupply supply in WelnerixCommon.Instance.welnerixDB.supply)
                             {
-                                if (cw_picture && i.picture != null && i.symbol == u.currWeapon.AmmoSymbol && m_Image != null && m_Image.gameObject == t.gameObject)
+                                if (cw_picture && supply.picture != null && supply.symbol == u.currWeapon.AmmoSymbol && m_Image != null && m_Image.gameObject == t.gameObject)
                                 {
                                     // The supply's own sprite is shown; no copy is made each frame.
-                                    m_Image.sprite = i.picture;
+                                    m_Image.sprite = supply.picture;
                                     t.gameObject.SetActive(true);
                                 }
-                                if (cw_name && i.symbol == u.currWeapon.AmmoSymbol && m_TextTitle != null && m_TextTitle.gameObject == t.gameObject)
+                                if (cw_name && supply.symbol == u.currWeapon.AmmoSymbol && m_TextTitle != null && m_TextTitle.gameObject == t.gameObject)
                                 {
-                                    m_TextTitle.text = i.name;
+                                    m_TextTitle.text = supply.name;
                                     t.gameObject.SetActive(true);
                                 }
                             }

@@ -927,13 +927,13 @@ namespace Welnerix
 			{
 				WelnerixEvent owner = pv.Selected[0].GetComponent<WelnerixEvent>();
 				GameObject go = owner.GetGOInternalValues("ClosestInterativeObject");
-				WelnerixEvent alldent = null;
+				WelnerixEvent target = null;
 				if(go)
 				{
-					alldent = go.GetComponent<WelnerixEvent>();
+					target = go.GetComponent<WelnerixEvent>();
 				}
 
-				if(alldent)
+				if(target)
 				{
 					found = true;
 					pv.Selected[0].GetComponent<WelnerixEvent>().CallEvent("OnUse", string.Empty);
@@ -941,9 +941,9 @@ namespace Welnerix
 					if(pv.Selected[0].GetComponent<WelnerixEvent>().Items[ActiveItem].o_value)
 					{
 						pv.Selected[0].GetComponent<WelnerixEvent>().Items[ActiveItem].o_value.CallEvent("OnUse", string.Empty);
-						alldent.SetWelnerixInternalValues("LastUse", pv.Selected[0].GetComponent<WelnerixEvent>().Items[ActiveItem].o_value);
+						target.SetWelnerixInternalValues("LastUse", pv.Selected[0].GetComponent<WelnerixEvent>().Items[ActiveItem].o_value);
 					}
-					alldent.CallEvent("OnUseOnMe", string.Empty);
+					target.CallEvent("OnUseOnMe", string.Empty);
 					MenuInventory.gameObject.SetActive(false);
 					UiInventory.gameObject.SetActive(false);
 				}
@@ -1276,20 +1276,20 @@ namespace Welnerix
 			{
 				WelnerixEvent owner = pv.Selected[0].GetComponent<WelnerixEvent>();
 				GameObject go = owner.GetGOInternalValues("ClosestInterativeObject");
-				WelnerixEvent alldent = null;
+				WelnerixEvent target = null;
 				if(go)
 				{
-					alldent = go.GetComponent<WelnerixEvent>();
+					target = go.GetComponent<WelnerixEvent>();
 				}
 				
-				if(alldent && alldent.gameObject.activeSelf)
+				if(target && target.gameObject.activeSelf)
 				{
 					owner.CallEvent("OnGive", string.Empty);
 					owner.Items[ActiveItem].o_value.CallEvent("OnGive", string.Empty);
-					owner.Items[ActiveItem].o_value.SetWelnerixInternalValues("Owner", alldent);
-					alldent.Items.Add(owner.Items[ActiveItem]);
+					owner.Items[ActiveItem].o_value.SetWelnerixInternalValues("Owner", target);
+					target.Items.Add(owner.Items[ActiveItem]);
 					owner.Items.Remove(owner.Items[ActiveItem]);
-					alldent.CallEvent("OnReceive", string.Empty);
+					target.CallEvent("OnReceive", string.Empty);
 
 					MenuInventory.gameObject.SetActive(false);
 					UiInventory.gameObject.SetActive(false);
@@ -3163,11 +3163,11 @@ namespace Welnerix
 					
 					go.transform.SetParent(JournalparentItem ,true);
 					go.transform.localScale = new Vector3(1, 1, 1);
-					RectTransform r12 = (RectTransform) go.transform;
+					RectTransform rectTransform = (RectTransform) go.transform;
 					// Buttons stack downwards from y 245 in steps of height plus 5. Example:
 					// height 30 puts the third entry (cn 2) at 245 - 70 = 175.
-					go.transform.localPosition = new Vector3(-55, 245 - (cn*(r12.rect.height+5)), 0);
-					Button go1 = go.GetComponent<Button>();
+					go.transform.localPosition = new Vector3(-55, 245 - (cn*(rectTransform.rect.height+5)), 0);
+					Button button = go.GetComponent<Button>();
 					
 					foreach (Transform child1  in go.transform) 
 					{
@@ -3209,7 +3209,7 @@ namespace Welnerix
 					
 					
 					string param =  q.dialog_symbol;
-					go1.onClick.AddListener(() =>
+					button.onClick.AddListener(() =>
 					                        {
 						PrepareJournal(param);
 					});
@@ -3236,7 +3236,7 @@ namespace Welnerix
 			GameObject launcher = GameObject.Find("/Welnerix/WelnerixGUI");
 			if(launcher)
 			{
-				GameObject sl1 = null;
+				GameObject selectButton = null;
 				foreach (Transform child  in launcher.gameObject.transform) 
 				{
 					if(child.gameObject.name == "Canvas Journal")
@@ -3261,14 +3261,14 @@ namespace Welnerix
 									}
 									if(child2.gameObject.name == "Select")
 									{
-										sl1 = child2.gameObject;
+										selectButton = child2.gameObject;
 										if(SelectedQuest.GetStringLocalValues("QuestStatus") == "rewarded")
 										{
-											sl1.SetActive(false);
+											selectButton.SetActive(false);
 										}
 										else
 										{
-											sl1.SetActive(true);
+											selectButton.SetActive(true);
 										}
 									}
 								}
@@ -3423,9 +3423,9 @@ namespace Welnerix
 				
 				go.transform.SetParent(CraftingparentType ,true);
 				go.transform.localScale = new Vector3(1, 1, 1);
-				RectTransform r12 = (RectTransform) go.transform;
-				go.transform.localPosition = new Vector3(-55, 245 - (cntype*(r12.rect.height+5)), 0);
-				Button go1 = go.GetComponent<Button>();
+				RectTransform rectTransform = (RectTransform) go.transform;
+				go.transform.localPosition = new Vector3(-55, 245 - (cntype*(rectTransform.rect.height+5)), 0);
+				Button button = go.GetComponent<Button>();
 				
 				foreach (Transform child1  in go.transform) 
 				{
@@ -3444,7 +3444,7 @@ namespace Welnerix
 				
 				
 				string param =  sm.type_symbol;
-				go1.onClick.AddListener(() =>
+				button.onClick.AddListener(() =>
 				                        {
 					ShowCraftingItmes(param);
 				});
@@ -3529,9 +3529,9 @@ namespace Welnerix
 					
 					go.transform.SetParent(CraftingparentItem ,true);
 					go.transform.localScale = new Vector3(1, 1, 1);
-					RectTransform r12 = (RectTransform) go.transform;
-					go.transform.localPosition = new Vector3(-55, 245 - (cn*(r12.rect.height+5)), 0);
-					Button go1 = go.GetComponent<Button>();
+					RectTransform rectTransform = (RectTransform) go.transform;
+					go.transform.localPosition = new Vector3(-55, 245 - (cn*(rectTransform.rect.height+5)), 0);
+					Button button = go.GetComponent<Button>();
 					
 					foreach (Transform child1  in go.transform) 
 					{
@@ -3547,7 +3547,7 @@ namespace Welnerix
 					
 					
 					string param =  sm.item_symbol;
-					go1.onClick.AddListener(() =>
+					button.onClick.AddListener(() =>
 					                        {
 						PrepareCrafting(param);
 					});

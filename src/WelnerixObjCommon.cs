@@ -1387,16 +1387,16 @@ public class WelnerixObjCommon : MonoBehaviour {
                         int i =1;
                         for (i = 1; i < 4; i++)
                         {
-                            bool they = false;
+                            bool taken = false;
                             for (int b = 0; b < Events.Count; b++)
                             {
                                 if ((Events[b].repeat) && (Events[b].repeat_nr == i))
                                 {
-                                    they = true;
+                                    taken = true;
                                     break;
                                 }
                             }
-                            if (!they)
+                            if (!taken)
                             {
                                 break;
                             }
@@ -1605,9 +1605,9 @@ public class WelnerixObjCommon : MonoBehaviour {
                                 Transform bone = EquipmentSlots[s].go_value.transform;
                                 WelnerixEvent prefab = EquipmentSlots[s].o_value.ItemComponents[b].o_value;
                                 bool isbyl = false;
-                                foreach (Transform ignore in bone.transform)
+                                foreach (Transform child in bone.transform)
                                 {
-                                    if (ignore.gameObject == EquipmentSlots[s].o_value.ItemComponents[b].o_value.gameObject)
+                                    if (child.gameObject == EquipmentSlots[s].o_value.ItemComponents[b].o_value.gameObject)
                                     {
                                         isbyl = true;
                                     }
@@ -2163,18 +2163,18 @@ public class WelnerixObjCommon : MonoBehaviour {
     {
         closeMeters = 1.5f;
         SendMessage("SetTarget", obj.gameObject.transform);
-        int yesbutnetku = 0;
+        int inTrigger = 0;
         for (int a = 0; a < TriggerObjects.Count; a++)
         {
             if ((TriggerObjects[a] != null) && (TriggerObjects[a].gameObject != null) && (TriggerObjects[a].gameObject.name == obj.gameObject.name))
             {
                 
                 actioninprogres = 0;
-                yesbutnetku = 1;
+                inTrigger = 1;
             }
 
         }
-        if (yesbutnetku == 0)
+        if (inTrigger == 0)
         {
             actioninprogres = 1;
             StartCoroutine(GoTo_C(obj));
@@ -3631,21 +3631,21 @@ public class WelnerixObjCommon : MonoBehaviour {
     {
         for (int a = 0; a < InteractObjects.Count; a++)
         {
-            float ferror = 0;
+            float attitudeSum = 0;
             for (int nr = 0; nr < Attitudes.Count; nr++)
             {
                 if ((Attitudes[nr].type == 0) && (InteractObjects[a].gameObject.tag == Attitudes[nr].s_value))
                 {
-                    ferror = ferror + Attitudes[nr].f_value;
+                    attitudeSum = attitudeSum + Attitudes[nr].f_value;
                 }
                 if ((Attitudes[nr].type == 1) && (InteractObjects[a] == Attitudes[nr].o_value))
                 {
-                    ferror = ferror + Attitudes[nr].f_value;
+                    attitudeSum = attitudeSum + Attitudes[nr].f_value;
                 }
             }
             // Example: tag -0.3 plus object -0.3 gives -0.6 and counts as an enemy, while -0.3
             // alone does not.
-            if (ferror < -0.49f)
+            if (attitudeSum < -0.49f)
             {
                 SetWelnerixInternalValues("FirstEnemy", InteractObjects[a]);
                 return InteractObjects[a];
@@ -3662,27 +3662,27 @@ public class WelnerixObjCommon : MonoBehaviour {
     public float GetAttitudeToObject(WelnerixEvent obj)
     {
         if (obj == null) return 0;
-        float ferror = 0;
+        float attitudeSum = 0;
         for (int nr = 0; nr < Attitudes.Count; nr++)
         {
 
             if ((Attitudes[nr].type == 1) && (Attitudes[nr].o_value == obj))
             {
-                ferror = ferror + Attitudes[nr].f_value;
+                attitudeSum = attitudeSum + Attitudes[nr].f_value;
                 break;
             }
             if ((Attitudes[nr].type == 2) && (obj.ExistClass( Attitudes[nr].s_value)))
             {
-                ferror = ferror + Attitudes[nr].f_value;
+                attitudeSum = attitudeSum + Attitudes[nr].f_value;
                 
             }
             if ((Attitudes[nr].type == 0) && (Attitudes[nr].s_value == obj.tag))
             {
-                ferror = ferror + Attitudes[nr].f_value;
+                attitudeSum = attitudeSum + Attitudes[nr].f_value;
             }
 
         }
-        return ferror;
+        return attitudeSum;
     }
     /// <summary>
     /// Replaces the object's own entry or appends a new one.
@@ -3697,11 +3697,11 @@ public class WelnerixObjCommon : MonoBehaviour {
                 return;
             }
         }
-        EvNode zah = new EvNode();
-        zah.type = 1;
-        zah.o_value = obj;
-        zah.f_value = val;
-        Attitudes.Add(zah);
+        EvNode attitude = new EvNode();
+        attitude.type = 1;
+        attitude.o_value = obj;
+        attitude.f_value = val;
+        Attitudes.Add(attitude);
     }
     public void SetLocalPosition (Vector3 v)
     {
@@ -3823,15 +3823,15 @@ public class WelnerixObjCommon : MonoBehaviour {
         {
             if (Items[ni].o_value != null)
             {
-                for (int nxc = 0; nxc < Items[ni].o_value.ItemComponents.Count; nxc++)
+                for (int nc = 0; nc < Items[ni].o_value.ItemComponents.Count; nc++)
                 {
                     // First pass: components other than item are released, which fires OnEndUse
                     // and clears their equipment slot.
-                    if ((Items[ni].o_value.ItemComponents[nxc].o_value != null) && (Items[ni].o_value.ItemComponents[nxc].o_value != item) && (Items[ni].o_value.ItemComponents[nxc].o_value.Keywords.Contains(keywords)) && Items[ni].o_value.ItemComponents[nxc].select)
+                    if ((Items[ni].o_value.ItemComponents[nc].o_value != null) && (Items[ni].o_value.ItemComponents[nc].o_value != item) && (Items[ni].o_value.ItemComponents[nc].o_value.Keywords.Contains(keywords)) && Items[ni].o_value.ItemComponents[nc].select)
                     {
-                        Items[ni].o_value.ItemComponents[nxc].select = false;
-                        Items[ni].o_value.ItemComponents[nxc].o_value.CallEvent("OnEndUse");
-                        SetOffInItemEquipment(Items[ni].o_value.ItemComponents[nxc].o_value);
+                        Items[ni].o_value.ItemComponents[nc].select = false;
+                        Items[ni].o_value.ItemComponents[nc].o_value.CallEvent("OnEndUse");
+                        SetOffInItemEquipment(Items[ni].o_value.ItemComponents[nc].o_value);
                         UpdateEquioment();
                     }
 
@@ -3869,14 +3869,14 @@ public class WelnerixObjCommon : MonoBehaviour {
             {
                 if (Items[ni].o_value != null)
                 {
-                    for (int nxc = 0; nxc < Items[ni].o_value.ItemComponents.Count; nxc++)
+                    for (int nc = 0; nc < Items[ni].o_value.ItemComponents.Count; nc++)
                     {
-                        if ((Items[ni].o_value.ItemComponents[nxc].o_value != null)  && (Items[ni].o_value.ItemComponents[nxc].o_value == item) && (Items[ni].o_value.ItemComponents[nxc].o_value.Keywords.Contains(keywords)) && (!Items[ni].o_value.ItemComponents[nxc].select))
+                        if ((Items[ni].o_value.ItemComponents[nc].o_value != null)  && (Items[ni].o_value.ItemComponents[nc].o_value == item) && (Items[ni].o_value.ItemComponents[nc].o_value.Keywords.Contains(keywords)) && (!Items[ni].o_value.ItemComponents[nc].select))
                         {
-                            SetOnInItemEquipment(Items[ni].o_value.ItemComponents[nxc].o_value);
-                            Items[ni].o_value.ItemComponents[nxc].select = true;
+                            SetOnInItemEquipment(Items[ni].o_value.ItemComponents[nc].o_value);
+                            Items[ni].o_value.ItemComponents[nc].select = true;
                             UpdateEquioment();
-                            Items[ni].o_value.ItemComponents[nxc].o_value.CallEvent("OnStartUse");
+                            Items[ni].o_value.ItemComponents[nc].o_value.CallEvent("OnStartUse");
                             return;
                         }
                     }
@@ -3928,11 +3928,11 @@ public class WelnerixObjCommon : MonoBehaviour {
         {
             if (Items[ni].o_value != null)
             {
-                for (int nxc = 0; nxc < Items[ni].o_value.ItemComponents.Count; nxc++)
+                for (int nc = 0; nc < Items[ni].o_value.ItemComponents.Count; nc++)
                 {
-                    if ((Items[ni].o_value.ItemComponents[nxc].o_value != null) && (Items[ni].o_value.ItemComponents[nxc].o_value.Keywords.Contains(keywords)) && Items[ni].o_value.ItemComponents[nxc].select)
+                    if ((Items[ni].o_value.ItemComponents[nc].o_value != null) && (Items[ni].o_value.ItemComponents[nc].o_value.Keywords.Contains(keywords)) && Items[ni].o_value.ItemComponents[nc].select)
                     {
-                        return Items[ni].o_value.ItemComponents[nxc].o_value;
+                        return Items[ni].o_value.ItemComponents[nc].o_value;
                     }
                 }
             }
@@ -4358,29 +4358,29 @@ public class WelnerixObjCommon : MonoBehaviour {
             {
                 if (Child.gameObject.name == "QuestInfo")
                 {
-                    GameObject zg = null;
-                    GameObject p = Child.gameObject;
-                    foreach (Transform Chil in Child)
+                    GameObject lineTemplate = null;
+                    GameObject questInfo = Child.gameObject;
+                    foreach (Transform infoChild in Child)
                     {
-                        if (Chil.gameObject.name == "questnr")
+                        if (infoChild.gameObject.name == "questnr")
                         {
-                            zg = Chil.gameObject;
+                            lineTemplate = infoChild.gameObject;
                         }
                         else
                         {
-                            Object.Destroy(Chil.gameObject);
+                            Object.Destroy(infoChild.gameObject);
                         }
 
                     }
-                    if (zg != null)
+                    if (lineTemplate != null)
                     {
-                        foreach (WelnerixDialog chec in Quests)
+                        foreach (WelnerixDialog quest in Quests)
                         {
-                            GameObject zam = UnityEngine.Object.Instantiate<GameObject>(zg.gameObject);
-                            zam.transform.SetParent(p.transform);
-                            zam.GetComponent<Text>().text = chec.GetStringLocalValues("QuestInfo");
-                            zam.GetComponent<Text>().color = chec.QuestMarkerColor;
-                            zam.SetActive(true);
+                            GameObject line = UnityEngine.Object.Instantiate<GameObject>(lineTemplate.gameObject);
+                            line.transform.SetParent(questInfo.transform);
+                            line.GetComponent<Text>().text = quest.GetStringLocalValues("QuestInfo");
+                            line.GetComponent<Text>().color = quest.QuestMarkerColor;
+                            line.SetActive(true);
                         }
                     }
                     break;
@@ -4439,7 +4439,7 @@ public class WelnerixObjCommon : MonoBehaviour {
             }
             return;
         }
-        GameObject chek = null;
+        GameObject marker = null;
         for (int a = 0; a < qMarkers.Count; a++)
         {
             if (qMarkers[a] != null)
@@ -4447,32 +4447,32 @@ public class WelnerixObjCommon : MonoBehaviour {
                 PointOfInterestMarker po = qMarkers[a].GetComponent<PointOfInterestMarker>();
                 if (po.quest == q)
                 {
-                    chek = qMarkers[a].gameObject;
+                    marker = qMarkers[a].gameObject;
                     break;
                 }
             }
         }
         // With no existing marker and no target there is nothing to show.
-        if ((chek == null) && (mobj == null)) return;
+        if ((marker == null) && (mobj == null)) return;
 
-        if ((chek == null)||(add==1))
+        if ((marker == null)||(add==1))
         {
-            GameObject pj = GameObject.Find("/Welnerix/WelnerixHUDPOIUI");
-            if (pj != null)
+            GameObject poiHud = GameObject.Find("/Welnerix/WelnerixHUDPOIUI");
+            if (poiHud != null)
             {
-                foreach (Transform child in pj.gameObject.transform)
+                foreach (Transform child in poiHud.gameObject.transform)
                 {
                     if (child.gameObject.name == "QuestMarkers")
                     {
-                        foreach (Transform chil in child.gameObject.transform)
+                        foreach (Transform markerTemplate in child.gameObject.transform)
                         {
                             // Every child named PointsOfInterestMarker under QuestMarkers is
                             // cloned.
-                            if (chil.gameObject.name == "PointsOfInterestMarker")
+                            if (markerTemplate.gameObject.name == "PointsOfInterestMarker")
                             {
-                                chek = UnityEngine.Object.Instantiate<GameObject>(chil.gameObject);
-                                chek.transform.SetParent(child);
-                                qMarkers.Add(chek);
+                                marker = UnityEngine.Object.Instantiate<GameObject>(markerTemplate.gameObject);
+                                marker.transform.SetParent(child);
+                                qMarkers.Add(marker);
                             }
                         }
                         break;
@@ -4480,7 +4480,7 @@ public class WelnerixObjCommon : MonoBehaviour {
                 }
             }
         }
-        if (chek != null)
+        if (marker != null)
         {
             if (q != null)
             {
@@ -4491,24 +4491,24 @@ public class WelnerixObjCommon : MonoBehaviour {
                 // A marker is visible only while its quest is active.
                 if (q.active > 0)
                 {
-                    chek.SetActive(true);
+                    marker.SetActive(true);
                 }
                 else
                 {
-                    chek.SetActive(false);
+                    marker.SetActive(false);
                 }
-                chek.GetComponent<PointOfInterestMarker>().quest = q;
-                chek.GetComponent<PointOfInterestMarker>().GetComponent<Image>().color = q.QuestMarkerColor;
+                marker.GetComponent<PointOfInterestMarker>().quest = q;
+                marker.GetComponent<PointOfInterestMarker>().GetComponent<Image>().color = q.QuestMarkerColor;
             }
             if (mobj == null)
             { 
-                 chek.GetComponent<PointOfInterestMarker>().TargetMarker = null;
-                chek.GetComponent<PointOfInterestMarker>().idname = string.Empty;
+                 marker.GetComponent<PointOfInterestMarker>().TargetMarker = null;
+                marker.GetComponent<PointOfInterestMarker>().idname = string.Empty;
             }
             else
             {
-                 chek.GetComponent<PointOfInterestMarker>().TargetMarker = mobj.transform;
-                chek.GetComponent<PointOfInterestMarker>().idname = idname;
+                 marker.GetComponent<PointOfInterestMarker>().TargetMarker = mobj.transform;
+                marker.GetComponent<PointOfInterestMarker>().idname = idname;
             }
         }
         // Markers with no listed quest, or whose quest has become inactive, are destroyed on every
@@ -4888,10 +4888,10 @@ public class WelnerixObjCommon : MonoBehaviour {
         Vector3 hitpos = Vector3.zero;
         Vector3 rayVect = Vector3.zero;
         Vector3 rayOrigin = Vector3.zero;
-        Vector3 weplocalkagpos = Vector3.zero;
+        Vector3 aimOrigin = Vector3.zero;
         Vector3 aimDirection = Vector3.zero;
         WelnerixEvent selectedenemy = null;
-        Vector3 aaim = Vector3.zero;
+        Vector3 aimPoint = Vector3.zero;
 
         // The muzzle point is 0.2 units to the right of the weapon reference.
         rayOrigin = currWeapon.weaponTransformReference.position + currWeapon.weaponTransformReference.right * 0.2f;
@@ -4900,7 +4900,7 @@ public class WelnerixObjCommon : MonoBehaviour {
         // screen wins over target by click, which wins over target at the front.
         if (soldierController.setting_TargetAtTheFront)
         {
-            weplocalkagpos = base.transform.position;
+            aimOrigin = base.transform.position;
             Ray frontRay = new Ray(base.transform.position, base.transform.rotation * Vector3.forward);
             aimDirection = frontRay.direction;
         }
@@ -4923,15 +4923,15 @@ public class WelnerixObjCommon : MonoBehaviour {
                 {
                     he =selectedenemy.gameObject.GetComponent<BoxCollider>().bounds.size.y * 0.7f;
                 }
-                aaim = selectedenemy.gameObject.transform.position+new Vector3(0.0f, he, 0.0f);
+                aimPoint = selectedenemy.gameObject.transform.position+new Vector3(0.0f, he, 0.0f);
 
-                Vector3 nts = base.transform.position;
-                aimDirection = aaim - nts;
-                weplocalkagpos = nts;
+                Vector3 ownerPosition = base.transform.position;
+                aimDirection = aimPoint - ownerPosition;
+                aimOrigin = ownerPosition;
             }
             else
             {
-                weplocalkagpos =base.transform.position;
+                aimOrigin =base.transform.position;
                 Ray forwardRay = new Ray(base.transform.position, base.transform.rotation * Vector3.forward);
                 aimDirection = forwardRay.direction;
             }
@@ -4945,18 +4945,18 @@ public class WelnerixObjCommon : MonoBehaviour {
             if (pv.shootTarget != Vector3.zero)
             {
                 aimDirection = pv.shootTarget - base.transform.position;
-                weplocalkagpos = base.transform.position;
+                aimOrigin = base.transform.position;
             }
             else
             {
                 Ray cameraRay = new Ray(pv.GameCamera.transform.position, pv.GameCamera.transform.rotation * Vector3.forward);
                 aimDirection = cameraRay.direction;
                 // The ray starts 0.1 units along the camera ray.
-                weplocalkagpos = cameraRay.origin + aimDirection * 0.1f;
+                aimOrigin = cameraRay.origin + aimDirection * 0.1f;
             }
         }
 
-        if (Physics.Raycast(weplocalkagpos, aimDirection, out hit, currWeapon.fireRange, currWeapon.hitLayer))
+        if (Physics.Raycast(aimOrigin, aimDirection, out hit, currWeapon.fireRange, currWeapon.hitLayer))
         {
             // hitpos becomes the unit direction from the muzzle to the aimed hit and is reused for
             // the second ray.
@@ -4976,42 +4976,42 @@ public class WelnerixObjCommon : MonoBehaviour {
 			{
 			
 				
-				WelnerixSkill hitsk = null; 
+				WelnerixSkill hitSkill = null; 
 				
 					// Skill reactions come from the weapon's Owner. Without an Owner, the hit
 					// object gets no script call.
-					WelnerixEvent ownerj = (WelnerixEvent)GetWelnerixInternalValues("Owner");
-					if (ownerj != null)
+					WelnerixEvent owner = (WelnerixEvent)GetWelnerixInternalValues("Owner");
+					if (owner != null)
 					{
 						// The last running skill of type 1 or 2 in the owner's runskills provides
 						// the hit instructions.
-						for (int a = 0; a < ownerj.runskills.Count; a++) {
-						if ((ownerj.runskills[a].skill_type == 2) || (ownerj.runskills[a].skill_type == 1))
+						for (int a = 0; a < owner.runskills.Count; a++) {
+						if ((owner.runskills[a].skill_type == 2) || (owner.runskills[a].skill_type == 1))
 							{
-								hitsk = ownerj.runskills[a];
+								hitSkill = owner.runskills[a];
 							}
 						}
-                        WelnerixEvent pote = hit.collider.gameObject.GetComponent<WelnerixEvent>();
-                        if (pote == null)
+                        WelnerixEvent hitObject = hit.collider.gameObject.GetComponent<WelnerixEvent>();
+                        if (hitObject == null)
                         {
-                            pote = hit.collider.gameObject.GetComponentInParent<WelnerixEvent>();
+                            hitObject = hit.collider.gameObject.GetComponentInParent<WelnerixEvent>();
                         }
                         
-						if ((pote)&&(pote != ownerj))
+						if ((hitObject)&&(hitObject != owner))
 						{
 							bool skilldone = false;
 							// LastDetectHitObject is stored before OnHit so the hit object's
 							// script can read who hit it.
-							pote.SetWelnerixInternalValues("LastDetectHitObject",ownerj );
-							if (hitsk != null)
+							hitObject.SetWelnerixInternalValues("LastDetectHitObject",owner );
+							if (hitSkill != null)
 							{
-							for (int n = 0; n < hitsk.Events.Count; n++)
+							for (int n = 0; n < hitSkill.Events.Count; n++)
 								{
-										if (hitsk.Events[n].Name == "OnSkillHitObject")
+										if (hitSkill.Events[n].Name == "OnSkillHitObject")
 										{
 									
 											skilldone = true;
-											pote.OnHit(hitsk.Events[n].Instructions);
+											hitObject.OnHit(hitSkill.Events[n].Instructions);
 											break;
 										}
 									
@@ -5021,7 +5021,7 @@ public class WelnerixObjCommon : MonoBehaviour {
 								// object's own OnHit event.
 								if (skilldone == false)
 								{
-									pote.OnHit(string.Empty);
+									hitObject.OnHit(string.Empty);
 								}
 						}
                     
@@ -5058,7 +5058,7 @@ public class WelnerixObjCommon : MonoBehaviour {
     /// </summary>
     public void GenerateGraphicStuff(RaycastHit hit)
     {
-        BulletMarks.HitType ht = BulletMarks.HitType.METAL;
+        BulletMarks.HitType hitType = BulletMarks.HitType.METAL;
         Rigidbody rb = hit.collider.GetComponentInChildren<Rigidbody>();
         // The body is searched on the collider and its children, then under the collider's parent.
         if ((rb == null) && (hit.collider.transform.parent != null))
@@ -5077,8 +5077,8 @@ public class WelnerixObjCommon : MonoBehaviour {
             {
                 // The impulse points from the weapon to the collider's pivot, not along the shot,
                 // and is scaled by pushPower.
-                Vector3 veredirect = hit.collider.transform.position - currWeapon.weaponTransformReference.position;
-                rb.AddForceAtPosition(veredirect.normalized * currWeapon.pushPower, hit.point, ForceMode.Impulse);
+                Vector3 pushDirection = hit.collider.transform.position - currWeapon.weaponTransformReference.position;
+                rb.AddForceAtPosition(pushDirection.normalized * currWeapon.pushPower, hit.point, ForceMode.Impulse);
 
             }
         }
@@ -5088,56 +5088,56 @@ public class WelnerixObjCommon : MonoBehaviour {
         // axis matches the normal.
         float BulletOffset = -0.02f;
         Vector3 rot = hit.normal;
-        Vector3 forw = hit.point + hit.normal * BulletOffset;
+        Vector3 effectPosition = hit.point + hit.normal * BulletOffset;
         if (currWeapon.shottingParticles != null)
         {
-            currWeapon.shottingParticles.LookAt(forw);
+            currWeapon.shottingParticles.LookAt(effectPosition);
         }
         switch (hit.collider.tag)
         {
 
             case "wood":
-                ht = BulletMarks.HitType.WOOD;
-                decal = Instantiate(currWeapon.woodParticle, forw, Quaternion.FromToRotation(Vector3.up, rot));
+                hitType = BulletMarks.HitType.WOOD;
+                decal = Instantiate(currWeapon.woodParticle, effectPosition, Quaternion.FromToRotation(Vector3.up, rot));
                 break;
 
 
             case "metal":
-                ht = BulletMarks.HitType.METAL;
-                decal = Instantiate(currWeapon.metalParticle, forw, Quaternion.FromToRotation(Vector3.up, rot));
+                hitType = BulletMarks.HitType.METAL;
+                decal = Instantiate(currWeapon.metalParticle, effectPosition, Quaternion.FromToRotation(Vector3.up, rot));
                 break;
             case "car":
-                ht = BulletMarks.HitType.METAL;
-                decal = Instantiate(currWeapon.metalParticle, forw, Quaternion.FromToRotation(Vector3.up, rot));
+                hitType = BulletMarks.HitType.METAL;
+                decal = Instantiate(currWeapon.metalParticle, effectPosition, Quaternion.FromToRotation(Vector3.up, rot));
                 break;
 
 
             case "concrete":
-                ht = BulletMarks.HitType.CONCRETE;
-                decal = Instantiate(currWeapon.concreteParticle, forw, Quaternion.FromToRotation(Vector3.up, rot));
+                hitType = BulletMarks.HitType.CONCRETE;
+                decal = Instantiate(currWeapon.concreteParticle, effectPosition, Quaternion.FromToRotation(Vector3.up, rot));
                 break;
 
 
             case "dirt":
-                ht = BulletMarks.HitType.CONCRETE;
-                decal = Instantiate(currWeapon.sandParticle, forw, Quaternion.FromToRotation(Vector3.up, rot));
+                hitType = BulletMarks.HitType.CONCRETE;
+                decal = Instantiate(currWeapon.sandParticle, effectPosition, Quaternion.FromToRotation(Vector3.up, rot));
                 break;
 
 
             case "sand":
-                ht = BulletMarks.HitType.CONCRETE;
-                decal = Instantiate(currWeapon.sandParticle, forw, Quaternion.FromToRotation(Vector3.up, rot));
+                hitType = BulletMarks.HitType.CONCRETE;
+                decal = Instantiate(currWeapon.sandParticle, effectPosition, Quaternion.FromToRotation(Vector3.up, rot));
                 break;
 
 
             case "water":
-                decal = Instantiate(currWeapon.waterParticle, forw, Quaternion.FromToRotation(Vector3.up, rot));
+                decal = Instantiate(currWeapon.waterParticle, effectPosition, Quaternion.FromToRotation(Vector3.up, rot));
                 break;
             // Any other tag gets the sand effect and returns before the mark step, so such
             // surfaces get no bullet mark.
             default:
-                ht = BulletMarks.HitType.CONCRETE;
-                decal = Instantiate(currWeapon.sandParticle, forw, Quaternion.FromToRotation(Vector3.up, rot));
+                hitType = BulletMarks.HitType.CONCRETE;
+                decal = Instantiate(currWeapon.sandParticle, effectPosition, Quaternion.FromToRotation(Vector3.up, rot));
                 return;
         }
         decal.layer = hit.collider.gameObject.layer;
@@ -5152,7 +5152,7 @@ public class WelnerixObjCommon : MonoBehaviour {
         {
             decal = Instantiate(currWeapon.bulletMark, hit.point, Quaternion.FromToRotation(Vector3.forward, -hit.normal));
             BulletMarks bm = decal.GetComponent<BulletMarks>();
-            bm.GenerateDecal(ht, hit.collider.gameObject);
+            bm.GenerateDecal(hitType, hit.collider.gameObject);
             currWeapon.timerToCreateDecal = 0.02f;
         }
     }
@@ -5341,10 +5341,10 @@ public class WelnerixObjCommon : MonoBehaviour {
                 ItemTypeAnimation = 0;
             }
         }
-        Animator ss = this.gameObject.GetComponent<Animator>();
-        if (ss != null)
+        Animator animator = this.gameObject.GetComponent<Animator>();
+        if (animator != null)
         {
-            ss.SetLayerWeight(ss.GetLayerIndex(name), weight);
+            animator.SetLayerWeight(animator.GetLayerIndex(name), weight);
         }
     }
     /// <summary>
@@ -5352,10 +5352,10 @@ public class WelnerixObjCommon : MonoBehaviour {
     /// </summary>
     public float AnimGetLayerWeight(string name)
     {
-        Animator ss = this.gameObject.GetComponent<Animator>();
-        if (ss != null)
+        Animator animator = this.gameObject.GetComponent<Animator>();
+        if (animator != null)
         {
-            return ss.GetLayerWeight(ss.GetLayerIndex(name));
+            return animator.GetLayerWeight(animator.GetLayerIndex(name));
         }
         return -1;
     }
