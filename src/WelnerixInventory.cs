@@ -2959,16 +2959,16 @@ namespace Welnerix
 						continue;
 					}
 
-					foreach (WelnerixElementNode ss in owner.Skills)
+					foreach (WelnerixElementNode skillNode in owner.Skills)
 					{
-						if(ss.skill != null && ss.skill.skill_symbol == child.gameObject.GetComponent<WelnerixSetSkill>().Skill.skill_symbol)
+						if(skillNode.skill != null && skillNode.skill.skill_symbol == child.gameObject.GetComponent<WelnerixSetSkill>().Skill.skill_symbol)
 						{
 							foreach (Transform child2  in child.transform) 
 							{
 								if(child2.gameObject.name == "ItemImage")
 								{
 									child2.gameObject.SetActive(false);
-									if(ss.enable)
+									if(skillNode.enable)
 									{
 										child.gameObject.GetComponent<Image>().color = Color.white;
 									}

@@ -3576,16 +3576,16 @@ public class WelnerixObjCommon : MonoBehaviour {
 
         // The sphere centre sits at 0.7 of the capsule height or box bounds height, or 1.3 units
         // with neither. Example: a capsule height of 2 puts it 1.4 up.
-        float he = 1.3f;
+        float height = 1.3f;
         if (this.gameObject.GetComponent<CapsuleCollider>() != null)
         {
-            he = this.gameObject.GetComponent<CapsuleCollider>().height * 0.7f;
+            height = this.gameObject.GetComponent<CapsuleCollider>().height * 0.7f;
         }
         else if (this.gameObject.GetComponent<BoxCollider>() != null)
         {
-            he = this.gameObject.GetComponent<BoxCollider>().bounds.size.y * 0.7f;
+            height = this.gameObject.GetComponent<BoxCollider>().bounds.size.y * 0.7f;
         }
-        ev.go_value.transform.position += new Vector3(0.0f, he, 0.0f);
+        ev.go_value.transform.position += new Vector3(0.0f, height, 0.0f);
         ev.go_value.transform.rotation = this.transform.rotation;
         // The same layer as the object keeps the layer collision settings the same.
         ev.go_value.layer = this.gameObject.layer;
@@ -4914,16 +4914,16 @@ public class WelnerixObjCommon : MonoBehaviour {
             
             if (selectedenemy)
             { 
-                float he = 1.3f;
+                float height = 1.3f;
                 if (selectedenemy.gameObject.GetComponent<CapsuleCollider>() != null)
                 {
-                    he = selectedenemy.gameObject.GetComponent<CapsuleCollider>().height*0.7f;
+                    height = selectedenemy.gameObject.GetComponent<CapsuleCollider>().height*0.7f;
                 }
                 else if (selectedenemy.gameObject.GetComponent<BoxCollider>() != null)
                 {
-                    he =selectedenemy.gameObject.GetComponent<BoxCollider>().bounds.size.y * 0.7f;
+                    height =selectedenemy.gameObject.GetComponent<BoxCollider>().bounds.size.y * 0.7f;
                 }
-                aimPoint = selectedenemy.gameObject.transform.position+new Vector3(0.0f, he, 0.0f);
+                aimPoint = selectedenemy.gameObject.transform.position+new Vector3(0.0f, height, 0.0f);
 
                 Vector3 ownerPosition = base.transform.position;
                 aimDirection = aimPoint - ownerPosition;
@@ -5438,25 +5438,25 @@ public class WelnerixObjCommon : MonoBehaviour {
         Vector3 rayVect = Vector3.zero;
         Vector3 hitpos = Vector3.zero;
         Vector3 hitpos2 = Vector3.zero;
-        float he = 1.3f;
+        float height = 1.3f;
         if (targetobj.gameObject.GetComponent<CapsuleCollider>() != null)
         {
-            he = targetobj.gameObject.GetComponent<CapsuleCollider>().height * 0.75f;
+            height = targetobj.gameObject.GetComponent<CapsuleCollider>().height * 0.75f;
         }
         else if (targetobj.gameObject.GetComponent<BoxCollider>() != null)
         {
-            he = targetobj.gameObject.GetComponent<BoxCollider>().bounds.size.y * 0.75f;
+            height = targetobj.gameObject.GetComponent<BoxCollider>().bounds.size.y * 0.75f;
         }
-        hitpos2 = targetobj.gameObject.transform.position + new Vector3(0.0f, he, 0.0f);
+        hitpos2 = targetobj.gameObject.transform.position + new Vector3(0.0f, height, 0.0f);
         if (gameObject.GetComponent<CapsuleCollider>() != null)
         {
-            he = gameObject.GetComponent<CapsuleCollider>().height * 0.95f;
+            height = gameObject.GetComponent<CapsuleCollider>().height * 0.95f;
         }
         else if (gameObject.GetComponent<BoxCollider>() != null)
         {
-            he = gameObject.GetComponent<BoxCollider>().bounds.size.y * 0.95f;
+            height = gameObject.GetComponent<BoxCollider>().bounds.size.y * 0.95f;
         }
-        Vector3 pos = this.transform.position + new Vector3(0.0f, he, 0.0f);
+        Vector3 pos = this.transform.position + new Vector3(0.0f, height, 0.0f);
         hitpos = hitpos2 - pos;
         rayVect = pos;
 
